@@ -1,0 +1,117 @@
+using Utilities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace torsaFen.Forms.CustomControls.MissionElementUi
+{
+    /// <summary>
+    /// Builds the rows for a timed loiter item. p1 is the hold time in seconds, p3 is the radius
+    /// and p4 is the yaw for the 8 shape.
+    /// </summary>
+    public static class UI_LoiterTime
+    {
+        public static Control[] GenerateControls(int WaypointID, Locationwp wp)
+        {
+            List<Control> controls = new List<Control>();
+
+            SingleRowButtonApplyCancel applyActionButton = new SingleRowButtonApplyCancel("Apply", "Cancel", true, true)
+            {
+                Name = "ApplyButton",
+                Visible = false,
+            };
+
+            //
+            // 8 rosette
+            //
+            SingleRowTextBox loiterYawRow = new SingleRowTextBox("8 shape yaw (deg):", float.IsNaN(wp.p4) ? 0 : wp.p4, 0, 359, 10, false);
+            // A NaN in p4 means the 8 shape is off. Any number in p4 turns it on and gives its
+            // yaw.
+            SingleRowCheckBox useLoiterYaw = new SingleRowCheckBox("Loiter 8 shape:", "Enable", !float.IsNaN(wp.p4));
+
+            // When the 8 shape is on, the minimum radius is 151. That value is not converted to
+            // display units, unlike the other limits.
+            SingleRowTextBox loiterRadiusRow = new SingleRowTextBox("Loiter radius (" + MainView.UnitsConverter.GetDistanceUnits + "):",
+                                                          (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : (double)wp.p3), // default level
+                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : 151f, // absolute min
+                                                          (float)MainView.UnitsConverter.DistanceToDisplayUnits(1000),                            // absolute max
+                                                          (float)MainView.UnitsConverter.DistanceToDisplayUnits(10), false);                          // 10 m resolution
+
+            SingleRowTextBox loiterTimeRow = new SingleRowTextBox("Hold (sec):", wp.p1, 0, 60000, 30, true);
+
+            Control[] altitudeControls = SingleRowAltitudeControl.GenerateControls(
+                    new int[] { WaypointID },
+                    wp,
+                    new Action(() => applyActionButton.Visible = true)
+                );
+            SingleRowTextBox altitudeRow = altitudeControls[altitudeControls.Length - 1] as SingleRowTextBox;
+
+            //
+            // setup 
+            //
+            loiterYawRow.Visible = useLoiterYaw.IsChecked;
+
+            loiterYawRow.OnValueChanged += (sender, e) => { applyActionButton.Visible = true; };
+            useLoiterYaw.OnValueChanged += (sender, e) =>
+            {
+                // The test reads the stored wp.p3, not the radius on screen. Turning the shape on
+                // raises the radius to 151 only if the stored value is below 151.
+                if (useLoiterYaw.IsChecked && wp.p3 < 151)
+                    loiterRadiusRow.Value = 151;
+
+                loiterYawRow.Visible = useLoiterYaw.IsChecked;
+                applyActionButton.Visible = true;
+            };
+
+            loiterRadiusRow.OnValueChanged += (sender, e) => { applyActionButton.Visible = true; };
+            loiterTimeRow.OnValueChanged += (sender, e) => { applyActionButton.Visible = true; };
+
+            applyActionButton.OnApplyPressed += (sender, e) =>
+            {
+                // When the shape is off, p4 is written as NaN, which records the off state.
+                MainView.Mission.ModifyParams(WaypointID,
+                                             p1: (float)loiterTimeRow.Value,
+                                             p3: (float)MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value),
+                                             p4: useLoiterYaw.IsChecked ? (float)loiterYawRow.Value : float.NaN,
+                                             preserveExisting: true);
+
+                // p4 is written a second time on its own. ModifyParams with preserveExisting may
+                // not overwrite it when the value is NaN.
+                MainView.Mission.ModifyParam4(WaypointID, useLoiterYaw.IsChecked ? (float)loiterYawRow.Value : float.NaN);
+                MainView.Mission.ModifyAltitude(WaypointID, (float)altitudeRow.Value);
+
+                applyActionButton.Visible = false;
+            };
+            applyActionButton.OnCancelPressed += (sender, e) =>
+            {
+                loiterYawRow.Value = float.IsNaN(wp.p4) ? 0 : wp.p4;
+                loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : wp.p3);
+                loiterTimeRow.Value = wp.p1;
+                altitudeRow.Value = wp.alt;
+
+                applyActionButton.Visible = false;
+            };
+
+            //
+            // add items to controls list
+            //
+            controls.Add(applyActionButton);
+
+            controls.Add(loiterYawRow);
+            controls.Add(useLoiterYaw);
+
+            controls.Add(loiterRadiusRow);
+            controls.Add(loiterTimeRow);
+
+            controls.AddRange(altitudeControls);
+
+            //
+            // Set controls to disable if mission is locked
+            //
+            foreach (Control control in controls) control.Enabled = !MainView.MissionLocked;
+
+            return controls.ToArray();
+        }
+    }
+}
