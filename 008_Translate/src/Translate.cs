@@ -113,7 +113,7 @@ namespace Translate
         public static void GetMessageColors()
         {
             string jsonFileSource = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "xml_definitions", "message_colors.json");
-            string jsonFileDestination = Path.Combine(libHelp.Dir.UserData, "message_colors.json");
+            string jsonFileDestination = Path.Combine(torsaFen.Dir.UserData, "message_colors.json");
             // The user copy is created once and from then on takes priority over the shipped file.
             if (!File.Exists(jsonFileDestination))
             {
@@ -130,7 +130,7 @@ namespace Translate
                 }
             }
 
-            var groups = libHelp.JsonFile.Read<Dictionary<string, Dictionary<string, string>>>(jsonFileDestination);
+            var groups = torsaFen.JsonFile.Read<Dictionary<string, Dictionary<string, string>>>(jsonFileDestination);
             // Field names and values are normalised to a capital first letter and lower case rest,
             // so "text" and "TEXT" both match "Text". Colour keys themselves are not normalised.
             var lcgroups = groups.ToDictionary(
@@ -374,7 +374,7 @@ namespace Translate
         {
             DefineReportFile();
             string sourcePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Translation");
-            string destinationPath = Path.Combine(libHelp.Dir.UserData, "Translation");
+            string destinationPath = Path.Combine(torsaFen.Dir.UserData, "Translation");
             string path;
             // Files are copied only when the user folder is missing, so later edits in the user
             // copy survive, and new shipped files are not picked up.
@@ -407,9 +407,9 @@ namespace Translate
                     file = Path.Combine(folder, "simple_messages.json");
                     // A JSON error in the simple file skips the complex file of the same folder
                     // too, so that source has no pattern entries.
-                    SimpleDict[source] = libHelp.JsonFile.Read<Dictionary<string, JObject>>(file);
+                    SimpleDict[source] = torsaFen.JsonFile.Read<Dictionary<string, JObject>>(file);
                     file = Path.Combine(folder, "complex_messages.json");
-                    ComplexDict[source] = libHelp.JsonFile.Read<Dictionary<string, JObject>>(file);
+                    ComplexDict[source] = torsaFen.JsonFile.Read<Dictionary<string, JObject>>(file);
                 }
                 catch (JsonReaderException e)
                 {

@@ -86,7 +86,57 @@ namespace DLogger
 
         private bool AppendLog(string message, Exception e = null)
         {
-            return true;
+            if (isReadonly)
+                return false;
+            byte[] bytes = Encoding.UTF8.GetBytes(message + Environment.NewLine + (e == null ? "" : e + Environment.NewLine));
+            try
+            {
+                lock (this)
+                {
+                    fs.Write(bytes, 0, bytes.Length);
+                    fs.Flush();
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Moves logging into the given folder, under the same file name. The file the constructor
+        /// made is removed when nothing was written to it.
+        /// </summary>
+        public void Start(string folder)
+        {
+            string path = Path.Combine(folder, Path.GetFileName(fullPath));
+            try
+            {
+                Directory.CreateDirectory(folder);
+                lock (this)
+                {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                        if (File.Exists(fullPath) && new FileInfo(fullPath).Length == 0 && path != fullPath)
+                            File.Delete(fullPath);
+                    }
+                    fullPath = path;
+                    fs = Utilities.LogFileWriter.Open(new FileStream(fullPath, FileMode.Append, FileAccess.Write, FileShare.Read));
+                    isReadonly = false;
+                }
+            }
+            catch
+            {
+                isReadonly = true;
+            }
+        }
+
+        /// <summary>An exception nothing caught, just before the process ends.</summary>
+        public void Crash(string message, Exception e)
+        {
+            Error(message, e);
         }
 
         /// <summary>

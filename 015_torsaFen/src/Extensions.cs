@@ -1,4 +1,3 @@
-using Log4NetLib;
 using System;
 using System.Threading.Tasks;
 

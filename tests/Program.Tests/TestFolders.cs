@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The program keeps its settings and folders in statics: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    /// <summary>Points the program's user data folder at a new empty folder for one test.</summary>
+    public sealed class TestFolders : IDisposable
+    {
+        public string UserData { get; } = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
+
+        public TestFolders()
+        {
+            Directory.CreateDirectory(UserData);
+            torsaFen.Dir.UserData = UserData;
+            Utilities.Settings.Instance["LogRoot"] = null;
+            Utilities.LogFolders.SetDefaultSettings();
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(UserData, true); } catch (IOException) { }
+        }
+    }
+}
