@@ -39,43 +39,6 @@ namespace torsaFen
 {
     public partial class MainView : Form
     {
-        private SeldaTra.Lic.License _license;
-        private static MainView m_mainViewInstance;
-        private string[] startArgs;
-        public static DockMap _dockMap;
-        public static DockTelemetry _dockTelemetry;
-        public static DockAHRS _dockAHRS;
-        internal static DockWaypointManager _dockWpManager;
-        public static DockMessages _dockMessages;
-        internal static DockElevationPlot _dockElevationPlot;
-        public static UnitsConverter UnitsConverter;
-        public static int untisTypeIndex;
-
-
-        private bool isLicenseValidated
-        {
-            get
-            {
-                return true;
-            }
-        }
-
-        public bool IsConnected
-        {
-            get
-            {
-                try
-                {
-                    return IxvaRex.MavLink.BaseStream != null && IxvaRex.MavLink.BaseStream.IsOpen;
-                }
-                catch
-                {
-                    return false;
-                }
-            }
-        }
-
-        ICollection<FenvaRa.IPlugin> LoadedPlugins;
 
         private void ReadPlugins()
         {
@@ -265,9 +228,7 @@ namespace torsaFen
         
         public Joysticks joysticks = new Joysticks();
         
-        const int WM_DEVICECHANGE = 0x219;
 
-        private Timer deviceChangeDebounce = null;
 
         private string uavFirmwareVersion = "";
         private string uavFirmwareBranch = "";
@@ -323,7 +284,7 @@ namespace torsaFen
             };
             try
             {
-                var list = MessageColorManager.GetMessageColors();
+                MessageColorManager.GetMessageColors();
             }
             catch (Exception ex)
             {
@@ -332,7 +293,7 @@ namespace torsaFen
 
             try
             {
-                var list = Translate.Translate.ReadTranslation();
+                Translate.Translate.ReadTranslation();
             }
             catch (Exception ex)
             {
@@ -634,8 +595,8 @@ namespace torsaFen
                     Task.Run(() => RebuildConnectionMenu());
                 }
             };
-            this.Connected += DeviceManager_OnConnected;
-            this.Disconnected += DeviceManager_OnDisconnected;
+            Connected += DeviceManager_OnConnected;
+            Disconnected += DeviceManager_OnDisconnected;
             if (IsHandleCreated)
             {
                 Task.Run(() => RebuildConnectionMenu(true));
@@ -765,8 +726,8 @@ namespace torsaFen
         private void StopDeviceManager()
         {
             // Unsubscribe events
-            this.Connected -= DeviceManager_OnConnected;
-            this.Disconnected -= DeviceManager_OnDisconnected;
+            Connected -= DeviceManager_OnConnected;
+            Disconnected -= DeviceManager_OnDisconnected;
 
             // Dispose timer
             if (deviceChangeDebounce != null)

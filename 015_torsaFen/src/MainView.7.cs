@@ -974,7 +974,7 @@ namespace torsaFen {
                 this.TopMenuToolStrip.PerformLayout();
                 this.ResumeLayout(false);
             }catch (Exception ex) {
-                this.log.Error($"Building the main window failed at step: {step}",ex);
+                log.Error($"Building the main window failed at step: {step}",ex);
                 throw;
             }
         }
