@@ -8,7 +8,6 @@ using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
 using Utilities;
 using torsaFen.ElbeLor.GMapMarkers;
-using MainView;
 
 #pragma warning disable IDE1006 // Naming Styles
 namespace torsaFen.Maps

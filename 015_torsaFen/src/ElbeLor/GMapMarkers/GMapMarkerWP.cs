@@ -33,7 +33,7 @@ namespace torsaFen.ElbeLor.GMapMarkers
         public bool drawButtons = false; 
         public int buttonPressed = -1;
 
-        public GMapMarkerWP(PointLatLng p, int waypointId, string caption, Color? color, bool isActive = false) : base(p)
+        public GMapMarkerWP(PointLatLng p, int waypointId, string caption, Color? color = null, bool isActive = false) : base(p)
         {
             m_waypointId = waypointId;
             this.m_caption = caption;
