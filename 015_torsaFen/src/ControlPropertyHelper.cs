@@ -1,4 +1,3 @@
-using torsaFen.Parameters;
 using System;
 using System.Reflection;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using torsaFen.Log4net;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -8,31 +8,23 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using DarkUI.Controls;
 using Mavlink;
-using torsaFen.Configuration;
 using DarkUI.Docking;
 using DarkUI.Win32;
 using DarkUI.Forms;
 using Newtonsoft.Json;
-using torsaFen.Comms;
 using System.IO.Ports;
 using torsaFen.Forms;
 using torsaFen.SeldaTra;
-using torsaFen.SeldaTra.CustomControls;
-using torsaFen.GDUI;
 using torsaFen.Forms.Docking;
-using torsaFen.GDWeather;
-using torsaFen.GDButtons;
-using torsaFen.GDHUD;
 using DLogger;
 using torsaFen.IxvaRex;
 using System.Drawing.Imaging;
 using torsaFen.ModuleManager;
 using Timer = System.Windows.Forms.Timer;
 using DarkUI.Config;
-using torsaFen.GDLicenseManager;
 using Utilities;
 using Translate;
-using static Utilities.Speech;
+using Licensing;
 
 
 namespace torsaFen

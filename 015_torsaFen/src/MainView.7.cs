@@ -1,29 +1,9 @@
-using Core.geoFence;
 using GMap.NET;
-using GMap.NET.ToolTipData;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
-using torsaFen.AirFrame;
-using torsaFen.Classes;
-using torsaFen.Classes.Serialization;
-using torsaFen.DAL;
-using torsaFen.Enums;
 using torsaFen.Forms;
-using torsaFen.Forms.Debug;
-using torsaFen.Forms.Localization;
-using torsaFen.Forms.Missions;
-using torsaFen.Forms.Networking;
-using torsaFen.Helpers;
-using torsaFen.Helpers.ThreadPoolExecutorHelper;
-using torsaFen.Hubs;
-using torsaFen.Misc;
 using torsaFen.Modules;
-using torsaFen.Modules.Constants;
-using torsaFen.NetConnection;
 using torsaFen.Properties;
-using torsaFen.Telegram;
-using torsaFen.UControls;
-using log4net;
 using Newtonsoft.Json;
 using OxyPlot;
 using OxyPlot.Series;
@@ -35,12 +15,7 @@ using System.Drawing;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
-using Core;
 using DarkUI.Controls;
-using Core.Geometry;
-using torsaFen.Classes.MissionRules;
-using torsaFen.VehicleDefinition;
-using torbeVik;
 
 namespace torsaFen {
     public partial class MainView : Form {

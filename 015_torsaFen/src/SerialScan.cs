@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MavLinkNet;
-using static torsaFen.SeldaTra;
+using torsaFen.SeldaTra;
 using DarkUI.Forms;
 using torsaFen.Forms.Dialogs;
 

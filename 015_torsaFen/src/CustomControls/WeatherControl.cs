@@ -1,4 +1,3 @@
-using torsaFen.Modules.Weather;
 using GMap.NET.WindowsForms.Markers;
 using OxyPlot;
 using OxyPlot.Axes;

@@ -10,7 +10,6 @@ using DarkUI.Controls;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
-using torsaFen.Comms;
 using torsaFen.Properties;
 using System.Threading;
 using Translate;

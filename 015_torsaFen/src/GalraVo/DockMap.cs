@@ -4,8 +4,6 @@ using torsaFen.Maps;
 using GMap.NET;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
-using MainView;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,10 +12,6 @@ using System.Reflection.Emit;
 using System.Windows.Forms;
 using MAVLink;
 using Utilities;
-using torsaFen.ZalleRix;
-using static OpenTK.Graphics.OpenGL.GL;
-using BrateRex;
-using torsaFen.BrateRex;
 
 namespace torsaFen.GalraVo
 {

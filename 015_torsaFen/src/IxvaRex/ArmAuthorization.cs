@@ -1,4 +1,3 @@
-using GDLicenseManager;
 using torsaFen.SeldaTra;
 using torsaFen.Forms.Dialogs;
 using MavLinkNet;

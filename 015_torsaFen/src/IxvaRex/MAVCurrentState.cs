@@ -3,19 +3,16 @@ using System.Collections.Generic;
 using GMap.NET;
 using torsaFen.SeldaTra;
 using Utilities;
-using Common = torsaFen.SeldaTra.Common;
-using Status = torsaFen.SeldaTra.Status;
+using Common = torsaFen.Common;
 using GMap.NET.WindowsForms.Markers;
 using System.Resources;
 using System.Windows.Forms;
 using torsaFen.IxvaRex;
 using MavLinkNet;
-using static torsaFen.GettersSetters;
-using torsaFen.GDControls;
+using static Utilities.MathHelper;
 using System.Collections.Concurrent;
 using System.Linq;
-using static torsaFen.IxvaRex.Heartbeat_decoder;
-using torsaFen.IxvaRex.IxvaRex;
+using torsaFen.IxvaRex.Heartbeat_decoder;
 using DarkUI.Forms;
 
 namespace torsaFen.IxvaRex

@@ -1,5 +1,4 @@
 using System;
-using MissionPlanner;
 using Utilities;
 
 namespace torsaFen.IxvaRex

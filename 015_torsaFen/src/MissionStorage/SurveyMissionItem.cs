@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DarkUI.Docking;
-using torsaFen.Controls;
 using Utilities;
 
 namespace torsaFen.MissionStorage

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using MainView;
 
 namespace torsaFen.SeldaTra
 {

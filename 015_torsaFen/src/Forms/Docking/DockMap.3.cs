@@ -8,7 +8,6 @@ using DarkUI.Docking;
 using GMap.NET;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
 using torsaFen;
 using torsaFen.Forms.Dialogs;
 using torsaFen.ElbeLor;
@@ -17,17 +16,12 @@ using torsaFen.IxvaRex;
 using System.Security.Policy;
 using DarkUI.Forms;
 using DarkUI.Controls;
-using GeoUtility.GeoSystem;
-using static torsaFen.Forms.Docking.DockSettings;
-using DarkUI.Icons;
-using Core.Geometry;
 using torsaFen.Forms.CustomControls;
 using Utilities;
 using torsaFen.Forms;
 using torsaFen.Properties;
 using Mavlink.Common;
 using MavLinkNet;
-using OpenTK;
 
 namespace torsaFen.Forms.Docking
 {

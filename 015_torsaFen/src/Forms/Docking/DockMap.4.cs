@@ -12,7 +12,6 @@ using Utilities;
 using torsaFen;
 using torsaFen.Maps;
 using System.Security.Permissions;
-using DarkUI.Icons;
 using DarkUI.Config;
 using DarkUI.Controls;
 using torsaFen.MissionStorage;
@@ -20,7 +19,6 @@ using torsaFen.Forms;
 using torsaFen.SeldaTra;
 using torsaFen.ElbeLor;
 using torsaFen.ElbeLor.GMapMarkers;
-using torsaFen.GDTools;
 
 namespace torsaFen.Forms.Docking
 {

@@ -11,8 +11,6 @@ using torsaFen.IxvaRex;
 using torsaFen.ElbeLor;
 using torsaFen.ElbeLor.GMapMarkers;
 using torsaFen.MissionStorage;
-using GMarkerGoogleType = torsaFen.ElbeLor.GMapMarkers.GMarkerGoogleType;
-using ObjectClassifier = torsaFen.IxvaRex.ObjectClassifier;
 using torsaFen.Forms.CustomControls;
 using DarkUI.Docking;
 using DarkUI.Controls;

@@ -1,19 +1,13 @@
 using DarkUI.Docking;
-using torsaFen.Commanders;
 using torsaFen.SeldaTra;
-using torsaFen.GDControls;
-using torsaFen.GDGIS;
 using torsaFen.ElbeLor.GMapMarkers;
 using torsaFen.IxvaRex;
-using torsaFen.GDPlannerMavMission;
-using torsaFen.GDPlannerMavMission.MissionItem;
 using torsaFen.Maps;
 using torsaFen.Properties;
 using GMap.NET;
 using GMap.NET.MapProviders;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
 using Mavlink;
 using MavLinkNet;
 using Newtonsoft.Json;
@@ -25,9 +19,7 @@ using System.Linq;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using Translate.Commands;
 using Utilities;
-using Utilities.geometry;
 using Timer = System.Timers.Timer;
 
 namespace torsaFen.Forms.Docking
