@@ -798,7 +798,7 @@ namespace torsaFen
                         showGpsButton(false, "GNSS OFF: click to switch it ON");
                         break;
                     default:
-                        showGpsButton(false, gnss.State == GnssStatus.GnssState.NotConnected
+                        showGpsButton(false, gnss.State == GnssStatus.DisplayState.NotConnected
                             ? "GPS on/off (UAV not connected)"
                             : "GNSS state not known yet");
                         break;

@@ -513,6 +513,7 @@ namespace torsaFen
 
         private void SerializeDockPanel(string filename)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(filename));
             JsonFile.Write(this.DockPanel.GetDockPanelState(), filename);
         }
 
@@ -765,9 +766,10 @@ namespace torsaFen
                 System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
                 byte[] data = new byte[32];
                 System.Net.NetworkInformation.PingOptions options = new System.Net.NetworkInformation.PingOptions();
-                if (System.Net.NetworkInformation.IPStatus.Success == pingSender.Send("google.com", 1000, data, options).Status
-                    ||System.Net.NetworkInformation.IPStatus.Success == pingSender.Send("youtube.com", 1000, data, options).Status
-                    ||System.Net.NetworkInformation.IPStatus.Success == pingSender.Send("8.8.8.8", 1000, data, options).Status)
+                string[] hosts = (Settings.Instance["NetworkCheckHosts"] ?? "google.com;youtube.com;8.8.8.8").Split(';');
+                if (System.Net.NetworkInformation.IPStatus.Success == pingSender.Send(hosts[0], 1000, data, options).Status
+                    ||System.Net.NetworkInformation.IPStatus.Success == pingSender.Send(hosts[1], 1000, data, options).Status
+                    ||System.Net.NetworkInformation.IPStatus.Success == pingSender.Send(hosts[2], 1000, data, options).Status)
                     {
                     result = true;
                 }

@@ -715,7 +715,7 @@ namespace torsaFen
                 var socketsFile = VehicleMetadata.SocketsConfigFile;
                 // The file is looked up only when its state is unknown or a previous lookup
                 // failed.
-                if (socketsFile.Status == VehicleMetadataFile.State.Unknown || socketsFile.Status == VehicleMetadataFile.State.Failed)
+                if (socketsFile.Status == VehicleMetadataFile.State.NotLooked || socketsFile.Status == VehicleMetadataFile.State.Failed)
                     await socketsFile.LookForIt();
 
                 // A file that exists only on the vehicle is read now. A read failure is only
@@ -846,7 +846,7 @@ namespace torsaFen
         {
             using (UpdateWizard vu = new UpdateWizard
             {
-                updateURL = "https://updates.example/pub/gcs/"
+                updateURL = (Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/pub/gcs/"
             })
             {
                 bool newUpdateAvailable = false;
@@ -855,7 +855,7 @@ namespace torsaFen
                 {
                     // .Result blocks the UI thread until the service answers. Any failure,
                     // including a network error, lands in the catch below.
-                    SoftwareVersion serverVersion = vu.CheckForUpdateService("https://updates.example/gcs-manager/SoftwareVersion/latest").Result;
+                    SoftwareVersion serverVersion = vu.CheckForUpdateService((Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/gcs-manager/SoftwareVersion/latest").Result;
                     string[] appVersion = Application.ProductVersion.Split('.');
                     System.Version curr_ver = new Version(Int32.Parse(appVersion[0]), Int32.Parse(appVersion[1]), Int32.Parse(appVersion[2]), Int32.Parse(appVersion[3]));
                     Version new_ver = new Version(serverVersion.Version);

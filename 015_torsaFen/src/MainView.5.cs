@@ -29,7 +29,7 @@ namespace torsaFen
             // The wizard only supplies the check here and is disposed when the method ends.
             using (UpdateWizard wizard = new UpdateWizard())
             {
-                wizard.updateURL = "https://updates.example/pub/gcs/";
+                wizard.updateURL = (Utilities.Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/pub/gcs/";
 
                 bool newVersionAvailable = false;
                 string pubVersion = "";
@@ -39,7 +39,7 @@ namespace torsaFen
                     // .Result blocks the calling thread until the remote check finishes, so a slow
                     // server stalls the caller for that long.
                     SoftwareVersion version = wizard
-                        .CheckForUpdateService("https://updates.example/gcs-manager/SoftwareVersion/latest")
+                        .CheckForUpdateService((Utilities.Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/gcs-manager/SoftwareVersion/latest")
                         .Result;
 
                     // Split and parse the running version into 4 components

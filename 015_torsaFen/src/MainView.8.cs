@@ -299,7 +299,7 @@ namespace torsaFen
             /// </summary>
             public static void Load()
             {
-                string filename = "relays.json";
+                string filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "relays.json");
 
                 string docsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                     "torsaFen", "relays.json");

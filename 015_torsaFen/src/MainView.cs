@@ -476,9 +476,12 @@ namespace torsaFen
         private List<string> GetSerializationKeysFromConfig()
         {
             string configDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "torsaFen" + Path.DirectorySeparatorChar;
+            var keys = new List<string>();
+            // A first run has no saved layout: no tool window was open.
+            if (!File.Exists(Path.Combine(configDir, "dockpanel.config")))
+                return keys;
             DockPanelState state = JsonFile.Read<DockPanelState>(Path.Combine(configDir, "dockpanel.config"));
 
-            var keys = new List<string>();
             // Throws if the config file cannot be read and Read returns null; callers must expect
             // that.
             foreach (var region in state.Regions)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -90,6 +91,10 @@ namespace torsaFen
         public static List<Device> GetPresent()
         {
             var result = new List<Device>();
+
+            // Mono on Linux has no setup API: every port the runtime lists counts as present.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return System.IO.Ports.SerialPort.GetPortNames().Select(port => new Device { Caption = port + " (" + port + ")", Description = port, DeviceId = port }).ToList();
 
             foreach (var deviceClass in SerialPortClasses)
                 result.AddRange(getPresent(deviceClass));

@@ -11,10 +11,14 @@ namespace torsaFen
         /// internet connection.
         /// </summary>
         private const string API_KEY = "YOUR_OPENWEATHERMAP_API_KEY";
-        private const string CurrentUrl = "https://api.openweathermap.org/data/2.5/weather?q=@LOC@&mode=xml&units=metric&APPID=" + API_KEY;
+        /// <summary>
+        /// Address of the weather service: the setting "WeatherServer", by default OpenWeatherMap.
+        /// </summary>
+        private static string Server => Utilities.Settings.Instance["WeatherServer"] ?? "https://api.openweathermap.org";
+        private const string CurrentUrl = "/data/2.5/weather?q=@LOC@&mode=xml&units=metric&APPID=" + API_KEY;
         private double _lastLat;
         private double _lastLon;
-        private const string CurrentUrlLatLng = "https://api.openweathermap.org/data/2.5/weather?lat=@LAT@&lon=@LNG@&mode=xml&units=metric&APPID=" + API_KEY;
+        private const string CurrentUrlLatLng = "/data/2.5/weather?lat=@LAT@&lon=@LNG@&mode=xml&units=metric&APPID=" + API_KEY;
 
         private float _temperature;
         private float _humidity;
@@ -41,7 +45,7 @@ namespace torsaFen
             {
                 // The location is inserted without URL encoding, so spaces or special characters
                 // go into the query as typed.
-                string currentUrl = CurrentUrl.Replace("@LOC@", location);
+                string currentUrl = Server + CurrentUrl.Replace("@LOC@", location);
                 GetFormattedXml(currentUrl);
                 return true;
             }
@@ -71,7 +75,7 @@ namespace torsaFen
             {
                 // Invariant culture keeps a dot as the decimal separator; a comma locale would
                 // otherwise produce "47,5" and break the query.
-                string currentUrl = CurrentUrlLatLng.Replace("@LAT@", lat.ToString(CultureInfo.InvariantCulture));
+                string currentUrl = Server + CurrentUrlLatLng.Replace("@LAT@", lat.ToString(CultureInfo.InvariantCulture));
                 currentUrl = currentUrl.Replace("@LNG@", lng.ToString(CultureInfo.InvariantCulture));
 
                 GetFormattedXml(currentUrl);

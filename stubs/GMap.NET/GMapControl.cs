@@ -234,10 +234,11 @@ namespace GMap.NET.WindowsForms
                 Invalidate();
         }
 
+        /// <summary>A marker's LocalPosition is measured from the centre of the control; markers are drawn with the origin moved there.</summary>
         internal void UpdateLocalPosition(GMapMarker m)
         {
             GPoint p = FromLatLngToLocal(m.Position);
-            m.LocalPosition = new Point((int)p.X + m.Offset.X, (int)p.Y + m.Offset.Y);
+            m.LocalPosition = new Point((int)p.X - Width / 2 + m.Offset.X, (int)p.Y - Height / 2 + m.Offset.Y);
         }
 
         internal PointF[] ToLocal(List<PointLatLng> points)
@@ -273,6 +274,7 @@ namespace GMap.NET.WindowsForms
                     {
                         UpdateLocalPosition(m);
                         GraphicsState state = g.Save();
+                        g.TranslateTransform(Width / 2, Height / 2);
                         try { m.OnRender(g); }
                         finally { g.Restore(state); }
                     }
@@ -375,7 +377,7 @@ namespace GMap.NET.WindowsForms
                 foreach (GMapMarker m in o.Markers.Snapshot())
                 {
                     UpdateLocalPosition(m);
-                    if (m.IsHitTestVisible && m.HitArea.Contains(p)) hits.Add(m);
+                    if (m.IsHitTestVisible && m.HitArea.Contains(p.X - Width / 2, p.Y - Height / 2)) hits.Add(m);
                 }
             return hits;
         }

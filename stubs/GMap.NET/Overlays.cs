@@ -56,7 +56,8 @@ namespace GMap.NET.WindowsForms
 
     /// <summary>
     /// A thing drawn at a map position. Before each OnRender the control sets LocalPosition to the
-    /// position in control pixels plus Offset; the rectangle LocalPosition/Size is the hit area.
+    /// position in pixels from the control's centre plus Offset; the rectangle LocalPosition/Size is
+    /// the hit area.
     /// </summary>
     public abstract class GMapMarker
     {

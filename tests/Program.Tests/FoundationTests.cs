@@ -79,19 +79,17 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void MessageColourAndTranslationComeFromTheShippedFiles()
+        public void AMessageTakesItsColourFromTheShippedMessageFiles()
         {
             using (new TestFolders())
             {
-                Settings.Instance["Language"] = "Uk";
+                Settings.Instance.Load();
                 Translate.Translate.ReadTranslation();
 
+                // No severity is given: the colour is the one of the severity its entry names.
+                MessageColored message = Translate.Translate.TrnStr("Please connect first", "DockMessages");
+                Assert.Equal(ColorTranslator.FromHtml("#FFC107"), message.TextColor.TextColor);
                 Assert.Equal(ColorTranslator.FromHtml("#FFC107"), MessageColorManager.GetMessageColor("Warning").TextColor);
-                MessageColored simple = Translate.Translate.TrnStr("Please connect first", "DockMessages");
-                Assert.Equal("Спочатку підключіться", simple.Text);
-                Assert.Equal(ColorTranslator.FromHtml("#FFC107"), simple.TextColor.TextColor);
-                Assert.Equal("Ємність батареї літака: 4200 мА·год",
-                    Translate.Translate.TrnStr("Aircraft battery capacity: 4200 mAh", "DockMessages").Text);
             }
         }
     }

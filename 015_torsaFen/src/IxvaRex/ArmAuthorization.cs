@@ -194,7 +194,7 @@ namespace torsaFen.IxvaRex
         {
             string answer = yes ? "Yes" : "No";
             MessageColorManager.AddMessage(question + ": pilot answered " + answer + " to the arming confirmation",
-                "GCS", MessageColorManager.MessageType.Info, "DockMessages", false);
+                "GCS", "Info", "DockMessages", false);
             MainView.log.Info("Arm authorization: pilot answered " + answer + ". " + question);
         }
 

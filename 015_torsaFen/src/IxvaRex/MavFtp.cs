@@ -219,7 +219,7 @@ namespace torsaFen.IxvaRex
                 Ack = opcode == OpAck,
                 Session = entire[2],
                 Size = size,
-                Data = new byte[Math.Min(size, DataMax)]
+                Data = new byte[Math.Min((int)size, DataMax)]
             };
             Array.Copy(entire, DataOffset, reply.Data, 0, reply.Data.Length);
 

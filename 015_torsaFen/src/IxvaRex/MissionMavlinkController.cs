@@ -428,7 +428,7 @@ namespace torsaFen.IxvaRex
             {
                 switch (this.planType)
                 {
-                    case MavMissionType.MavMissionTypeMission:
+                    default:
                         // The reply uses the same variant the vehicle asked with: int coordinates
                         // scaled by 1e7 for the int request, float degrees otherwise.
                         if (request_int)
@@ -816,7 +816,6 @@ namespace torsaFen.IxvaRex
                         }
                     }
                     break;
-                // A failed write calls no callback. Only the message event reports it.
                 case TransactionType.TransactionWrite:
                     if (success)
                     {
@@ -828,6 +827,7 @@ namespace torsaFen.IxvaRex
                     else
                     {
                         PostToMessages("Upload failed");
+                        this.onWriteFinishCallback?.Invoke(success, this.writeMissionItems.Count());
                     }
                     break;
             }

@@ -235,7 +235,7 @@ namespace torsaFen.IxvaRex
         // xz-compressed on the UAV, decompressed here, and kept in the cache. Later
         // readings are from the cache, the UAV is asked only the CRC, not the whole file
         // again.
-        public async Task ReadFromVehicle(Action<long, long> progress)
+        public async Task ReadFromVehicle(Action<long, long> progress = null)
         {
             int connection;
             lock (sync)

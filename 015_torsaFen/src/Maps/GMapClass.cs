@@ -396,7 +396,7 @@ namespace torsaFen.Maps
             }
         }
 
-        public void addTakeoffMarker(int waypointId, string toolTip, double lng, double lat, Color? color)
+        public void addTakeoffMarker(int waypointId, string toolTip, double lng, double lat, Color? color = null)
         {
             try
             {

@@ -196,7 +196,9 @@ namespace torsaFen.MissionStorage
             Load,
             Reset,
             Swapped,
-            BoundChanged
+            BoundChanged,
+            // ClearMission reports Reset; plugins read it as Clear.
+            Clear = Reset
         };
         public event EventHandler<CollectionChangedEventArguments> CollectionChanged;
         
@@ -1007,24 +1009,25 @@ namespace torsaFen.MissionStorage
         }
 
         /// <summary>
-        /// NaN means keep the current value, so these arguments can never set a parameter to NaN.
+        /// With preserveExisting (the default) NaN means keep the current value; without it every
+        /// parameter is written as given, NaN included.
         /// </summary>
-        public void ModifyParams(int wpID, float p1 = float.NaN, float p2 = float.NaN, float p3 = float.NaN, float p4 = float.NaN, bool silent = false)
+        public void ModifyParams(int wpID, float p1 = float.NaN, float p2 = float.NaN, float p3 = float.NaN, float p4 = float.NaN, bool silent = false, bool preserveExisting = true)
         {
             Locationwp nwp = missionOriginator._waypoints[wpID].Waypoint;
-            if (!float.IsNaN(p1))
+            if (!preserveExisting || !float.IsNaN(p1))
             {
                 nwp.p1 = p1;
             }
-            if (!float.IsNaN(p2))
+            if (!preserveExisting || !float.IsNaN(p2))
             {
                 nwp.p2 = p2;
             }
-            if (!float.IsNaN(p3))
+            if (!preserveExisting || !float.IsNaN(p3))
             {
                 nwp.p3 = p3;
             }
-            if (!float.IsNaN(p4))
+            if (!preserveExisting || !float.IsNaN(p4))
             {
                 nwp.p4 = p4;
             }
@@ -2613,7 +2616,7 @@ namespace torsaFen.MissionStorage
                 int number = 0;
                 foreach (Locationwp wp in mlist)
                 {
-                    if (Utilities.Common.isValidPosition(wp))
+                    if (Common.isValidPosition(wp))
                     {
                         number++;
                         string rowtext = "";

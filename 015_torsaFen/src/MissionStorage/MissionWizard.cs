@@ -74,7 +74,7 @@ namespace torsaFen.MissionStorage
             // The altitude passed is the loiter altitude itself, not the climbed value computed
             // above.
             _dockMap.AddWPToMap(firstWPafterTakeOff.Lat, firstWPafterTakeOff.Lng,
-                (int)loiter_altitude_m, DockMap.GdPlannerTools.LOITER, 300, radius: radiusLoiter);
+                (int)loiter_altitude_m, DockMap.GdPlannerTools.LOITER, 300, param3: radiusLoiter);
 
             // do 20m extra flight
             desired_heading_at_takeoff -= 90 * cw_slice;

@@ -125,7 +125,7 @@ namespace torsaFen.MissionStorage
 
             // At 60 degrees and 100 m the swath is 2*tan(60)*100 = 346 m; the footprint length is
             // fixed at 1 m.
-            gr.GroundResWidth = 2 * (Math.Tan(scanAngle * Constants.deg2rad) * altitude);
+            gr.GroundResWidth = 2 * (Math.Tan(scanAngle * Utilities.MathHelper.deg2rad) * altitude);
             gr.GroundResHeight = 1;
 
             gr.FootprintSquareMeter = gr.GroundResWidth * gr.GroundResHeight;

@@ -30,7 +30,7 @@ namespace torsaFen.SeldaTra
     /// </summary>
     public class CameraPreset
     {
-        private const string presetsFileName = "xml_definitions\\CameraPresets.xml";
+        private static readonly string presetsFileName = Path.Combine("xml_definitions", "CameraPresets.xml");
         static CameraPreset _cameraPreset;
         private List<CameraPresetData> CameraPresets;
 

@@ -15,7 +15,15 @@ public class ColorTheme
     {
         Night,
         Day,
-        Dracula
+        Dracula,
+        // The names callers pair with MainView.isDayMode, which is true while the dark scheme shows.
+        DayMode = Night,
+        BrightDay = Night,
+        Light = Night,
+        LightMode = Night,
+        NightMode = Day,
+        Dark = Day,
+        DarkMode = Day
     }
 
     public struct ColorSet

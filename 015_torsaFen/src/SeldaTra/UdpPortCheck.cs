@@ -112,11 +112,12 @@ namespace torsaFen.SeldaTra
         {
             var rows = new List<UdpRow>();
             int size = 0;
-            // The first call with no buffer only returns the size needed in size.
-            GetExtendedUdpTable(IntPtr.Zero, ref size, false, AF_INET, UDP_TABLE_OWNER_PID, 0);
-            IntPtr table = Marshal.AllocHGlobal(size);
+            IntPtr table = IntPtr.Zero;
             try
             {
+                // The first call with no buffer only returns the size needed in size.
+                GetExtendedUdpTable(IntPtr.Zero, ref size, false, AF_INET, UDP_TABLE_OWNER_PID, 0);
+                table = Marshal.AllocHGlobal(size);
                 // A nonzero result, e.g. the table having grown since the size query, yields an
                 // empty list rather than a partial read.
                 if (GetExtendedUdpTable(table, ref size, false, AF_INET, UDP_TABLE_OWNER_PID, 0) != 0) return rows;

@@ -51,7 +51,7 @@ namespace torsaFen.SeldaTra
 
         public async Task<SoftwareVersion> CheckForUpdateService(string endpoint)
         {
-            endpoint = "https://updates.example/pub/gcs/gcs_version.txt";
+            endpoint = (Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/pub/gcs/gcs_version.txt";
 
                         SoftwareVersion bb = new SoftwareVersion
                         {
@@ -183,7 +183,7 @@ namespace torsaFen.SeldaTra
             {
                 ColorTheme theme = new ColorTheme()
                 {
-                    Theme = (MainView.isDayMode) ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night
+                    Theme = (MainView.isDayMode) ? ColorTheme.ColorScheme.Night : ColorTheme.ColorScheme.Day
                 };
                 theme.ApplyTheme(progress.Controls);
                 progress.DoWork += doUpdate_DoWork;

@@ -23,6 +23,8 @@ namespace torsaFen.ElbeLor.GMapMarkers
         readonly int m_wprad = 24;
         readonly Color m_wpcolor = Color.LimeGreen;
         readonly bool m_isActive = false;
+        // draws the return line from the vehicle to this (home) marker
+        readonly bool m_drawRcLine = false;
 
         // this stores the pre-rendered font bitmap for the caption
         Dictionary<string, Bitmap> m_fontBitmaps = new Dictionary<string, Bitmap>();
@@ -33,12 +35,13 @@ namespace torsaFen.ElbeLor.GMapMarkers
         public bool drawButtons = false; 
         public int buttonPressed = -1;
 
-        public GMapMarkerWP(PointLatLng p, int waypointId, string caption, Color? color = null, bool isActive = false) : base(p)
+        public GMapMarkerWP(PointLatLng p, int waypointId, string caption, Color? color = null, bool isActive = false, bool drawRcLine = false) : base(p)
         {
             m_waypointId = waypointId;
             this.m_caption = caption;
             this.m_wpcolor = color ?? Color.LimeGreen;
             this.m_isActive = isActive;
+            this.m_drawRcLine = drawRcLine;
             // pre render the string to a bitmap and store in dictionary
             m_fontBitmaps[caption] = MakeCaption(caption, m_wprad, out m_TxtSize);
         }
@@ -96,6 +99,15 @@ namespace torsaFen.ElbeLor.GMapMarkers
                 g.DrawArc(new Pen(Color.Orange, 2), LocalPosition.X - 15, LocalPosition.Y - 15, 30, 30, 0, 360);
             }
             
+            if (m_drawRcLine && MainView.MavConnection != null)
+            {
+                // The vehicle is placed by its screen distance from this marker, as the fence vertices are.
+                GPoint home = Overlay.Control.FromLatLngToLocal(Position);
+                GPoint uav = Overlay.Control.FromLatLngToLocal(MainView.MavConnection.CurrentState.VehiclePosition);
+                using (Pen rcPen = new Pen(Color.Orange, 2) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash })
+                    g.DrawLine(rcPen, LocalPosition.X, LocalPosition.Y, LocalPosition.X + (uav.X - home.X), LocalPosition.Y + (uav.Y - home.Y));
+            }
+
             g.FillEllipse(wpbrush, LocalPosition.X - seperation, LocalPosition.Y - seperation, m_wprad, m_wprad);
             g.DrawArc(new Pen(m_wpcolor, 2), LocalPosition.X - seperation, LocalPosition.Y - seperation, m_wprad, m_wprad, 0, 360);
             

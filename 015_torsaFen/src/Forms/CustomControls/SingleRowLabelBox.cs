@@ -30,7 +30,7 @@ namespace torsaFen.Forms.CustomControls
         // Controls
         private DarkLabel inputLabel;
 
-        public SingleRowLabelBox(string labelText, Color? color)
+        public SingleRowLabelBox(string labelText, Color? color = null)
         {
             InitializeComponent();
 

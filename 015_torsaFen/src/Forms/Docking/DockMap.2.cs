@@ -453,7 +453,7 @@ public partial class DockMap : DarkUI.Docking.DarkDocument
                 // Interactive events with severity are mapped with description on main map overlay.
                 foreach (var ev in MainView.MavConnection.Events.ActiveStates()
                     .Where(s => s.Group != IxvaRex.Events.EventRules.Group.R3 && s.Level <= 4 && s.OnMap)
-                    .Where(s => s.Px4Acts || s.Group == IxvaRex.Events.EventRules.Group.R0 || s.MapSeconds == 0 || (DateTime.Now - s.Since).TotalSeconds < (s.MapSeconds > 0 ? s.MapSeconds : 60))
+                    .Where(s => s.Px4Acts || s.Group == IxvaRex.Events.EventRules.Group.R1 || s.MapSeconds == 0 || (DateTime.Now - s.Since).TotalSeconds < (s.MapSeconds > 0 ? s.MapSeconds : 60))
                     .OrderByDescending(s => s.Px4Acts)
                     .ThenBy(s => s.Level)
                     .Take(4)

@@ -372,7 +372,7 @@ namespace torsaFen.Forms.Docking
                                 ElbeLor.addWaypointMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                 "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL), loc_lon, loc_lat,
                                      null, true,
-                                    showAltButtons: MainView.drawAltitudeButtons && !MainView.MissionLocked);
+                                    drawButtons: MainView.drawAltitudeButtons && !MainView.MissionLocked);
                                 break;
                         }
                     }
@@ -803,7 +803,7 @@ namespace torsaFen.Forms.Docking
         /// </summary>
         public void holdLocationModify(double lat, double lng)
         {
-            var loiterRad = Default.LoiterRadius;
+            double loiterRad = Default.LoiterRadius;
 
             if (MainView.MavConnection.ParamList[MainView.GetInstance().anyPx4.GetParamName("NAV_LOITER_RAD")] != null)
             {

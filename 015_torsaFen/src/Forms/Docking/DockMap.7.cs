@@ -17,9 +17,6 @@ namespace torsaFen.Forms.Docking
    {
       // Command id of the refine position command
       private const MavCmd RefinePositionCommand = (MavCmd) 43003;
-      // Address and type of the refine position memory vector
-      private const ushort RefineMemoryVectAddress = 18244;
-      private const byte RefineMemoryVectType = 82;
 
       private void setAltitudeOverTerrainToolStripMenuItem_Click(object sender, EventArgs e)
       {

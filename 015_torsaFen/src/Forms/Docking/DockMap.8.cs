@@ -42,7 +42,8 @@ namespace torsaFen.Forms.Docking
             POI,
             GEOFENCE,
             GEOFENCE_CIRCLE,
-            RALLY
+            RALLY,
+            DO_SET_CAM_TRIGG_DIST
         }
         #endregion
 
@@ -54,6 +55,7 @@ namespace torsaFen.Forms.Docking
             NotFollow,
             FollowUav,
             UavInCenter,
+            Off = NotFollow,
         }
     }
 

@@ -20,6 +20,7 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using Utilities;
+using Settings = Utilities.Settings;
 using Timer = System.Timers.Timer;
 
 namespace torsaFen.Forms.Docking

@@ -26,7 +26,11 @@ namespace torsaFen.Forms.Docking
         {
             MISSION = 0,
             FENCE = 1,
-            RALLY = 2
+            RALLY = 2,
+            // Names the map reads for the mission layout
+            WAYPOINTS = MISSION,
+            PLAN = MISSION,
+            Off = MISSION
         }
         private ToolStripMenuItem wpContextshowOnMap;
         private ToolsMode currentLayout = ToolsMode.MISSION;
@@ -1231,7 +1235,7 @@ namespace torsaFen.Forms.Docking
             }
 
             // The panel is refreshed once after the whole batch of deletions.
-            MainView.Mission.ForceMissionUpdate();
+            MainView.Mission.ForceMissionUpdate(0, Mission.Action.Load);
             WaypointParamsContainer.Visible = false;
         }
 

@@ -21,7 +21,7 @@ public class EventDefinitions
         public BaseType Type;
         public bool IsBitfield;
         public string Separator = "|";
-        public readonly Dictionary<ulong, (string Name, string Description)> Entries = new();
+        public readonly Dictionary<ulong, (string name, string label)> Entries = new();
     }
     public class Argument
     {
@@ -361,14 +361,14 @@ public class EventDefinitions
                             sb.Append(a.Enum.Separator);
                         }
                         // An unknown bit shows the whole value, not only that bit.
-                        sb.Append(a.Enum.Entries.TryGetValue(mask, out var entry) ? entry.Description : string.Format("(unknown: {0})", value));
+                        sb.Append(a.Enum.Entries.TryGetValue(mask, out var entry) ? entry.label : string.Format("(unknown: {0})", value));
                         first = true;
                     }
                 }
             }
             else
             {
-                sb.Append(a.Enum.Entries.TryGetValue(value, out var entry) ? entry.Description : string.Format("(unknown: {0})", value));
+                sb.Append(a.Enum.Entries.TryGetValue(value, out var entry) ? entry.label : string.Format("(unknown: {0})", value));
             }
             // An enum name replaces the number and the unit entirely.
             text = sb.ToString();

@@ -585,7 +585,7 @@ namespace torsaFen.IxvaRex.Events
             {
                 var line = connection.ManualControlSources.Missing();
                 p.Text = line.Text;
-                if (line.Kind == ManualControlSource.Kind.Default)
+                if (line.Kind == ManualControlSource.Kind.Note)
                     p.Level = Math.Max(p.Level, 5);
             }
 
@@ -747,7 +747,7 @@ namespace torsaFen.IxvaRex.Events
         /// The worst level and the texts of what the vehicle reports on one indicator.
         /// With allModes - every failed check whatever mode it belongs to.
         /// </summary>
-        public (int worstLevel, List<string> texts) FieldLevel(string field, bool allModes = false)
+        public (int level, List<string> tooltips) FieldLevel(string field, bool allModes = false)
         {
             // 8 is above every shown level, so an indicator with nothing against it returns 8 and
             // an empty list.
