@@ -1,0 +1,402 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using GMap.NET;
+using MavLinkNet;
+using torsaFen;
+using torsaFen.Forms.Dialogs;
+using torsaFen.IxvaRex;
+using torsaFen.IxvaRex.Events;
+using torsaFen.SeldaTra;
+using Translate;
+using Utilities;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The vehicle link layer: parameter values, .uav configs, the events receiver, and - over a
+    /// MAVLink UDP link on 127.0.0.1 to a vehicle played by the test - the fence check of a go-to
+    /// target and the answers to the vehicle's arm authorization requests.
+    /// </summary>
+    public class LinkLayerTests
+    {
+        // ------------------------------------------------------------------ parameter values
+
+        static float WireFloat(byte[] fourBytes) => BitConverter.ToSingle(fourBytes, 0);
+
+        [Fact]
+        public void Px4ParameterValuesTravelByteWiseInTheFloatAndSurviveTheStoredSet()
+        {
+            using (new TestFolders())
+            {
+                // as MAVConnection builds them from PARAM_VALUE: PX4 puts an INT32's bytes into the float
+                float intOnWire = WireFloat(BitConverter.GetBytes(201607));
+                var fromPx4 = new MAVLinkParam("CBRK_VELPOSERR", BitConverter.GetBytes(intOnWire), MavParamType.MAV_PARAM_TYPE_INT32, MavParamType.MAV_PARAM_TYPE_INT32) { ParamIndex = 0 };
+                var real = new MAVLinkParam("FW_AIRSPD_MIN", BitConverter.GetBytes(14.5f), MavParamType.MAV_PARAM_TYPE_REAL32, MavParamType.MAV_PARAM_TYPE_REAL32) { ParamIndex = 1 };
+                // ArduPilot sends the value itself as a float, whatever its type
+                var fromArduPilot = new MAVLinkParam("SYSID_THISMAV", BitConverter.GetBytes(1f), MavParamType.MAV_PARAM_TYPE_REAL32, MavParamType.MAV_PARAM_TYPE_INT32);
+                var hash = new MAVLinkParam("_HASH_CHECK", BitConverter.GetBytes(WireFloat(BitConverter.GetBytes(0xDEADBEEFu))), MavParamType.MAV_PARAM_TYPE_INT32, MavParamType.MAV_PARAM_TYPE_INT32);
+
+                Assert.Equal(201607, fromPx4.GetValue());
+                Assert.Equal(201607, (int)fromPx4);
+                Assert.Equal(14.5, real.Value);
+                Assert.Equal(1, fromArduPilot.GetValue());
+                Assert.Equal(0xDEADBEEFu, BitConverter.ToUInt32(hash.data, 0));
+
+                // and back, as sendMavParamFromList puts it into PARAM_SET
+                Assert.Equal(BitConverter.GetBytes(-3), BitConverter.GetBytes(new MAVLinkParam("NAV_DLL_ACT", -3, MavParamType.MAV_PARAM_TYPE_INT32).float_value));
+                Assert.Equal(2.25f, new MAVLinkParam("FW_AIRSPD_TRIM", 2.25, MavParamType.MAV_PARAM_TYPE_REAL32).float_value);
+
+                var list = new MAVLinkParamList { fromPx4, real };
+                StoredParameterSet.FromList("0011aabb", 0xDEADBEEF, 2, list).Save();
+                var again = new MAVLinkParamList();
+                StoredParameterSet.Load("0011aabb").CopyInto(again);
+
+                Assert.Equal(MavParamType.MAV_PARAM_TYPE_INT32, again["CBRK_VELPOSERR"].Type);
+                Assert.Equal(BitConverter.GetBytes(intOnWire), BitConverter.GetBytes(again["CBRK_VELPOSERR"].float_value));
+                Assert.Equal(14.5, again["FW_AIRSPD_MIN"].GetValue());
+                Assert.Equal(1, again["FW_AIRSPD_MIN"].ParamIndex);
+            }
+        }
+
+        // ------------------------------------------------------------------ .uav configs
+
+        [Fact]
+        public void AUavConfigWrittenIsReadBackAndFoundByName()
+        {
+            using (var folders = new TestFolders())
+            {
+                var written = new ConnectionConfig
+                {
+                    Name = "SIM", Address = "127.0.0.1", Port = "14560", ListeningPort = "14550",
+                    Key = "", SystemID = "1", Uavs = new List<UavSystem>()
+                };
+                string file = Path.Combine(folders.UserData, "SIM.uav");
+                ConnectionConfigs.GetInstance().WritetoFile(file, written);
+
+                ConnectionConfig read = ConnectionConfigs.GetInstance().ReadFromFile(file);
+                Assert.Equal("SIM", read.Name);
+                Assert.Equal("127.0.0.1", read.Address);
+                Assert.Equal("14560", read.Port);
+                Assert.Equal("14550", read.ListeningPort);
+                Assert.Equal("", read.Key);
+                Assert.Equal("1", read.SystemID);
+                Assert.Empty(read.Uavs);
+
+                ConnectionConfigs.GetInstance().ReadAllFromDirectory(folders.UserData);
+                Assert.Equal("14560", ConnectionConfigs.GetInstance().GetByName("SIM").Port);
+            }
+        }
+
+        [Fact]
+        public void AUavSystemGetsItsEndpointsAndChannelsWithTheirDefaults()
+        {
+            using (var folders = new TestFolders())
+            {
+                string file = Path.Combine(folders.UserData, "multi.uav");
+                File.WriteAllText(file,
+                    "<uav><name>MULTI</name>" +
+                    "<uav-system name=\"V1\">" +
+                    "<endpoint><address>127.0.0.1</address><port>14560</port><listeningport>14550</listeningport></endpoint>" +
+                    "<endpoint><address>127.0.0.2</address><port>14561</port><systemid>7</systemid></endpoint>" +
+                    "<endpoint><address>127.0.0.3</address></endpoint>" +
+                    "<channel><serial_port>com3</serial_port></channel>" +
+                    "<channel><serial_port>COM3</serial_port><serial_baud>115200</serial_baud></channel>" +
+                    "<channel><serial_port>com4</serial_port><serial_baud>115200</serial_baud><direction>RX</direction></channel>" +
+                    "</uav-system>" +
+                    "<uav-system name=\"EMPTY\"></uav-system></uav>");
+
+                ConnectionConfig config = ConnectionConfigs.GetInstance().ReadFromFile(file);
+
+                UavSystem uav = Assert.Single(config.Uavs);
+                Assert.Equal("V1", uav.UavSystemName);
+                // an endpoint without a port is not one
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, uav.Endpoints.Select(e => e.Address).ToArray());
+                Assert.Equal("1", uav.Endpoints[0].SystemID);
+                Assert.Equal("7", uav.Endpoints[1].SystemID);
+                Assert.Equal("", uav.Endpoints[1].ListeningPort);
+                // a port named twice is one channel, with the first one's defaults
+                Assert.Equal(new[] { "COM3", "COM4" }, uav.Channels.Select(c => c.SerialPort).ToArray());
+                Assert.Equal("57600", uav.Channels[0].SerialBaud);
+                Assert.Equal("TX-RX", uav.Channels[0].Direction);
+                Assert.Equal("RX", uav.Channels[1].Direction);
+            }
+        }
+
+        // ------------------------------------------------------------------ events receiver
+
+        static UasEvent Event(ushort sequence, uint bootMs = 5000) => new UasEvent { Id = 0x15add31, Sequence = sequence, EventTimeBootMs = bootMs, LogLevels = 6 };
+
+        [Fact]
+        public void EventsArePassedOnInSequenceOrderAndAGapIsAskedFor()
+        {
+            var handled = new List<ushort>();
+            var asked = new List<ushort>();
+            var lost = new List<int>();
+            var receiver = new EventReceiver(1, 1)
+            {
+                HandleEvent = e => handled.Add(e.Sequence),
+                Send = r => { lock (asked) asked.Add(r.FirstSequence); },
+                EventsLost = n => lost.Add(n),
+            };
+            try
+            {
+                receiver.Event(Event(10));
+                receiver.Event(Event(12));      // 11 is missing: dropped and 11 asked for
+                receiver.Event(Event(11));
+                receiver.Event(Event(12));
+                receiver.Event(Event(11));      // a copy: dropped
+                Assert.Equal(new ushort[] { 10, 11, 12 }, handled.ToArray());
+                lock (asked) Assert.Equal(new ushort[] { 11 }, asked.Distinct().ToArray());
+
+                // the vehicle's current sequence is ahead: the next one is asked for
+                receiver.CurrentSequence(new UasCurrentEventSequence { Sequence = 15 });
+                lock (asked) Assert.Equal((ushort)13, asked.Last());
+
+                // the vehicle no longer holds 13 and 14: counted lost, 15 asked for and taken
+                receiver.Error(new UasResponseEventError { Sequence = 13, SequenceOldestAvailable = 15 });
+                Assert.Equal(new[] { 2 }, lost.ToArray());
+                lock (asked) Assert.Equal((ushort)15, asked.Last());
+                receiver.Event(Event(15));
+                Assert.Equal((ushort)15, handled.Last());
+
+                // sequence numbers wrap: 65535 then 0 is in order
+                var wrapped = new List<ushort>();
+                var second = new EventReceiver(1, 1) { HandleEvent = e => wrapped.Add(e.Sequence), Send = r => { } };
+                second.Event(Event(65535));
+                second.Event(Event(0));
+                second.Stop();
+                Assert.Equal(new ushort[] { 65535, 0 }, wrapped.ToArray());
+            }
+            finally
+            {
+                receiver.Stop();
+            }
+        }
+
+        [Fact]
+        public void AMissingEventIsAskedForAgainUntilItComes()
+        {
+            int asks = 0;
+            var receiver = new EventReceiver(1, 1) { HandleEvent = e => { }, Send = r => Interlocked.Increment(ref asks) };
+            receiver.Event(Event(1));
+            receiver.Event(Event(3));
+            DateTime end = DateTime.Now.AddSeconds(3);
+            while (Volatile.Read(ref asks) < 3 && DateTime.Now < end)
+                Thread.Sleep(20);
+            receiver.Event(Event(2));
+            Thread.Sleep(150);
+            int settled = Volatile.Read(ref asks);
+            Thread.Sleep(300);
+            receiver.Stop();
+
+            Assert.True(settled >= 3, "asked " + settled + " times");
+            Assert.Equal(settled, Volatile.Read(ref asks));
+        }
+
+        [Fact]
+        public void TheShippedDefinitionsNameTheEventsByTheirPx4Id()
+        {
+            string file = Path.Combine(EventFiles.ProgramFolder, "Definitions", "all_events_v1.15.0.json");
+            EventDefinitions definitions = EventDefinitions.Load(file);
+
+            Assert.Equal("commander_armed", definitions.Find(0x15add31).Name);
+            Assert.Equal("Low battery level", definitions.Find(0x1a66d33).Message);
+            Assert.Contains("health_and_arming_check", definitions.SupportedProtocols);
+            Assert.True(File.Exists(EventRules.FileFor(file)));
+            Assert.Equal(EventRules.Group.R9, EventRules.Load(EventRules.FileFor(file)).ForName("battery_low").Group);
+        }
+
+        // ------------------------------------------------------------------ over a link to a vehicle
+
+        static MainView view;
+
+        static int FreeUdpPort()
+        {
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        }
+
+        static void Until(Func<bool> done, string what, int milliseconds = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException(what);
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>The vehicle's side of the link: system 1, component 1 (the autopilot).</summary>
+        sealed class Vehicle : IDisposable
+        {
+            readonly MavLinkUdpTransport transport;
+            readonly List<UasMessage> received = new List<UasMessage>();
+
+            public Vehicle(int ownPort, int gcsPort)
+            {
+                transport = new MavLinkUdpTransport { TargetIpAddress = IPAddress.Loopback, UdpTargetPort = gcsPort, UdpListeningPort = ownPort, MavlinkSystemId = 1, MavlinkComponentId = 1 };
+                transport.OnPacketReceived += (s, p) => { lock (received) received.Add(p.Message); };
+                transport.Initialize();
+            }
+
+            public void Send(UasMessage message) => transport.SendMessage(message);
+
+            public T Received<T>(Func<T, bool> match) where T : UasMessage
+            {
+                lock (received) return received.OfType<T>().FirstOrDefault(match);
+            }
+
+            public void Dispose() => transport.Dispose();
+        }
+
+        /// <summary>
+        /// A GCS link to the vehicle on 127.0.0.1, made the program's active connection (as the connect worker does
+        /// once the link is open), with the program's main window behind the licence check.
+        /// </summary>
+        sealed class Link : IDisposable
+        {
+            public readonly Vehicle Vehicle;
+            public readonly MAVConnection Connection;
+            readonly object manager;
+
+            public Link()
+            {
+                // the shipped settings, as Program.Main reads them before the window
+                Settings.Instance.Load();
+                if (MainView.GetInstance() == null)
+                    view = new MainView(false, true, new string[0]);
+                // the window's handles, for the calls the program hands to its UI thread
+                Assert.NotEqual(IntPtr.Zero, MainView.GetInstance().Handle);
+                Assert.NotEqual(IntPtr.Zero, MainView._dockMap.Handle);
+                int gcsPort = FreeUdpPort(), vehiclePort = FreeUdpPort();
+                Vehicle = new Vehicle(vehiclePort, gcsPort);
+                Connection = new MAVConnection(null, "udp://127.0.0.1:" + vehiclePort + ":" + gcsPort + ":", 1, "LINKTEST");
+                // the state is made before packets come, else they are not taken
+                Assert.NotNull(Connection.CurrentState);
+                manager = typeof(MainView).GetField("mavManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                manager.GetType().GetMethod("AddConnection").Invoke(manager, new object[] { Connection });
+                MainView.GetInstance().ActiveConnection = Connection.ConnectionName;
+                Vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+            }
+
+            public void Home(double lat, double lng, double altM)
+            {
+                Vehicle.Send(new UasHomePosition { Latitude = (int)(lat * 1e7), Longitude = (int)(lng * 1e7), Altitude = (int)(altM * 1000) });
+                Until(() => Connection.CurrentState.HasHomePosition && Math.Abs(Connection.CurrentState.VehicleHomeLatitude - lat) < 1e-6, "home position");
+            }
+
+            public void Param(string name, float value, MavParamType type)
+            {
+                float onWire = type == MavParamType.MAV_PARAM_TYPE_INT32 ? BitConverter.ToSingle(BitConverter.GetBytes((int)value), 0) : value;
+                var id = new char[16];
+                name.CopyTo(0, id, 0, name.Length);
+                Vehicle.Send(new UasParamValue { ParamId = id, ParamValue = onWire, ParamType = type, ParamCount = 3, ParamIndex = 0 });
+                Until(() => Connection.ParamList[name] != null && Connection.ParamList[name].GetValue() == value, "parameter " + name);
+            }
+
+            public void Dispose()
+            {
+                manager.GetType().GetMethod("RemoveAll").Invoke(manager, null);
+                Vehicle.Dispose();
+            }
+        }
+
+        /// <summary>A tiny SRTM tile (3 x 3 heights of 0 m) so the terrain of this degree counts as known.</summary>
+        static void TerrainTile(string userData, string name)
+        {
+            Directory.CreateDirectory(Path.Combine(userData, "srtm"));
+            File.WriteAllBytes(Path.Combine(userData, "srtm", name + ".hgt"), new byte[18]);
+        }
+
+        static PointLatLngAlt At(PointLatLngAlt from, double bearing, double distance, double altAmsl)
+        {
+            PointLatLngAlt target = from.newpos(bearing, distance);
+            target.Alt = altAmsl;
+            return target;
+        }
+
+        [Fact]
+        public void AGoToTargetBeyondTheVehiclesFenceLimitsIsBlockedOnlyWhileTheVehicleWouldStopThere()
+        {
+            using (new TestFolders())
+            using (var link = new Link())
+            {
+                MainView.Mission.ClearMission();
+                link.Param("GF_ACTION", 3, MavParamType.MAV_PARAM_TYPE_INT32);   // return: the vehicle stops at the fence
+                link.Param("GF_MAX_HOR_DIST", 500, MavParamType.MAV_PARAM_TYPE_REAL32);
+                link.Param("GF_MAX_VER_DIST", 120, MavParamType.MAV_PARAM_TYPE_REAL32);
+                link.Home(10.5, 20.5, 400);
+                var home = new PointLatLngAlt(10.5, 20.5, 400);
+
+                Assert.Equal(FenceCheckResult.Blocked, FenceCheck.CheckTarget(home, At(home, 0, 600, 450), out string far));
+                Assert.Contains("GF_MAX_HOR_DIST", far);
+                Assert.Equal(FenceCheckResult.Blocked, FenceCheck.CheckTarget(home, At(home, 90, 100, 530), out string high));
+                Assert.Contains("GF_MAX_VER_DIST", high);
+                // within the limits, but the vehicle's fences were never read
+                Assert.Equal(FenceCheckResult.Unknown, FenceCheck.CheckTarget(home, At(home, 90, 100, 450), out string near));
+                Assert.Equal("", near);
+
+                // GF_ACTION 1 only warns: the distance limits do not stop the UAV
+                link.Param("GF_ACTION", 1, MavParamType.MAV_PARAM_TYPE_INT32);
+                Assert.Equal(FenceCheckResult.Unknown, FenceCheck.CheckTarget(home, At(home, 0, 600, 450), out _));
+            }
+        }
+
+        [Fact]
+        public void AnArmAuthorizationRequestIsAcceptedWithTerrainDataAndDeniedWithoutUntilThePilotConfirms()
+        {
+            using (var folders = new TestFolders())
+            using (var link = new Link())
+            {
+                MainView.Mission.ClearMission();
+                TerrainTile(folders.UserData, "N10E020");
+                TerrainCoverage.Start();
+                link.Home(10.5, 20.5, 400);
+                link.Vehicle.Send(new UasGlobalPositionInt { Lat = 105000000, Lon = 205000000, Alt = 400000 });
+                Until(() => link.Connection.CurrentState.VehicleLatitude != 0 && TerrainCoverage.MissingTiles.Count == 0, "terrain known", 12000);
+
+                link.Vehicle.Send(new UasCommandLong { Command = MavCmd.ARM_AUTHORIZATION_REQUEST, TargetSystem = 255, Param1 = 1 });
+                Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST) != null, "authorization answer");
+                UasCommandAck accepted = link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST);
+                Assert.Equal(MavResult.Accepted, accepted.Result);
+                Assert.Equal(1, accepted.Progress);
+                Assert.Equal(2, accepted.ResultParam2);
+                Assert.Equal(1, accepted.TargetSystem);
+                Assert.Equal(1, accepted.TargetComponent);
+
+                // the vehicle moved to a degree without terrain data
+                link.Vehicle.Send(new UasGlobalPositionInt { Lat = 115000000, Lon = 205000000, Alt = 400000 });
+                Until(() => TerrainCoverage.MissingTiles.Contains("N11E020"), "terrain missing", 12000);
+                var messages = new List<string>();
+                EventHandler<MessageColorManager.MessageAdd> note = (s, e) => { lock (messages) messages.Add(e.Message.Text); };
+                MessageColorManager.OnMessageAdd += note;
+                // the pilot says no: the dialog is closed as soon as it is up
+                var closer = new System.Windows.Forms.Timer { Interval = 100 };
+                closer.Tick += (s, e) => { foreach (var dialog in Application.OpenForms.OfType<ConfirmationDialog>().ToList()) dialog.Close(); };
+                closer.Start();
+                try
+                {
+                    link.Vehicle.Send(new UasCommandLong { Command = MavCmd.ARM_AUTHORIZATION_REQUEST, TargetSystem = 255, Param1 = 1 });
+                    Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST && a.Result == MavResult.Denied) != null, "denied answer");
+                    Until(() => { lock (messages) return messages.Any(m => m.Contains("pilot answered No")); }, "pilot asked");
+                }
+                finally
+                {
+                    closer.Dispose();
+                    MessageColorManager.OnMessageAdd -= note;
+                }
+                lock (messages) Assert.Contains(messages, m => m.Contains("Arming held") && m.Contains("N11E020"));
+            }
+        }
+    }
+}
