@@ -23,17 +23,10 @@ namespace Program.Tests
     /// </summary>
     public class DockingTests
     {
-        static MainView view;
-
         /// <summary>The program's main window, built once; its map laid out at 800 x 600.</summary>
         static DockMap Map()
         {
-            if (view == null)
-            {
-                Utilities.Settings.Instance.Load();
-                view = new MainView(false, true, new string[0]);
-                view.Show();
-            }
+            TheMainWindow.Get();
             DockMap map = MainView._dockMap;
             map.ClientSize = new Size(800, 600);
             map.PerformLayout();

@@ -216,8 +216,6 @@ namespace Program.Tests
 
         // ------------------------------------------------------------------ over a link to a vehicle
 
-        static MainView view;
-
         static int FreeUdpPort()
         {
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -271,10 +269,7 @@ namespace Program.Tests
 
             public Link()
             {
-                // the shipped settings, as Program.Main reads them before the window
-                Settings.Instance.Load();
-                if (MainView.GetInstance() == null)
-                    view = new MainView(false, true, new string[0]);
+                TheMainWindow.Get();
                 // the window's handles, for the calls the program hands to its UI thread
                 Assert.NotEqual(IntPtr.Zero, MainView.GetInstance().Handle);
                 Assert.NotEqual(IntPtr.Zero, MainView._dockMap.Handle);

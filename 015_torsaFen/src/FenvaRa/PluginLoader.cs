@@ -210,7 +210,8 @@ namespace FenvaRa
                         IPlugin plugin = (IPlugin) Activator.CreateInstance(type);
                         // The version check needs an instance because the required version is read
                         // from the plugin itself.
-                        if (isPluginCompatible(MainView.GetInstance().ProductVersion, plugin.gcsVersion))
+                        // The program's version: Mono gives no assembly version through Control.ProductVersion.
+                        if (isPluginCompatible(Application.ProductVersion, plugin.gcsVersion))
                         {
                             plugins.Add(plugin);
                             // Records the DLL name without extension, the same form used by the

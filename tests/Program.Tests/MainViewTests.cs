@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DarkUI.Docking;
+using FenvaRa;
+using torsaFen;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class MainViewTests
+    {
+        static object Call(MainView view, string method, params object[] args)
+        {
+            return typeof(MainView).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, args);
+        }
+
+        static Control RegionOf(DarkDockContent content) => content.Parent.Parent;
+
+        [Fact]
+        public void TheMainWindowDocksItsSixWindowsAndASavedLayoutRestoresThem()
+        {
+            using (var folders = new TestFolders())
+            {
+                MainView view = TheMainWindow.Get();
+                var docks = new DarkDockContent[] { MainView._dockMap, MainView._dockAHRS, MainView._dockTelemetry, MainView._dockMessages,
+                    (DarkDockContent)typeof(MainView).GetField("_dockWpManager", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null),
+                    (DarkDockContent)typeof(MainView).GetField("_dockElevationPlot", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) };
+                Assert.All(docks, dock => Assert.Same(view.DockPanel, dock.DockPanel));
+
+                Control ahrsRegion = RegionOf(MainView._dockAHRS);
+                string layout = Path.Combine(folders.UserData, "layout", "dockpanel.config");
+                Call(view, "SerializeDockPanel", layout);
+
+                view.DockPanel.RemoveContent(MainView._dockMessages);
+                view.DockPanel.RemoveContent(MainView._dockAHRS);
+                MainView._dockAHRS.DefaultDockArea = DarkDockArea.Right;
+                view.DockPanel.AddContent(MainView._dockAHRS);
+                Assert.NotSame(ahrsRegion, RegionOf(MainView._dockAHRS));
+
+                Assert.True((bool)Call(view, "DeserializeDockPanel", layout));
+                Assert.Same(view.DockPanel, MainView._dockMessages.DockPanel);
+                Assert.Same(ahrsRegion, RegionOf(MainView._dockAHRS));
+            }
+        }
+
+        /// <summary>The program as the README starts it: mono torsaFen.exe, in its own folder.</summary>
+        static Process Start(string arguments, string home)
+        {
+            string folder = Path.GetDirectoryName(typeof(MainView).Assembly.Location);
+            var start = new ProcessStartInfo("mono", "torsaFen.exe " + arguments)
+            {
+                WorkingDirectory = folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(start);
+        }
+
+        [Fact]
+        public void HelpPrintsTheFlags()
+        {
+            using (var folders = new TestFolders())
+            using (Process program = Start("--help", folders.UserData))
+            {
+                string output = program.StandardOutput.ReadToEnd();
+                Assert.True(program.WaitForExit(30000));
+                Assert.Contains("--module_manager", output);
+                Assert.Contains("--ignore_license_iam_god", output);
+            }
+        }
+
+        const string LoadedPlugin = "BatteryWidgetPlugin", SwitchedOffPlugin = "AirspeedPlotPlugin";
+
+        /// <summary>Runs the program's start in a domain of its own and reports what the user sees.</summary>
+        public class StartProbe : MarshalByRefObject
+        {
+            public string Run(string exe, string userData)
+            {
+                torsaFen.Dir.UserData = userData;
+                PluginLoader.SetSwitchedOff(SwitchedOffPlugin, true);
+                string seen = "nothing within 60 s";
+                var thread = new Thread(() =>
+                {
+                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                    int ticks = 0;
+                    timer.Tick += (s, e) =>
+                    {
+                        Form licence = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "LicenseForm");
+                        MainView main = MainView.GetInstance();
+                        if (licence != null && main != null && main.Visible)
+                        {
+                            var plugins = (ICollection<IPlugin>)typeof(MainView).GetField("LoadedPlugins", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+                            seen = "licence form shown " + licence.Visible + ", main window enabled " + main.Enabled
+                                + ", plugins " + string.Join(" ", plugins.Select(p => p.GetType().Assembly.GetName().Name));
+                        }
+                        if (seen.StartsWith("licence") || ++ticks > 300)
+                        {
+                            timer.Stop();
+                            Application.Exit();
+                        }
+                    };
+                    timer.Start();
+                    AppDomain.CurrentDomain.ExecuteAssembly(exe, new string[0]);
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join(90000);
+                return seen;
+            }
+        }
+
+        static readonly Lazy<string> started = new Lazy<string>(() =>
+        {
+            // Two plugins in Plugins/ beside the program; the probe switches one off.
+            string exe = typeof(MainView).Assembly.Location, folder = Path.GetDirectoryName(exe);
+            Directory.CreateDirectory(Path.Combine(folder, "Plugins"));
+            foreach (string plugin in new[] { LoadedPlugin, SwitchedOffPlugin })
+                File.Copy(Path.Combine(folder, plugin + ".dll"), Path.Combine(folder, "Plugins", plugin + ".dll"), true);
+            string userData = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
+            AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = folder });
+            try
+            {
+                var probe = (StartProbe)domain.CreateInstanceFromAndUnwrap(typeof(StartProbe).Assembly.Location, typeof(StartProbe).FullName);
+                return probe.Run(exe, userData);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        });
+
+        [Fact]
+        public void StartedTheReadmeWayTheLicenceFormIsShownAndTheMainWindowIsDisabled()
+        {
+            Assert.StartsWith("licence form shown True, main window enabled False", started.Value);
+        }
+
+        [Fact]
+        public void APluginInPluginsIsLoadedAndOneSwitchedOffIsNot()
+        {
+            Assert.Contains(LoadedPlugin, started.Value);
+            Assert.DoesNotContain(SwitchedOffPlugin, started.Value);
+        }
+    }
+}
