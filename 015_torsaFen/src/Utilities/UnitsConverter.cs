@@ -90,6 +90,19 @@ namespace Utilities
             return imperial ? celsius * 9 / 5 + 32 : celsius;
         }
 
+        /// <summary>A value in the vehicle's units shown in the chosen units, by what it measures.</summary>
+        public double ToDisplayUnits(MeasurementType type, double value)
+        {
+            switch (type)
+            {
+                case MeasurementType.Speed: return SpeedToDisplayUnits(value);
+                case MeasurementType.Distance: return DistanceToDisplayUnits(value);
+                case MeasurementType.Altitude: return AltitudeToDisplayUnits(value);
+                case MeasurementType.Temperature: return TemperatureToDisplayUnits(value);
+                default: return value;
+            }
+        }
+
         public double DistanceToApUnits(double displayed)
         {
             return imperial ? displayed * MetresPerFoot : displayed;

@@ -415,6 +415,7 @@ namespace torsaFen.Forms.Docking
                             {
                                 case TypeCode.Single:
                                 case TypeCode.Double:
+                                    value = MainView.UnitsConverter.ToDisplayUnits(control.MeasurementType, Convert.ToDouble(value));
                                     // Builds a format such as "{0:F2}". The comma is replaced so
                                     // the decimal separator is always a dot whatever the culture.
                                     // For example, 3.14159 with Decimals 2 becomes "3.14", and NaN
