@@ -244,6 +244,51 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheTelemetryWindowShowsAValueFromTheVehicleStateInTheChosenUnits()
+        {
+            using (new TestFolders())
+            using (var link = new LinkLayerTests.Link())
+            {
+                DockTelemetry telemetry = MainView._dockTelemetry;
+                Assert.NotEqual(IntPtr.Zero, telemetry.Handle);
+                Control cell = telemetry.TelemetryGrid.Controls.Cast<Control>().Single(c => "VehicleGroundSpeed".Equals(c.Tag));
+                Assert.Equal(MeasurementType.Speed, cell.GetType().GetProperty("MeasurementType").GetValue(cell));
+                Func<string> shown = () => (string)cell.GetType().GetProperty("Number").GetValue(cell);
+
+                link.Vehicle.Send(new MavLinkNet.UasVfrHud { Groundspeed = 10f });
+                PumpUntil(() => link.Connection.CurrentState.VehicleGroundSpeed == 10f);
+                Assert.Equal(10f, link.Connection.CurrentState.VehicleGroundSpeed);
+
+                // what the window does when a vehicle connects, and when it disconnects
+                MethodInfo connected = typeof(DockTelemetry).GetMethod("RunThread", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo disconnected = typeof(DockTelemetry).GetMethod("StopThread", BindingFlags.Instance | BindingFlags.NonPublic);
+                UNITS_TYPE units = MainView.UnitsConverter.GetUnitsType;
+                int unitsIndex = MainView.untisTypeIndex;
+                connected.Invoke(telemetry, null);
+                try
+                {
+                    PumpUntil(() => shown() == "10.00 m/s");
+                    Assert.Equal("10.00 m/s", shown());
+
+                    // imperial units, set as the program sets them from its settings at start
+                    MainView.UnitsConverter.Initialize(UNITS_TYPE.Imperial);
+                    MainView.untisTypeIndex = MainView.UnitsConverter.unitsTypeIndex;
+                    PumpUntil(() => shown() == "19.44 kn");
+                    Assert.Equal("19.44 kn", shown());
+                }
+                finally
+                {
+                    MainView.UnitsConverter.Initialize(units);
+                    MainView.untisTypeIndex = unitsIndex;
+                    disconnected.Invoke(telemetry, null);
+                    var loop = (System.Threading.Thread)typeof(DockTelemetry).GetField("UI_UpdateThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(telemetry);
+                    PumpUntil(() => loop == null || !loop.IsAlive, 3000);
+                    telemetry.ResetState();
+                }
+            }
+        }
+
+        [Fact]
         public void TheElevationPlotGetsTheRouteOfTheMission()
         {
             using (new TestFolders())

@@ -235,7 +235,7 @@ namespace Program.Tests
         }
 
         /// <summary>The vehicle's side of the link: system 1, component 1 (the autopilot).</summary>
-        sealed class Vehicle : IDisposable
+        internal sealed class Vehicle : IDisposable
         {
             readonly MavLinkUdpTransport transport;
             readonly List<UasMessage> received = new List<UasMessage>();
@@ -261,7 +261,7 @@ namespace Program.Tests
         /// A GCS link to the vehicle on 127.0.0.1, made the program's active connection (as the connect worker does
         /// once the link is open), with the program's main window behind the licence check.
         /// </summary>
-        sealed class Link : IDisposable
+        internal sealed class Link : IDisposable
         {
             public readonly Vehicle Vehicle;
             public readonly MAVConnection Connection;

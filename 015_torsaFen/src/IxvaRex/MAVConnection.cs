@@ -811,7 +811,7 @@ namespace torsaFen.IxvaRex
 				case UasHighLatency2 highLatency2:
 					{
 						currentState.HighLatency2 = highLatency2;
-						currentState.CustomModeHl2 = Px4CustomModeDecoder.DecodeStandardPx4CustomMode(highLatency2.CustomMode, "HIGH_LATENCY");
+						currentState.CustomModeHl2 = Px4CustomModeDecoder.DecodePx4HighLatency2Mode(highLatency2.CustomMode, "HIGH_LATENCY");
 
 						compassData = CompassData.Empty;
 						compassData.TempAir = highLatency2.TemperatureAir;
