@@ -124,7 +124,7 @@ namespace VideoPlugin
             // them. PATH is prefixed only for this process, so the bundled runtime DLLs are found
             // before any system copies.
             Environment.SetEnvironmentVariable("GST_ROOT", gstRoot);
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(gstRoot, "bin") + ";" + Environment.GetEnvironmentVariable("PATH"), EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(gstRoot, "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"), EnvironmentVariableTarget.Process);
             Environment.SetEnvironmentVariable("GST_PLUGIN_PATH", Path.Combine(gstRoot, "lib", "gstreamer-1.0"), EnvironmentVariableTarget.Process);
 
             // Must run before the VideoControl is created, because that control builds GStreamer

@@ -427,7 +427,7 @@ namespace torsaFen
 
 
             // An empty saved port name falls back to automatic port selection.
-            if (Settings.Instance["PortName"] != "")
+            if (!string.IsNullOrEmpty(Settings.Instance["PortName"]))
             {
                 CMB_ConnectionDropDown.Text = Settings.Instance["PortName"];    // Set the port name dropdown to the previous port 
             }

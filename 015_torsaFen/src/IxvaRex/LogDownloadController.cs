@@ -104,6 +104,7 @@ namespace torsaFen.IxvaRex
             SetTransactionInProgress(TransactionType.TransactionLogRequestList);
             ConnectToMavlink();
 
+            retryCount = 0;
             RequestLogList(startIndex, endIndex);
 
         }
@@ -160,8 +161,6 @@ namespace torsaFen.IxvaRex
         // log entry message for each matching message that the device has recorded
         private void RequestLogList(ushort startIndex, ushort endIndex)
         {
-            retryCount = 0;
-
             this.startIndex = startIndex;
             this.endIndex = endIndex;
 
@@ -494,8 +493,8 @@ namespace torsaFen.IxvaRex
 
                     break;
                 case TransactionType.TransactionLogRequestList:
-                    // Only the listener is removed here; the timer is not stopped in this branch.
                     DisconnectFromMavlink();
+                    ackTimeoutTimer.Stop();
                     if (onLogRequestCallback != null)
                     {
                         onLogRequestCallback(success, logList);

@@ -52,7 +52,7 @@ namespace torsaFen.IxvaRex
 
         // The package server: configs/v<firmware>/<kind>/<FileName>, the version of
         // this UAV's own firmware.
-        private const string PackageServer = "https://pub.fabrikam.example/px4/configs";
+        private static string PackageServer => Utilities.Settings.Instance["PackageServer"] ?? "https://pub.fabrikam.example/px4/configs";
         private const int ServerTimeoutS = 3;
 
         private readonly object sync = new object();
