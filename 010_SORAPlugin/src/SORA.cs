@@ -114,7 +114,7 @@ namespace SORAPlugin
             MainView.Mission.CollectionChanged += Mission_CollectionChanged;
         }
 
-        private void Mission_CollectionChanged(object sender, MissionStorage.Mission.CollectionChangedEventArguments e)
+        private void Mission_CollectionChanged(object sender, torsaFen.MissionStorage.Mission.CollectionChangedEventArguments e)
         {
             // Recalculation runs on a worker thread so that mission edits do not block the UI.
             Task.Run(() => { CalculateVolumes();});
@@ -291,12 +291,12 @@ namespace SORAPlugin
             return resultPolygons;
         }
 
-        private static void OffsetCallback64(Point64 pt, ref double offset)
+        private static double OffsetCallback64(Dictionary<Point64, double> zHeights, Point64 pt)
         {
-            // Clipper passes each vertex's Z here and the returned offset replaces the one given
-            // to Execute. Half of Z is used, so a 40 m base plus 30 m height gives a 35 m offset
+            // Clipper asks here for each vertex's offset, which replaces the one given to Execute.
+            // Half of the vertex's Z is used, so a 40 m base plus 30 m height gives a 35 m offset
             // at that vertex.
-            offset = pt.Z * 0.5f;
+            return zHeights[pt] * 0.5f;
         }
 
         private static List<List<utmpos>> GenerateOffsets(List<utmpos> utmpositions, double offset, int utmzone, List<PointLatLngAlt> points = null)
@@ -307,6 +307,7 @@ namespace SORAPlugin
             if (points != null && points.Count == utmpositions.Count) draindown = true;
 
             Path64 path64 = new Path64();
+            Dictionary<Point64, double> zHeights = new Dictionary<Point64, double>();
 
             Paths64 solution = new Paths64();
 
@@ -325,14 +326,15 @@ namespace SORAPlugin
                     // A waypoint below the terrain model is clamped to zero, so the buffer never
                     // shrinks below the base offset.
                     if (expectedmissionaltitude < 0) expectedmissionaltitude = 0;
-                    // Z carries the per-vertex distance that OffsetCallback64 reads back during
-                    // the offset.
+                    // Z, kept per vertex in zHeights, carries the distance that OffsetCallback64
+                    // reads back during the offset.
                     zHeight = offset + expectedmissionaltitude;
                 }
 
                 // Coordinates are truncated to whole metres, since Clipper works on 64-bit integer
                 // points.
-                path64.Add(new Point64((long)pos.x, (long)pos.y, zHeight));
+                path64.Add(new Point64((long)pos.x, (long)pos.y));
+                zHeights[path64[path64.Count - 1]] = zHeight;
             }
 
             // The open path is offset with round joins and round ends, so the route becomes a
@@ -342,7 +344,7 @@ namespace SORAPlugin
 
             if (draindown)
             {
-                offsetter.OffsetCallback = OffsetCallback64;
+                offsetter.DeltaCallback = (path, path_norms, currPt, prevPt) => OffsetCallback64(zHeights, path[currPt]);
             }
 
             offsetter.Execute(offset, solution);
