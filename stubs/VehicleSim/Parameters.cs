@@ -37,6 +37,13 @@ namespace VehicleSim
             Add("BAT_N_CELLS", Int, 6);
             Add("BAT1_N_CELLS", Int, 6);
             Add("CBRK_VELPOSERR", Int, 0);
+            // two serial sockets in use: a telemetry radio on UART 1, a GNSS receiver on UART 2 (baud 0 = Auto)
+            Add("CFG_UART1_BAUD", Int, 57600);
+            Add("CFG_UART1_MRATE", Int, 1200);
+            Add("CFG_UART1_PROF", Int, 1);
+            Add("CFG_UART2_BAUD", Int, 0);
+            Add("CFG_UART2_MRATE", Int, 0);
+            Add("CFG_UART2_PROF", Int, 2);
             Add("COM_DL_LOSS_T", Int, 10);
             Add("COM_LOW_BAT_ACT", Int, 3);
             Add("COM_RC_IN_MODE", Int, 1);

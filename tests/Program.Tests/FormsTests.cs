@@ -199,13 +199,14 @@ namespace Program.Tests
             readonly object manager;
             static readonly FieldInfo AnyPx4Field = typeof(MainView).GetField("_anyPx4", BindingFlags.NonPublic | BindingFlags.Instance);
 
-            public Sim(string logs = null)
+            public Sim(string logs = null, string ftp = null)
             {
                 TheMainWindow.Get();
                 Assert.NotEqual(IntPtr.Zero, MainView.GetInstance().Handle);
                 int gcsPort = FreeUdpPort(), vehiclePort = FreeUdpPort();
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VehicleSim.exe");
-                string arguments = "\"" + exe + "\" --port " + vehiclePort + " --gcs-port " + gcsPort + (logs != null ? " --logs \"" + logs + "\"" : "");
+                string arguments = "\"" + exe + "\" --port " + vehiclePort + " --gcs-port " + gcsPort + (logs != null ? " --logs \"" + logs + "\"" : "")
+                    + (ftp != null ? " --ftp \"" + ftp + "\"" : "");
                 process = Process.Start(new ProcessStartInfo("mono", arguments)
                 {
                     UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true,
@@ -437,6 +438,176 @@ namespace Program.Tests
                     {
                         page.Close();
                         page.Dispose();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Answers the program's message boxes while it lives: each box's text is kept, and the button that
+        /// <paramref name="choose"/> names for the text is pressed (the first button when it names none there).
+        /// </summary>
+        sealed class MessageBoxAnswers : IDisposable
+        {
+            public readonly List<string> Texts = new List<string>();
+            readonly Timer timer = new Timer { Interval = 100 };
+
+            public MessageBoxAnswers(Func<string, string> choose)
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().DeclaringType == typeof(DarkUI.Forms.DarkMessageBox)).ToList())
+                    {
+                        string text = string.Join("\n", All<Label>(box).Select(l => l.Text));
+                        Texts.Add(text);
+                        List<Button> buttons = All<Button>(box).ToList();
+                        (buttons.FirstOrDefault(b => b.Text == choose(text)) ?? buttons.First()).PerformClick();
+                    }
+                };
+                timer.Start();
+            }
+
+            public void Dispose()
+            {
+                timer.Stop();
+                timer.Dispose();
+            }
+        }
+
+        /// <summary>Packs <paramref name="text"/> with xz into <paramref name="path"/>, as the firmware holds its metadata.</summary>
+        static void WriteXz(string path, string text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string plain = path.Substring(0, path.Length - ".xz".Length);
+            File.WriteAllText(plain, text);
+            using (Process xz = Process.Start(new ProcessStartInfo("xz", "-z -f \"" + plain + "\"") { UseShellExecute = false, CreateNoWindow = true }))
+            {
+                if (!xz.WaitForExit(10000))
+                {
+                    xz.Kill();
+                    throw new TimeoutException("xz");
+                }
+                Assert.Equal(0, xz.ExitCode);
+            }
+            Assert.True(File.Exists(path) && !File.Exists(plain), "xz packed " + plain);
+        }
+
+        [Fact]
+        public void TheUavConfigPageShowsTheSocketsOfTheVehiclesConfigurationWithTheirValuesAndWritesAChange()
+        {
+            // the firmware's sockets configuration: three sockets, of which VehicleSim's firmware reports two
+            const string socketsConfig = @"{
+  ""format"": 1,
+  ""sockets"": [
+    { ""uart"": 1, ""device"": ""/dev/ttyS1"", ""name"": ""TELEM 1"", ""profile_parameter"": ""CFG_UART1_PROF"", ""baud_parameter"": ""CFG_UART1_BAUD"", ""rate_parameter"": ""CFG_UART1_MRATE"" },
+    { ""uart"": 2, ""device"": ""/dev/ttyS2"", ""name"": ""GPS 1"", ""profile_parameter"": ""CFG_UART2_PROF"", ""baud_parameter"": ""CFG_UART2_BAUD"", ""rate_parameter"": ""CFG_UART2_MRATE"" },
+    { ""uart"": 3, ""device"": ""/dev/ttyS3"", ""name"": ""TELEM 2"", ""profile_parameter"": ""CFG_UART3_PROF"", ""baud_parameter"": ""CFG_UART3_BAUD"", ""rate_parameter"": ""CFG_UART3_MRATE"" }
+  ],
+  ""profiles"": [
+    { ""number"": 1, ""name"": ""MAVLink telemetry"", ""kind"": ""mavlink"", ""max_uarts"": 2, ""uses_baud"": true, ""uses_rate"": true },
+    { ""number"": 2, ""name"": ""GNSS receiver 1"", ""kind"": ""gnss1"", ""max_uarts"": 1, ""uses_baud"": true, ""baud_auto"": true }
+  ],
+  ""rules"": { ""excluded_pairs"": [], ""requires"": [] },
+  ""parameter_sets"": []
+}";
+            var asked = new List<string>();
+            using (var folders = new TestFolders())
+            using (new FolderSetAside(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "torsaFen", "VehicleData")))
+            using (new SettingsSetAside("PackageServer"))
+            using (var server = new HttpListener())
+            {
+                // the package server: on 127.0.0.1, without the file
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                server.Start();
+                Settings.Instance["PackageServer"] = "http://127.0.0.1:" + port + "/configs";
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (server.IsListening)
+                    {
+                        HttpListenerContext request;
+                        try { request = server.GetContext(); }
+                        catch (Exception) { return; }
+                        lock (asked) asked.Add(request.Request.Url.AbsolutePath);
+                        request.Response.StatusCode = 404;
+                        request.Response.Close();
+                    }
+                });
+
+                string root = Path.Combine(folders.UserData, "vehicle root");
+                WriteXz(Path.Combine(root, "etc", "extras", "sockets_config.json.xz"), socketsConfig);
+
+                using (var sim = new Sim(ftp: root))
+                using (var answers = new MessageBoxAnswers(text => text.Contains("Reboot the UAV now?") ? "No" : null))
+                {
+                    // the menu's handler goes on after its awaits on the window's thread, as in the program
+                    var testContext = System.Threading.SynchronizationContext.Current;
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                    try
+                    {
+                        VehicleMetadata.Forget();   // a new connection, as the connect worker starts it
+                        sim.ReadParameters();
+                        var menu = (ToolStripMenuItem)typeof(MainView).GetField("uavEntrailsToolStripMenuItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MainView.GetInstance());
+                        menu.PerformClick();
+                        Until(() => MainView.GetInstance().DockPanel.GetDocuments().OfType<UavEntrailsPage>().Any() || answers.Texts.Count > 0,
+                              "the UAV config page", 30000);
+                        Assert.Empty(answers.Texts);
+                        UavEntrailsPage page = OpenDocument<UavEntrailsPage>();
+
+                        // the configuration was read from the vehicle over MAVLink FTP, after the package server had none
+                        VehicleMetadataFile file = VehicleMetadata.SocketsConfigFile;
+                        Assert.Equal(VehicleMetadataFile.State.Ready, file.Status);
+                        Assert.StartsWith("vehicle, sockets_config_", file.Source);
+                        lock (asked)
+                            Assert.Equal("/configs/v1.15.0/sockets_config/" + file.FileName, Assert.Single(asked));
+
+                        // a row for each socket the vehicle reports, with the vehicle's values
+                        Control Cell(string socket, int column)
+                        {
+                            Label name = All<Label>(page).Single(l => l.Text == socket);
+                            var table = (TableLayoutPanel)name.Parent;
+                            return table.GetControlFromPosition(column, table.GetRow(name));
+                        }
+                        string Shown(string socket, int column) => ((ComboBox)Cell(socket, column)).SelectedItem?.ToString();
+                        Assert.Empty(All<Label>(page).Where(l => l.Text == "TELEM 2"));
+                        Assert.Equal("MAVLink telemetry", Shown("TELEM 1", 1));
+                        Assert.Equal("57600", Shown("TELEM 1", 2));
+                        Assert.Equal("1200", All<DarkTextBox>(Cell("TELEM 1", 3)).Single().Text);
+                        Assert.Equal("GNSS receiver 1", Shown("GPS 1", 1));
+                        Assert.Equal("Auto", Shown("GPS 1", 2));
+                        Assert.False(Cell("GPS 1", 3).Visible);   // a GNSS receiver has no MAVLink data rate
+                        Assert.Equal(new[] { "Disabled", "MAVLink telemetry", "GNSS receiver 1" },
+                                     ((ComboBox)Cell("TELEM 1", 1)).Items.Cast<object>().Select(i => i.ToString()));
+                        Label status = All<DarkLabel>(page).Single(l => l.Text.StartsWith("The page shows the UAV's values."));
+
+                        // the radio moved to 115200 baud and written
+                        var baud = (ComboBox)Cell("TELEM 1", 2);
+                        baud.SelectedItem = baud.Items.Cast<object>().Single(i => i.ToString() == "115200");
+                        Assert.StartsWith("1 value(s) differ from the UAV", status.Text);
+                        Button(page, "Write to UAV").PerformClick();
+
+                        Until(() => VehicleValue(sim.Connection, "CFG_UART1_BAUD") == 115200, "the baud rate on the vehicle");
+                        Until(() => status.Text.Contains("Reboot postponed"), "the write confirmed", 15000);
+                        Assert.StartsWith("The page shows the UAV's values.", status.Text);
+                        Assert.Contains(answers.Texts, t => t.StartsWith("6 values written, the UAV confirmed them."));
+                        // the other values written as the vehicle had them
+                        Assert.Equal(1200, VehicleValue(sim.Connection, "CFG_UART1_MRATE"));
+                        Assert.Equal(2, VehicleValue(sim.Connection, "CFG_UART2_PROF"));
+                        Assert.Equal(0, VehicleValue(sim.Connection, "CFG_UART2_BAUD"));
+                    }
+                    finally
+                    {
+                        foreach (UavEntrailsPage open in MainView.GetInstance().DockPanel.GetDocuments().OfType<UavEntrailsPage>().ToList())
+                        {
+                            open.Close();
+                            open.Dispose();
+                        }
+                        VehicleMetadata.Forget();
+                        server.Stop();
+                        System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
                     }
                 }
             }

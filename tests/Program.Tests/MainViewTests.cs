@@ -85,6 +85,7 @@ namespace Program.Tests
             public string Run(string exe, string userData)
             {
                 torsaFen.Dir.UserData = userData;
+                TheMainWindow.KeepServersOnThisMachine();
                 PluginLoader.SetSwitchedOff(SwitchedOffPlugin, true);
                 string seen = "nothing within 60 s";
                 var thread = new Thread(() =>
