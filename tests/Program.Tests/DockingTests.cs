@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using GMap.NET;
@@ -319,6 +323,49 @@ namespace Program.Tests
                 // the heights keep the steps of the mission (all above the same home)
                 Assert.Equal(45, planned.Points[1].Y - planned.Points[0].Y, 1);
                 Assert.Equal(40, planned.Points[2].Y - planned.Points[1].Y, 1);
+            }
+        }
+    
+        [Fact]
+        public void TheMapShowsTheWeatherThatTheWeatherServiceReports()
+        {
+            using (var folders = new TestFolders())
+            {
+                DockMap map = Map();
+                map.MainMap.Position = new PointLatLng(48.5, 9.5);
+                string data = Path.Combine(folders.UserData, "weather.txt");
+                File.WriteAllText(data, "temperature=21.5\nwind_speed=6.5\nwind_direction=90\nclouds_name=rain\n");
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WeatherServer.exe");
+                string saved = Settings.Instance["WeatherServer"];
+                bool network = MainView.isNetworkAvailable;
+                using (Process weather = Process.Start(new ProcessStartInfo("mono", "\"" + server + "\" " + port + " \"" + data + "\"") { UseShellExecute = false }))
+                {
+                    try
+                    {
+                        Settings.Instance["WeatherServer"] = "http://127.0.0.1:" + port;
+                        MainView.isNetworkAvailable = true;
+                        Label info = All(map).OfType<Label>().First(l => l.Name == "WeatherInfoString1");
+                        // the service may still be starting: asked again until it answers
+                        PumpUntil(() =>
+                        {
+                            typeof(DockMap).GetMethod("UpdateWeather", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, null);
+                            typeof(DockMap).GetField("WF", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(map, Activator.CreateInstance(typeof(MainView).Assembly.GetType("torsaFen.WeatherForecast")));
+                            return info.Text.StartsWith("Temp:");
+                        });
+                        Assert.Equal("Temp: 21.5 °C   Wind: E 6.5 m/s", info.Text);
+                    }
+                    finally
+                    {
+                        Settings.Instance["WeatherServer"] = saved;
+                        MainView.isNetworkAvailable = network;
+                        weather.Kill();
+                        weather.WaitForExit(5000);
+                    }
+                }
             }
         }
     }

@@ -168,11 +168,6 @@ namespace Program.Tests
     
         // ------------------------------------------------------------------ pages over a link to VehicleSim
 
-        static int FreeUdpPort()
-        {
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-        }
 
         /// <summary>Waits, with the window's messages handled, until <paramref name="done"/> holds; throws after the time given.</summary>
         static void Until(Func<bool> done, string what, int milliseconds = 10000)
@@ -203,7 +198,7 @@ namespace Program.Tests
             {
                 TheMainWindow.Get();
                 Assert.NotEqual(IntPtr.Zero, MainView.GetInstance().Handle);
-                int gcsPort = FreeUdpPort(), vehiclePort = FreeUdpPort();
+                int gcsPort = Ports.FreeUdpPort(), vehiclePort = Ports.FreeUdpPort();
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VehicleSim.exe");
                 string arguments = "\"" + exe + "\" --port " + vehiclePort + " --gcs-port " + gcsPort + (logs != null ? " --logs \"" + logs + "\"" : "")
                     + (ftp != null ? " --ftp \"" + ftp + "\"" : "");

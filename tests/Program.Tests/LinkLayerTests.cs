@@ -216,11 +216,6 @@ namespace Program.Tests
 
         // ------------------------------------------------------------------ over a link to a vehicle
 
-        static int FreeUdpPort()
-        {
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-        }
 
         static void Until(Func<bool> done, string what, int milliseconds = 10000)
         {
@@ -273,7 +268,7 @@ namespace Program.Tests
                 // the window's handles, for the calls the program hands to its UI thread
                 Assert.NotEqual(IntPtr.Zero, MainView.GetInstance().Handle);
                 Assert.NotEqual(IntPtr.Zero, MainView._dockMap.Handle);
-                int gcsPort = FreeUdpPort(), vehiclePort = FreeUdpPort();
+                int gcsPort = Ports.FreeUdpPort(), vehiclePort = Ports.FreeUdpPort();
                 Vehicle = new Vehicle(vehiclePort, gcsPort);
                 Connection = new MAVConnection(null, "udp://127.0.0.1:" + vehiclePort + ":" + gcsPort + ":", 1, "LINKTEST");
                 // the state is made before packets come, else they are not taken

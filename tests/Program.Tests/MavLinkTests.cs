@@ -21,11 +21,6 @@ namespace Program.Tests
     /// </summary>
     public class MavLinkTests
     {
-        static int FreeUdpPort()
-        {
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-        }
 
         static void Until(Func<bool> done, string what, int milliseconds = 5000)
         {
@@ -50,7 +45,7 @@ namespace Program.Tests
         {
             using (new TestFolders())
             {
-                int gcsPort = FreeUdpPort(), vehiclePort = FreeUdpPort();
+                int gcsPort = Ports.FreeUdpPort(), vehiclePort = Ports.FreeUdpPort();
                 // the vehicle, system 1 component 1, records nothing itself
                 var vehicle = new MavLinkUdpTransport { TargetIpAddress = IPAddress.Loopback, UdpTargetPort = gcsPort, UdpListeningPort = vehiclePort, MavlinkSystemId = 1, MavlinkComponentId = 1 };
                 var commands = new List<UasCommandLong>();

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 // The program keeps its settings and folders in statics: the tests run one after another.
@@ -23,6 +25,16 @@ namespace Program.Tests
         public void Dispose()
         {
             try { Directory.Delete(UserData, true); } catch (IOException) { }
+        }
+    }
+
+    static class Ports
+    {
+        /// <summary>A UDP port on 127.0.0.1 that nothing uses now.</summary>
+        public static int FreeUdpPort()
+        {
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
     }
 }
