@@ -38,7 +38,7 @@ namespace torsaFen
                             Text = "Connecting...",
                             TopMost = false
                         };
-            torsaFen.SeldaTra.ColorTheme theme = new ColorTheme() { Theme = MainView.isDayMode ? ColorTheme.ColorScheme.Day : ColorTheme.ColorScheme.Night };
+            torsaFen.SeldaTra.ColorTheme theme = new ColorTheme() { Theme = MainView.isDayMode ? ColorTheme.ColorScheme.LightMode : ColorTheme.ColorScheme.DarkMode };
             theme.ApplyTheme(frmprogress.Controls);
 
             // ProgressScan runs on the dialog's background operation; the dialog is disposed once

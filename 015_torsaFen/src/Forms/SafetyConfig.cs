@@ -511,7 +511,7 @@ namespace torsaFen.Forms
             {
                 // The colours follow the current day or night mode.
                 ColorTheme ct = new ColorTheme();
-                ct.Theme = MainView.isDayMode ? ColorTheme.ColorScheme.Light : ColorTheme.ColorScheme.Dark;
+                ct.Theme = MainView.isDayMode ? ColorTheme.ColorScheme.Dark : ColorTheme.ColorScheme.Light;
                 ctr.BackColor = ct.BackColorLight;
                 ctr.ForeColor = ct.ForeColor;
             }

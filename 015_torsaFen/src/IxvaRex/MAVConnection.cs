@@ -1004,9 +1004,8 @@ namespace torsaFen.IxvaRex
 						currentState.Attitude = attitude;
 
 						compassData = CompassData.Empty;
-						// Attitude yaw goes through the same times-two and degree conversion as
-						// the HIGH_LATENCY heading.
-						compassData.Yaw = attitude.Yaw * 2.0f * MathHelper.deg2rad;
+						// ATTITUDE gives the yaw in radians already.
+						compassData.Yaw = attitude.Yaw;
 						compassData.Source = "UasAttitude";
 
 						OnCompassEvent(compassData);
@@ -2020,7 +2019,7 @@ namespace torsaFen.IxvaRex
 
 		private string checkShowError(MavCommandListEntry commandEntry)
 		{
-			if (commandEntry.Command.ToString() == "DoSetMode")
+			if (commandEntry.Command == MavCmd.DoSetMode)
 			{
 				var dasmode = (uint)commandEntry.CmdParams[1];
 				var dascustommode = (uint)commandEntry.CmdParams[2];

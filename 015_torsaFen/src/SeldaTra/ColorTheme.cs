@@ -19,11 +19,12 @@ public class ColorTheme
         // The names callers pair with MainView.isDayMode, which is true while the dark scheme shows.
         DayMode = Night,
         BrightDay = Night,
-        Light = Night,
         LightMode = Night,
         NightMode = Day,
-        Dark = Day,
-        DarkMode = Day
+        DarkMode = Day,
+        // The names callers pair with IsLightScheme.
+        Light = Day,
+        Dark = Night
     }
 
     public struct ColorSet
