@@ -83,12 +83,12 @@ namespace Utilities
         /// <summary>The program's own folder: plugins and shipped files are found beside the exe.</summary>
         public static string GetUserPluginsDirectory()
         {
-            return GetRunningDirectory();
+            return torsaFen.Dir.Plugins;
         }
 
         public static string GetRunningDirectory()
         {
-            return AppDomain.CurrentDomain.BaseDirectory;
+            return torsaFen.Dir.Exe;
         }
 
         public static string GetMapCacheDirectory()
