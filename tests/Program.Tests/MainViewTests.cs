@@ -77,7 +77,7 @@ namespace Program.Tests
             }
         }
 
-        const string LoadedPlugin = "BatteryWidgetPlugin", SwitchedOffPlugin = "AirspeedPlotPlugin";
+        const string SwitchedOffPlugin = "AirspeedPlotPlugin";
 
         /// <summary>Runs the program's start in a domain of its own and reports what the user sees.</summary>
         public class StartProbe : MarshalByRefObject
@@ -118,13 +118,19 @@ namespace Program.Tests
             }
         }
 
+        /// <summary>The program's folder as the README's build leaves it (015_torsaFen/bin/Debug).</summary>
+        static string ProgramFolder()
+        {
+            string tests = Path.GetDirectoryName(typeof(MainViewTests).Assembly.Location);
+            return Path.GetFullPath(Path.Combine(tests, "..", "..", "..", "..", "015_torsaFen", "bin", Path.GetFileName(tests)));
+        }
+
+        static readonly string[] TenPlugins = { "AirspeedPlotPlugin", "BatteryWidgetPlugin", "GeotaggingPlugin", "PhotoCameraPlugin",
+            "RadioLinkCoveragePlugin", "SimulatorSettingsPlugin", "SORAPlugin", "TrimPlugin", "VibrationPlotPlugin", "VideoPlugin" };
+
         static readonly Lazy<string> started = new Lazy<string>(() =>
         {
-            // Two plugins in Plugins/ beside the program; the probe switches one off.
-            string exe = typeof(MainView).Assembly.Location, folder = Path.GetDirectoryName(exe);
-            Directory.CreateDirectory(Path.Combine(folder, "Plugins"));
-            foreach (string plugin in new[] { LoadedPlugin, SwitchedOffPlugin })
-                File.Copy(Path.Combine(folder, plugin + ".dll"), Path.Combine(folder, "Plugins", plugin + ".dll"), true);
+            string folder = ProgramFolder(), exe = Path.Combine(folder, "torsaFen.exe");
             string userData = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
             AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = folder });
             try
@@ -145,10 +151,13 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void APluginInPluginsIsLoadedAndOneSwitchedOffIsNot()
+        public void TheBuildPutsTheTenPluginsAloneIntoPluginsWhereTheyLoadButOneSwitchedOff()
         {
-            Assert.Contains(LoadedPlugin, started.Value);
-            Assert.DoesNotContain(SwitchedOffPlugin, started.Value);
+            string[] dlls = Directory.GetFiles(Path.Combine(ProgramFolder(), "Plugins"), "*.dll").Select(Path.GetFileNameWithoutExtension).ToArray();
+            Assert.Equal(TenPlugins.OrderBy(name => name), dlls.OrderBy(name => name));
+
+            string loaded = started.Value.Substring(started.Value.IndexOf(", plugins ") + ", plugins ".Length);
+            Assert.Equal(TenPlugins.Where(name => name != SwitchedOffPlugin).OrderBy(name => name), loaded.Split(' ').OrderBy(name => name));
         }
     }
 }
