@@ -460,12 +460,16 @@ namespace torsaFen
                         }
                         else if (param.EndsWith(".plan"))
                         {
+                            // Opened once the window is shown: the map redraws the route on its handle.
                             if (System.IO.File.Exists(param))
                             {
-                                Mission.LoadFromFile(param);
-                                UpdateWindowTitle();
-                                _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
-                                Mission.IsDirty = true;
+                                this.Shown += (s, e) =>
+                                {
+                                    Mission.LoadFromFile(param);
+                                    UpdateWindowTitle();
+                                    _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
+                                    Mission.IsDirty = true;
+                                };
                             }
                         }
                     }

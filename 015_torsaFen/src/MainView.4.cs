@@ -452,7 +452,7 @@ namespace torsaFen
                 sfd.Filter = "CSV File|*.csv";
                 sfd.DefaultExt = ".csv";
                 sfd.FileName = "export";
-                sfd.ShowDialog();
+                if (sfd.ShowDialog() != DialogResult.OK) return;
                 Mission.SaveToFile_CSV(sfd.FileName);
             }
 
@@ -467,7 +467,7 @@ namespace torsaFen
                 // With no current file name the default is "mission_" plus local time. For
                 // example, 5 March at 14:07:09 gives "mission_2024-03-05_140709".
                 sfd.FileName = Mission.MissionFilename.Length <= 0 ? "mission_" + DateTime.Now.ToLocalTime().ToString("yyyy-MM-dd_HHmmss") : Mission.MissionFilename;
-                sfd.ShowDialog();
+                if (sfd.ShowDialog() != DialogResult.OK) return;
                 Mission.SaveToFile(sfd.FileName);
                 UpdateWindowTitle();
             }

@@ -9,8 +9,8 @@ namespace MavLinkNet
 {
     public enum WireProtocolVersion { v10 = 1, v20 = 2, V20 = v20 }
 
-    /// <summary>MAV_CMD (uint16 on the wire).</summary>
-    public enum MavCmd : ushort
+    /// <summary>MAV_CMD (uint16 on the wire); an int, as the program unboxes it ((int)Enum.Parse in DockWaypointManager).</summary>
+    public enum MavCmd
     {
         WAYPOINT = 16,
         LOITER_UNLIM = 17, NAV_LOITER_UNLIM = 17,

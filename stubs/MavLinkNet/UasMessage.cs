@@ -1,7 +1,7 @@
 // Stand-in for the MavLinkNet MAVLink library, which no package registry here serves: the message base class.
 // Each message class names its fields in MAVLink wire order ("|" before the MAVLink 2 extension fields); the wire type
-// of a field is the type of its property (an enum counts as its underlying type), so one reflection-driven pair of
-// Serialize/Deserialize serves every message.
+// of a field is the type of its property (an enum counts as its underlying type, MavCmd as the uint16 of MAV_CMD), so
+// one reflection-driven pair of Serialize/Deserialize serves every message.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,7 +93,7 @@ namespace MavLinkNet
         private static void WriteScalar(BinaryWriter w, Type type, object value)
         {
             // A missing array element is written as zero of the element's size.
-            switch (Type.GetTypeCode(type))
+            switch (Type.GetTypeCode(WireType(type)))
             {
                 case TypeCode.Byte: w.Write(value == null ? (byte)0 : Convert.ToByte(value)); break;
                 case TypeCode.SByte: w.Write(value == null ? (sbyte)0 : Convert.ToSByte(value)); break;
@@ -113,7 +113,7 @@ namespace MavLinkNet
         private static object ReadScalar(BinaryReader r, Type type)
         {
             object value;
-            switch (Type.GetTypeCode(type))
+            switch (Type.GetTypeCode(WireType(type)))
             {
                 case TypeCode.Byte: value = r.ReadByte(); break;
                 case TypeCode.SByte: value = r.ReadSByte(); break;
@@ -130,6 +130,8 @@ namespace MavLinkNet
             }
             return type.IsEnum ? Enum.ToObject(type, value) : value;
         }
+
+        private static Type WireType(Type type) => type == typeof(MavCmd) ? typeof(ushort) : type;
 
         /// <summary>The wire layout of one message class, parsed once from its field list.</summary>
         private sealed class Layout
@@ -159,7 +161,7 @@ namespace MavLinkNet
 
             private static int SizeOf(Type type)
             {
-                switch (Type.GetTypeCode(type))
+                switch (Type.GetTypeCode(WireType(type)))
                 {
                     case TypeCode.Byte: case TypeCode.SByte: case TypeCode.Char: return 1;
                     case TypeCode.UInt16: case TypeCode.Int16: return 2;

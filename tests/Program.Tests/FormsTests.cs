@@ -170,7 +170,7 @@ namespace Program.Tests
 
 
         /// <summary>Waits, with the window's messages handled, until <paramref name="done"/> holds; throws after the time given.</summary>
-        static void Until(Func<bool> done, string what, int milliseconds = 10000)
+        internal static void Until(Func<bool> done, string what, int milliseconds = 10000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
             while (!done())
@@ -187,7 +187,7 @@ namespace Program.Tests
         /// program's active connection as the connect worker makes it (with the PX4 name table it creates), in the
         /// program's main window behind the licence check. Disposing removes the link and stops VehicleSim.
         /// </summary>
-        sealed class Sim : IDisposable
+        internal sealed class Sim : IDisposable
         {
             public readonly MAVConnection Connection;
             readonly Process process;
@@ -317,7 +317,7 @@ namespace Program.Tests
             }
         }
 
-        static IEnumerable<T> All<T>(Control parent) where T : Control
+        internal static IEnumerable<T> All<T>(Control parent) where T : Control
         {
             foreach (Control child in parent.Controls)
             {

@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using DarkUI.Controls;
 using torsaFen;
 using torsaFen.MissionStorage;
 using torsaFen.SeldaTra;
 using torsaFen.TorteVio;
+using Translate;
 using Utilities;
 using Xunit;
 
@@ -95,6 +99,184 @@ namespace Program.Tests
                 Locationwp rally = mission.GetRally(0).Waypoint;
                 Assert.True(new PointLatLngAlt(50.16, 15.06).GetDistance(rally.toLatLonAlt()) < 1);
                 Assert.Equal(40, rally.alt);
+            }
+        }
+
+        // ------------------------------------------------------------------ mission jobs in the main window
+
+        static object Field(Type type, object owner, string name) =>
+            type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).GetValue(owner);
+
+        [Fact]
+        public void AnItemsTypeChangedInTheWaypointManagerIsTheTypePicked()
+        {
+            using (new TestFolders())
+            {
+                TheMainWindow.Get();
+                Mission mission = EmptyMission();
+                mission.AddWP(new Locationwp().Set(50.10, 15.00, 35, Takeoff, Relative));
+                mission.AddWP(new Locationwp().Set(50.11, 15.01, 120, Waypoint, Relative));
+                var manager = (Control)Field(typeof(MainView), null, "_dockWpManager");
+                Assert.NotEqual(IntPtr.Zero, manager.Handle);
+                var list = (DarkListView)Field(manager.GetType(), manager, "WaypointList");
+                var menu = (ToolStrip)Field(manager.GetType(), manager, "ChangeCommandMenu");
+                FormsTests.Until(() => list.Items.Count == 2, "the items listed");
+
+                list.SelectItem(1);
+                ToolStripItem speed = menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Change speed");
+                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(speed) });
+
+                Assert.Equal(178, mission.GetWaypoint(1).Waypoint.id);   // MAV_CMD_DO_CHANGE_SPEED
+                FormsTests.Until(() => list.Items[1].Text.EndsWith("Change speed"), "the item listed with its new type");
+            }
+        }
+
+        /// <summary>Runs the program's start in a domain of its own with a .plan argument and reports what the main window holds.</summary>
+        public class PlanStartProbe : MarshalByRefObject
+        {
+            public string Run(string exe, string userData, string plan)
+            {
+                torsaFen.Dir.UserData = userData;
+                TheMainWindow.KeepServersOnThisMachine();
+                string seen = "nothing within 30 s";
+                var thread = new Thread(() =>
+                {
+                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                    int ticks = 0;
+                    timer.Tick += (s, e) =>
+                    {
+                        MainView main = MainView.GetInstance();
+                        if (main != null && main.Visible && MainView.Mission.WaypointCount > 0)
+                            seen = "items " + string.Join(" ", MainView.Mission.GetWaypoints().Select(w => w.Waypoint.id)) + ", file " + MainView.Mission.MissionFilename;
+                        if (seen.StartsWith("items") || ++ticks > 150)
+                        {
+                            timer.Stop();
+                            Application.Exit();
+                        }
+                    };
+                    timer.Start();
+                    AppDomain.CurrentDomain.ExecuteAssembly(exe, new[] { plan });
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join(60000);
+                return seen;
+            }
+        }
+
+        [Fact]
+        public void APlanFileGivenAtTheStartIsTheMissionOpened()
+        {
+            using (var folders = new TestFolders())
+            {
+                Mission mission = EmptyMission();
+                mission.AddWP(new Locationwp().Set(50.10, 15.00, 35, Takeoff, Relative));
+                mission.AddWP(new Locationwp().Set(50.11, 15.01, 120, Waypoint, Relative));
+                string plan = Path.Combine(folders.UserData, "m1.plan");
+                mission.SaveToFile(plan);
+                string exe = typeof(MainView).Assembly.Location;
+                AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
+                try
+                {
+                    var probe = (PlanStartProbe)domain.CreateInstanceFromAndUnwrap(typeof(PlanStartProbe).Assembly.Location, typeof(PlanStartProbe).FullName);
+                    Assert.Equal("items 84 16, file " + plan, probe.Run(exe, Path.Combine(folders.UserData, "start"), plan));
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
+            }
+        }
+
+        /// <summary>Clicks a menu item that opens a file dialog and presses the dialog's Cancel; a dialog still open after 10 s is closed.</summary>
+        static void ClickAndCancel(ToolStripMenuItem item)
+        {
+            bool cancelled = false;
+            int ticks = 0;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                    Button cancel = dialog == null ? null : FormsTests.All<Button>(dialog).FirstOrDefault(b => b.Text == "Cancel");
+                    if (cancel != null && !cancelled)
+                    {
+                        cancelled = true;
+                        cancel.PerformClick();
+                    }
+                    else if (dialog != null && ++ticks > 100)
+                        dialog.Close();
+                };
+                timer.Start();
+                item.PerformClick();
+            }
+            Assert.True(cancelled, "the dialog's Cancel pressed");
+        }
+
+        [Fact]
+        public void CancelInSaveMissionAndExportMissionWritesNothing()
+        {
+            string folder = Environment.CurrentDirectory;
+            using (var folders = new TestFolders())
+            {
+                MainView view = TheMainWindow.Get();
+                Mission mission = EmptyMission();
+                mission.AddWP(new Locationwp().Set(50.10, 15.00, 35, Takeoff, Relative));
+                string plan = Path.Combine(folders.UserData, "m1.plan");
+                mission.SaveToFile(plan);
+                string saved = File.ReadAllText(plan);
+                mission.AddWP(new Locationwp().Set(50.11, 15.01, 120, Waypoint, Relative));
+                Environment.CurrentDirectory = folders.UserData;
+                try
+                {
+                    ClickAndCancel((ToolStripMenuItem)Field(typeof(MainView), view, "saveMissionToFileToolStripMenuItem"));
+                    ClickAndCancel((ToolStripMenuItem)Field(typeof(MainView), view, "exportMissionToolStripMenuItem"));
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = folder;
+                }
+
+                Assert.Equal(saved, File.ReadAllText(plan));
+                Assert.Equal(new[] { plan }, Directory.GetFiles(folders.UserData));
+            }
+        }
+
+        [Fact]
+        public void AnEmptyMissionUploadedToTheVehicleEndsInSuccessAndNoLaterFailure()
+        {
+            var messages = new List<string>();
+            EventHandler<MessageColorManager.MessageAdd> note = (s, e) => { lock (messages) messages.Add(e.Message.Text); };
+            using (new TestFolders())
+            using (new FormsTests.Sim())
+            {
+                Mission mission = EmptyMission();
+                // what the program then knows of the vehicle's fences and rally points is put back for the tests after
+                var known = new[] { "VehicleFences", "FencesReadFromVehicleAt", "RallyPointsOnVehicleAt" }
+                    .ToDictionary(name => typeof(Mission).GetProperty(name), name => typeof(Mission).GetProperty(name).GetValue(mission));
+                MessageColorManager.OnMessageAdd += note;
+                try
+                {
+                    MainView.GetInstance().BTN_Upload_Click(null, EventArgs.Empty);
+                    FormsTests.Until(() => { lock (messages) return messages.Any(m => m.EndsWith("Uploaded 0 waypoints.")); }, "the upload reported");
+                    FormsTests.Until(() => !mission.SyncInProgress, "the upload ended");
+                    // past the 3.5 s that the program waits for a vehicle's acknowledgement
+                    DateTime end = DateTime.Now.AddSeconds(5);
+                    while (DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                }
+                finally
+                {
+                    MessageColorManager.OnMessageAdd -= note;
+                    foreach (var property in known)
+                        property.Key.SetValue(mission, property.Value);
+                }
+                lock (messages) Assert.DoesNotContain(messages, m => m.Contains("write failed"));
+                Assert.False(mission.IsDirty);
             }
         }
 

@@ -635,6 +635,7 @@ namespace torsaFen.IxvaRex
                 if ((int)missionCount.Count == 0)
                 {
                     FinishTransaction(true);
+                    return;
                 }
 
                 StartAckTimeout(AckType.AckMissionRequest);
