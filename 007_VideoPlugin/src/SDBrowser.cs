@@ -277,7 +277,7 @@ namespace VideoPlugin {
             bottom.Controls.Add(lblDest, 0, 0);
 
             txtDestination = new TextBox();
-            txtDestination.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "torsafen", destinationRoot);
+            txtDestination.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "torsaFen", destinationRoot);
 
             txtDestination.Dock = DockStyle.Fill;
             bottom.Controls.Add(txtDestination, 1, 0);

@@ -115,7 +115,7 @@ namespace VideoPlugin
             if (Settings.Instance["VideoDebug"] == true.ToString())
             {
                 Environment.SetEnvironmentVariable("GST_DEBUG", "5");
-                Environment.SetEnvironmentVariable("GST_DEBUG_FILE", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "torsafen", "gst_dev.log"));
+                Environment.SetEnvironmentVariable("GST_DEBUG_FILE", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "torsaFen", "gst_dev.log"));
             }
 
             // Set GStreamer environment variables dynamically

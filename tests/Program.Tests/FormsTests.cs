@@ -607,5 +607,18 @@ namespace Program.Tests
                 }
             }
         }
+
+        // ------------------------------------------------------------------ the video plugin
+
+        static string Text(Form form, string field) => ((TextBox)form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text;
+
+        [Fact]
+        public void TheSdCardCopiesLandInTheFolderTheDecryptFormTakesAsItsSource()
+        {
+            var profile = new GDVideoPlayerCommon.ConnectionSetting();
+            using (var browser = new VideoPlugin.SDBrowser(profile))
+            using (var decrypt = new VideoPlugin.VideoFolderDecryptForm(profile))
+                Assert.Equal(Text(browser, "txtDestination"), Text(decrypt, "txtSourceRoot"));
+        }
     }
 }
