@@ -556,7 +556,6 @@ namespace torsaFen
             }
             log.Info("torsaFen restarts with the module manager" + (isReloadRequested ? " (pilot confirmed: UAV still connected)" : ""));
 
-            string exePath = Process.GetCurrentProcess().MainModule.FileName;
             // The form is closed and logs flushed before the single-instance lock is released, so
             // the new process can start without colliding with this one.
             Close();
@@ -564,13 +563,9 @@ namespace torsaFen
             LogFileWriter.CloseAll();
             Program.ReleaseSingleInstance();
 
-            var restart = new Process();
-            restart.StartInfo.FileName = exePath;
-            restart.StartInfo.UseShellExecute = true;
             // The new instance starts in module manager mode; this process then kills itself so no
             // shutdown code runs after the restart has begun.
-            restart.StartInfo.Arguments = "--module_manager";
-            restart.Start();
+            Process.Start(RestartStartInfo());
 
             try
             {
@@ -578,6 +573,15 @@ namespace torsaFen
             }
             catch { }
             return true;
+        }
+
+        /// <summary>The program's own exe in module manager mode; under Mono it goes through the runtime that runs this process.</summary>
+        public static ProcessStartInfo RestartStartInfo()
+        {
+            string exePath = typeof(Program).Assembly.Location;
+            if (Type.GetType("Mono.Runtime") == null)
+                return new ProcessStartInfo(exePath, "--module_manager") { UseShellExecute = true };
+            return new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + exePath + "\" --module_manager") { UseShellExecute = true };
         }
 
         #region USB Check
