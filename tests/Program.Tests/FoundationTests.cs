@@ -92,5 +92,40 @@ namespace Program.Tests
                 Assert.Equal(ColorTranslator.FromHtml("#FFC107"), MessageColorManager.GetMessageColor("Warning").TextColor);
             }
         }
+
+        /// <summary>The program in a domain of its own, started with the language the user chose: the language is read once, at the start.</summary>
+        public class StartedInUkrainian : MarshalByRefObject
+        {
+            public string BatteryCapacityOnConnect(int capacity)
+            {
+                using (new TestFolders())
+                {
+                    // as Settings > Language > Uk-UA leaves it for the next start
+                    Settings.Instance["Language"] = "Uk";
+                    Settings.Instance.Save();
+                    torsaFen.MainView view = TheMainWindow.Get();
+                    string written = null;
+                    MessageColorManager.OnMessageAdd += (s, e) => written = e.Message.Text;
+                    view.CheckSomeParams(new torsaFen.IxvaRex.MAVLinkParam("BAT_CAPACITY", capacity, MavLinkNet.MavParamType.MAV_PARAM_TYPE_INT32));
+                    return written;
+                }
+            }
+        }
+
+        [Fact]
+        public void WithLanguageUkTheBatteryCapacityWrittenOnConnectComesInUkrainian()
+        {
+            string exe = typeof(torsaFen.MainView).Assembly.Location;
+            AppDomain domain = AppDomain.CreateDomain("torsaFen in Ukrainian", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
+            try
+            {
+                var program = (StartedInUkrainian)domain.CreateInstanceFromAndUnwrap(typeof(StartedInUkrainian).Assembly.Location, typeof(StartedInUkrainian).FullName);
+                Assert.Equal("[GCS]:     Ємність батареї: 10000 мА·год", program.BatteryCapacityOnConnect(10000));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
     }
 }
