@@ -165,6 +165,16 @@ namespace Program.Tests
                 Assert.Empty(PluginLoader.SwitchedOffDllNames());
             }
         }
+
+        [Fact]
+        public void RestartNowStartsTheProgramsOwnExeInModuleManagerModeThroughTheRuntimeThatRunsIt()
+        {
+            ProcessStartInfo restart = MainView.RestartStartInfo();
+
+            // the tests run under Mono, as the program does
+            Assert.Equal(Process.GetCurrentProcess().MainModule.FileName, restart.FileName);
+            Assert.Equal("\"" + typeof(MainView).Assembly.Location + "\" --module_manager", restart.Arguments);
+        }
     
         // ------------------------------------------------------------------ pages over a link to VehicleSim
 
@@ -606,6 +616,19 @@ namespace Program.Tests
                     }
                 }
             }
+        }
+
+        // ------------------------------------------------------------------ the video plugin
+
+        static string Text(Form form, string field) => ((TextBox)form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text;
+
+        [Fact]
+        public void TheSdCardCopiesLandInTheFolderTheDecryptFormTakesAsItsSource()
+        {
+            var profile = new GDVideoPlayerCommon.ConnectionSetting();
+            using (var browser = new VideoPlugin.SDBrowser(profile))
+            using (var decrypt = new VideoPlugin.VideoFolderDecryptForm(profile))
+                Assert.Equal(Text(browser, "txtDestination"), Text(decrypt, "txtSourceRoot"));
         }
     }
 }
