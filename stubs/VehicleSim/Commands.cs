@@ -1,5 +1,6 @@
 // Stands in for the vehicle (a PX4 VTOL autopilot, a device these machines lack): COMMAND_LONG and COMMAND_INT, each
-// answered by a COMMAND_ACK with the real result; what the stand-in does not do is UNSUPPORTED.
+// answered by a COMMAND_ACK with the real result; what the stand-in does not do is UNSUPPORTED. Its camera reports a
+// shot after the ack with CAMERA_IMAGE_CAPTURED.
 using System;
 using MavLinkNet;
 
@@ -21,6 +22,7 @@ namespace VehicleSim
         {
             MavResult result = Execute(c);
             Send(new UasCommandAck { Command = c.Id, Result = result, TargetSystem = gcsSystem, TargetComponent = gcsComponent });
+            if (c.Id == MavCmd.DO_DIGICAM_CONTROL && c.X == 1) Send(ImageCaptured());
             if (c.Id == MavCmd.PREFLIGHT_REBOOT_SHUTDOWN && result == MavResult.ACCEPTED)
             {
                 if (c.P1 == 1) Reboot();
@@ -88,22 +90,40 @@ namespace VehicleSim
                     vtol = c.P1 == (float)MavVtolState.Fw ? MavVtolState.Fw : MavVtolState.Mc;
                     return MavResult.ACCEPTED;
                 case MavCmd.INJECT_FAILURE:
-                    // Unit 4 is the GPS; type 0 mends it, 1 switches it off.
+                    // Unit 4 is the GPS; type 0 mends it, 1 switches it off. SENS_GNSS_OFF shows the switch, and its new value is sent.
                     if (c.P1 != 4 || (c.P2 != 0 && c.P2 != 1)) return MavResult.UNSUPPORTED;
-                    gpsFailed = c.P2 == 1;
-                    Say(MavSeverity.WARNING, gpsFailed ? "Failure injected: GPS off" : "Failure mended: GPS on");
+                    SetParam("SENS_GNSS_OFF", c.P2);
+                    int index = parameters.FindIndex(p => p.Name == "SENS_GNSS_OFF");
+                    Send(ParamValue(parameters[index], index));
+                    Say(MavSeverity.WARNING, c.P2 == 1 ? "Failure injected: GPS off" : "Failure mended: GPS on");
                     return MavResult.ACCEPTED;
                 case MavCmd.EXTERNAL_POSITION_ESTIMATE:
                     if (!c.HasPosition) return MavResult.DENIED;
                     lat = c.X;
                     lon = c.Y;
                     return MavResult.ACCEPTED;
+                case MavCmd.DO_DIGICAM_CONTROL:
+                    return MavResult.ACCEPTED; // a shot (param 5 = 1) is taken once the ack is out
                 case MavCmd.DO_FLIGHTTERMINATION:
                     if (c.P1 < 0.5) return MavResult.ACCEPTED;
                     return DisarmCommand(true);
                 default:
                     return MavResult.UNSUPPORTED;
             }
+        }
+
+        /// <summary>The camera's report of a shot: where the vehicle is at this moment and how it lies, with the running image index.</summary>
+        int imageIndex;
+        UasCameraImageCaptured ImageCaptured()
+        {
+            double yaw = heading * Math.PI / 180;
+            double cr = Math.Cos(roll / 2), sr = Math.Sin(roll / 2), cp = Math.Cos(pitch / 2), sp = Math.Sin(pitch / 2), cy = Math.Cos(yaw / 2), sy = Math.Sin(yaw / 2);
+            return new UasCameraImageCaptured
+            {
+                TimeUtc = UnixUsec(DateTime.UtcNow), TimeBootMs = BootMs, Lat = (int)Math.Round(lat * 1e7), Lon = (int)Math.Round(lon * 1e7),
+                Alt = (int)((homeAlt + alt) * 1000), RelativeAlt = (int)(alt * 1000), ImageIndex = imageIndex++, CaptureResult = 1,
+                Q = new[] { (float)(cr * cp * cy + sr * sp * sy), (float)(sr * cp * cy - cr * sp * sy), (float)(cr * sp * cy + sr * cp * sy), (float)(cr * cp * sy - sr * sp * cy) },
+            };
         }
 
         /// <summary>DO_REPOSITION and DO_ORBIT: hold at the point (an orbit at its radius), at its altitude when given.</summary>

@@ -32,11 +32,11 @@ namespace VehicleSim
         double takeoffAlt;
         DateTime armedAt, takeoffAt;
         double energyUsedMah;
-        bool gpsFailed, batteryLowSaid, batteryCriticalSaid;
+        bool batteryLowSaid, batteryCriticalSaid;
 
         double CruiseSpeed => vtol == MavVtolState.Fw ? (double.IsNaN(speedOverride) ? Param("FW_AIRSPD_TRIM") : speedOverride) : McSpeed;
         double BatteryRemaining => Math.Max(0, 1 - energyUsedMah / Math.Max(1, Param("BAT_CAPACITY")));
-        bool GpsOk => !gpsFailed && Param("SENS_GNSS_OFF") == 0 && Param("SYS_HAS_GPS") != 0;
+        bool GpsOk => Param("SENS_GNSS_OFF") == 0 && Param("SYS_HAS_GPS") != 0;
         bool InAir => landed != MavLandedState.OnGround;
         uint CustomMode => (uint)(mainMode << 16 | subMode << 24);
 

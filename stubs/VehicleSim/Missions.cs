@@ -1,6 +1,7 @@
 // Stands in for the vehicle (a PX4 VTOL autopilot, a device these machines lack): the mission protocol for the
 // mission, the geofence and the rally points, each stored apart. Downloads are answered with MISSION_ITEM_INT;
-// uploads are asked item by item with MISSION_REQUEST_INT and end in a MISSION_ACK.
+// uploads are asked item by item with MISSION_REQUEST_INT and end in a MISSION_ACK. One transfer runs at a time: a
+// request for another while one runs is not served, and the program's own retries fetch it afterwards.
 using System;
 using System.Collections.Generic;
 using MavLinkNet;
@@ -55,7 +56,11 @@ namespace VehicleSim
         }
         Upload upload;
 
-        const byte MissionError = 1, MissionOperationCancelled = 15; // MAV_MISSION_ERROR, MAV_MISSION_OPERATION_CANCELLED
+        /// <summary>The download in progress (from a MISSION_COUNT of items until the program's MISSION_ACK) and when it was last asked.</summary>
+        MavMissionType? download;
+        DateTime downloadAskedAt;
+
+        const byte MissionError = 1; // MAV_MISSION_ERROR
 
         void MissionAck(MavMissionType type, MavMissionResult result) =>
             Send(new UasMissionAck { TargetSystem = gcsSystem, TargetComponent = gcsComponent, MissionType = type, Type = result });
@@ -63,13 +68,18 @@ namespace VehicleSim
         void MissionRequestList(MavMissionType type)
         {
             if (!Missions.TryGetValue(type, out List<MissionItem> items)) { MissionAck(type, MavMissionResult.MavMissionUnsupported); return; }
+            if (upload != null || download != null && download != type) return;
             Send(new UasMissionCount { TargetSystem = gcsSystem, TargetComponent = gcsComponent, MissionType = type, Count = (ushort)items.Count });
+            download = items.Count > 0 ? type : (MavMissionType?)null;
+            downloadAskedAt = DateTime.Now;
         }
 
         void MissionRequest(ushort seq, MavMissionType type)
         {
             if (!Missions.TryGetValue(type, out List<MissionItem> items)) { MissionAck(type, MavMissionResult.MavMissionUnsupported); return; }
+            if (upload != null || download != null && download != type) return;
             if (seq >= items.Count) { MissionAck(type, MavMissionResult.MavMissionInvalidSequence); return; }
+            downloadAskedAt = DateTime.Now;
             MissionItem i = items[seq];
             Send(new UasMissionItemInt
             {
@@ -79,11 +89,17 @@ namespace VehicleSim
             });
         }
 
-        /// <summary>MISSION_COUNT starts an upload; a count of 0 clears the stored list at once.</summary>
+        /// <summary>The program's MISSION_ACK ends the download of its type.</summary>
+        void MissionAckReceived(MavMissionType type)
+        {
+            if (download == type) download = null;
+        }
+
+        /// <summary>MISSION_COUNT starts an upload (again, when one of its type runs); a count of 0 clears the stored list at once.</summary>
         void MissionCount(ushort count, MavMissionType type)
         {
             if (!Missions.ContainsKey(type)) { MissionAck(type, MavMissionResult.MavMissionUnsupported); return; }
-            if (upload != null && upload.Type != type) MissionAck(upload.Type, (MavMissionResult)MissionOperationCancelled);
+            if (download != null || upload != null && upload.Type != type) return;
             upload = null;
             if (count == 0)
             {
@@ -118,9 +134,13 @@ namespace VehicleSim
             MissionAck(type, MavMissionResult.MavMissionAccepted);
         }
 
-        /// <summary>An unanswered request is sent again after a second, five times, then the upload is given up.</summary>
-        void PumpUpload(DateTime now)
+        /// <summary>
+        /// A download the program no longer asks for ends after five seconds. An unanswered upload request is sent again
+        /// after a second, five times, then the upload is given up.
+        /// </summary>
+        void PumpTransfers(DateTime now)
         {
+            if (download != null && (now - downloadAskedAt).TotalSeconds > 5) download = null;
             if (upload == null || (now - upload.AskedAt).TotalSeconds < 1) return;
             if (++upload.Tries > 5)
             {

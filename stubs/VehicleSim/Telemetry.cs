@@ -15,7 +15,7 @@ namespace VehicleSim
         readonly Dictionary<uint, double> intervals = new Dictionary<uint, double>
         {
             [0] = 1, [1] = 1, [24] = 0.5, [33] = 0.2, [30] = 0.2, [74] = 0.25, [245] = 1, [242] = 2, [147] = 1,
-            [42] = 1, [141] = 0.5, [109] = 1, [230] = 1, [87] = 1, [411] = 1,
+            [42] = 1, [141] = 0.5, [109] = 1, [230] = 1, [87] = 1, [411] = 1, [241] = 1,
         };
         readonly Dictionary<uint, double> defaultIntervals = new Dictionary<uint, double>();
         readonly Dictionary<uint, DateTime> due = new Dictionary<uint, DateTime>();
@@ -140,6 +140,14 @@ namespace VehicleSim
                         // attitude, velocity, relative position, and the absolute position while the GPS works
                         Flags = (EstimatorStatusFlags)(1 | 2 | 4 | 8 | 32 | (GpsOk ? 16 : 0)),
                     };
+                case 241:
+                    // The motors shake the frame the more, the harder they work (the current they draw), most along z.
+                    double shake = 0.05 + 0.1 * Current(), t = BootMs / 1000.0;
+                    return new UasVibration
+                    {
+                        TimeUsec = (ulong)BootMs * 1000, VibrationX = (float)(shake * (0.8 + 0.1 * Math.Sin(1.3 * t))),
+                        VibrationY = (float)(shake * (0.7 + 0.1 * Math.Sin(1.7 * t))), VibrationZ = (float)(shake * (1.2 + 0.15 * Math.Sin(0.9 * t))),
+                    };
                 case 242:
                     return new UasHomePosition { Latitude = (int)Math.Round(homeLat * 1e7), Longitude = (int)Math.Round(homeLon * 1e7), Altitude = (int)(homeAlt * 1000), Q = new float[] { 1, 0, 0, 0 } };
                 case 245:
@@ -154,8 +162,9 @@ namespace VehicleSim
                 case 264:
                     return new UasFlightInformation
                     {
-                        TimeBootMs = BootMs, ArmingTimeUtc = armed ? UnixUsec(armedAt.ToUniversalTime()) : 0,
-                        TakeoffTimeUtc = armed && takeoffAt != DateTime.MinValue ? UnixUsec(takeoffAt.ToUniversalTime()) : 0, FlightUuid = (ulong)Param("LND_FLIGHT_COUNT"),
+                        // both times in microseconds on the boot clock, as PX4 sends them and the program reads them
+                        TimeBootMs = BootMs, ArmingTimeUtc = armed ? BootUsec(armedAt) : 0,
+                        TakeoffTimeUtc = armed && takeoffAt != DateTime.MinValue ? BootUsec(takeoffAt) : 0, FlightUuid = (ulong)Param("LND_FLIGHT_COUNT"),
                     };
                 case 411:
                     return BuildEventSequence();

@@ -60,7 +60,7 @@ namespace VehicleSim
                     if (bootPending) Boot();
                     Step(dt);
                     Stream(now);
-                    PumpUpload(now);
+                    PumpTransfers(now);
                     PumpLogData();
                 }
             }
@@ -69,6 +69,7 @@ namespace VehicleSim
 
         bool Online => DateTime.Now >= offlineUntil;
         uint BootMs => (uint)(DateTime.Now - bootTime).TotalMilliseconds;
+        ulong BootUsec(DateTime local) => (ulong)((local - bootTime).Ticks / 10);
         static ulong UnixUsec(DateTime utc) => (ulong)((utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / 10);
 
         void Send(UasMessage message)
@@ -140,6 +141,7 @@ namespace VehicleSim
                 case UasMissionCount c when ForUs(c.TargetSystem, c.TargetComponent): MissionCount(c.Count, c.MissionType); break;
                 case UasMissionItemInt i when ForUs(i.TargetSystem, i.TargetComponent): MissionItemReceived(MissionItem.From(i), i.Seq, i.MissionType); break;
                 case UasMissionItem i when ForUs(i.TargetSystem, i.TargetComponent): MissionItemReceived(MissionItem.From(i), i.Seq, i.MissionType); break;
+                case UasMissionAck a when ForUs(a.TargetSystem, a.TargetComponent): MissionAckReceived(a.MissionType); break;
                 case UasMissionSetCurrent s when ForUs(s.TargetSystem, s.TargetComponent): MissionSetCurrent(s.Seq); break;
                 case UasFileTransferProtocol f when ForUs(f.TargetSystem, f.TargetComponent): Ftp(f.Payload); break;
                 case UasSerialControl s when s.Device == SerialControlDev.SHELL: Shell(s); break;

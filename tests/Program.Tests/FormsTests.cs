@@ -14,6 +14,7 @@ using torsaFen;
 using torsaFen.Forms;
 using torsaFen.Forms.Dialogs;
 using torsaFen.IxvaRex;
+using torsaFen.MissionStorage;
 using torsaFen.ModuleManager;
 using torsaFen.TorteVio;
 using Translate;
@@ -266,6 +267,82 @@ namespace Program.Tests
                 {
                     process.Dispose();
                 }
+            }
+        }
+
+        // ------------------------------------------------------------------ the vehicle's plan and GNSS switch through the program
+
+        [Fact]
+        public void ConnectedWithAnEmptyPlanTheProgramTakesTheVehiclesMissionFencesAndRallyPointsEachIntoItsOwnList()
+        {
+            using (new TestFolders())
+            using (var sim = new Sim())
+            {
+                Mission mission = MainView.Mission;
+                mission.ClearMission();
+                try
+                {
+                    // the vehicle's plan, uploaded by the program: three mission items, a fence polygon and a zone of 60
+                    // vertices (a fence read long enough to overlap the download, as at a connect), a rally point
+                    mission.AddWP(new Locationwp().Set(60.2546, 25.0428, 35, 84, 3));
+                    mission.AddWP(new Locationwp().Set(60.2600, 25.0500, 100, 16, 3));
+                    mission.AddWP(new Locationwp().Set(60.2546, 25.0428, 0, 85, 3));
+                    mission.AddFence(new Locationwp().Set(60.2500, 25.0400, 0, 5001, 0));
+                    var zone = Enumerable.Range(0, 60).Select(i => new GMap.NET.PointLatLng(60.26 + 0.002 * Math.Cos(i * Math.PI / 30), 25.05 + 0.004 * Math.Sin(i * Math.PI / 30)));
+                    mission.AddFenceFromZone(zone.ToList(), "Zone", 0, 200);
+                    mission.AddRally(new Locationwp().Set(60.2560, 25.0460, 40, 5100, 3));
+                    ushort[] planned = mission.GeneratePlainMission().Select(w => w.id).ToArray();
+                    System.Threading.Tasks.Task<bool> upload = System.Threading.Tasks.Task.Run(() => mission.UploadWPS(new ProgressBar()));
+                    Until(() => upload.IsCompleted, "the upload", 60000);
+                    Assert.NotEqual(DateTime.MinValue, mission.RallyPointsOnVehicleAt);
+                    mission.ClearMission();
+
+                    // what a connect with an empty plan starts at once: the map's fence read (DockMap's Connected
+                    // handler) and the plan's download (mission, fences, rally points) on a thread of its own
+                    DateTime connected = DateTime.Now;
+                    mission.RefreshFencesFromVehicle();
+                    var download = new System.Threading.Thread(() => mission.DownloadWPS(new ProgressBar()));
+                    download.Start();
+                    Until(() => !download.IsAlive, "the plan downloaded", 120000);
+
+                    Assert.Equal(planned, mission.GetWaypoints().Select(w => w.Waypoint.id));
+                    Assert.Equal(new ushort[] { 5001, 5002 }, mission.GetGeoFences().Select(f => f.Waypoint.id));
+                    Assert.Equal(new[] { 4, 60 }, mission.GetGeoFences().Select(f => f.Bounds.Count));
+                    Assert.Equal(2, mission.VehicleFences.Count);
+                    Assert.Equal(1, mission.RallypointCount);
+                    Assert.True(mission.RallyPointsOnVehicleAt > connected, "rally points read");
+                }
+                finally
+                {
+                    // the plan and what the program knows of the vehicle's fences and rally points as before
+                    mission.ClearMission();
+                    typeof(Mission).GetProperty("VehicleFences").SetValue(mission, new List<GeoFence>());
+                    typeof(Mission).GetProperty("FencesReadFromVehicleAt").SetValue(mission, DateTime.MinValue);
+                    typeof(Mission).GetProperty("RallyPointsOnVehicleAt").SetValue(mission, DateTime.MinValue);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheGpsButtonSwitchesTheVehiclesGnssOffAndOnAgain()
+        {
+            using (new TestFolders())
+            using (var sim = new Sim())
+            {
+                GnssStatus gnss = sim.Connection.Gnss;
+                Func<GnssStatus.DisplayState> shown = () => { gnss.Refresh(); return gnss.State; };
+                Until(() => shown() == GnssStatus.DisplayState.On, "GNSS on, read from the vehicle", 15000);
+
+                // off, confirmed in the red dialog
+                WithModal(() => { MainView.GetInstance().BTN_TurnGPS_On_Off.PerformClick(); return (RedConfirmationDialog)null; },
+                          dialog => Find<Button>(dialog, "BTN_Confirm").PerformClick());
+                Until(() => shown() == GnssStatus.DisplayState.Off, "GNSS off on the vehicle");
+                Assert.Equal(1, VehicleValue(sim.Connection, "SENS_GNSS_OFF"));
+
+                // on again, without a dialog
+                MainView.GetInstance().BTN_TurnGPS_On_Off.PerformClick();
+                Until(() => shown() == GnssStatus.DisplayState.On, "GNSS on again");
+                Assert.Equal(0, VehicleValue(sim.Connection, "SENS_GNSS_OFF"));
             }
         }
 
