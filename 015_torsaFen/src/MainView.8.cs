@@ -622,7 +622,7 @@ namespace torsaFen
                         // An empty or duplicate name asks again; "Skip" keeps the config for this
                         // session but writes no .uav file.
                         var dup = ConnectionConfigs.GetInstance().GetByName(cc.Name);
-                        if (dup.Name == null)
+                        if (dup == null)
                         {
                             break;
                         }
@@ -642,6 +642,7 @@ namespace torsaFen
                 else
                 {
                     saveToFile = false;
+                    cc.SessionOnly = true;
                     break;
                 }
             }

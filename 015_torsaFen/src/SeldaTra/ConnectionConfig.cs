@@ -16,6 +16,8 @@ public class ConnectionConfig
     public string Key { get; set; }
     public string SystemID { get; set; }
     public List<UavSystem> Uavs { get; set; }
+    /// <summary>Added without a .uav file ("Skip" at the name): kept until the program ends.</summary>
+    public bool SessionOnly { get; set; }
 }
 
 /// <summary>A uav-system element: its UDP endpoints and serial channels.</summary>

@@ -229,12 +229,12 @@ public class ConnectionConfigs
     }
 
     /// <summary>
-    /// Always writes into a "torsaFen" folder under the user's documents, whatever directory
-    /// filename came from. Only top-level fields are written; uav systems are not.
+    /// Writes into the user data folder, whose .uav files make the connection list; a rooted
+    /// filename is kept as it is. Only top-level fields are written; uav systems are not.
     /// </summary>
     public void WritetoFile(string filename, ConnectionConfig config)
     {
-        var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "torsaFen" + Path.DirectorySeparatorChar;
+        var path = Dir.UserData;
 
         var settings = new XmlWriterSettings();
         settings.Indent = true;
@@ -268,14 +268,15 @@ public class ConnectionConfigs
         var files = Directory.GetFiles(path, "*.uav", SearchOption.TopDirectoryOnly);
         
         // Reloading is skipped when the file count matches the loaded count, so edited or renamed
-        // files are not re-read unless the count changes. Files skipped as empty or nameless keep
-        // the counts unequal, so every call then rereads.
+        // files are not re-read unless the count changes. Files skipped as empty or nameless, and
+        // links kept for the session only, keep the counts unequal, so every call then rereads.
         if (connectionConfigs.Count == files.Length)
         {
             return;
         }
         
-        connectionConfigs.Clear();
+        // A link kept for the session only has no file to be read again from.
+        connectionConfigs.RemoveAll(c => !c.SessionOnly);
         
         foreach (var file in files)
         {
