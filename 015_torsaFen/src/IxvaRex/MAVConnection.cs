@@ -397,8 +397,8 @@ namespace torsaFen.IxvaRex
 			connectionString = connectionString.Remove(0, connectionString.IndexOf("://") + "://".Length);
 
 			var connectionArguments = connectionString.Split(':');
-			//form opened with just a port name "COMx"
-			if (connectionArguments.Length < 2)
+			//form opened with just a port name "COMx"; a tlog path needs no colon
+			if (connectionArguments.Length < 2 && connectionType != CONNECTION_TYPE.TLOG)
 			{
 				return;
 			}
