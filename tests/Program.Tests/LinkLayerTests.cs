@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,7 +24,8 @@ namespace Program.Tests
     /// <summary>
     /// The vehicle link layer: parameter values, .uav configs, the events receiver, and - over a
     /// MAVLink UDP link on 127.0.0.1 to a vehicle played by the test - the fence check of a go-to
-    /// target and the answers to the vehicle's arm authorization requests.
+    /// target and the answers to the vehicle's arm authorization requests; and connecting from the
+    /// connection drop-down: a new link to VehicleSim, and the replay of a recorded tlog.
     /// </summary>
     public class LinkLayerTests
     {
@@ -276,8 +278,10 @@ namespace Program.Tests
                 manager = typeof(MainView).GetField("mavManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 manager.GetType().GetMethod("AddConnection").Invoke(manager, new object[] { Connection });
                 MainView.GetInstance().ActiveConnection = Connection.ConnectionName;
-                Vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+                Heartbeat();
             }
+
+            public void Heartbeat() => Vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
 
             public void Home(double lat, double lng, double altM)
             {
@@ -386,6 +390,171 @@ namespace Program.Tests
                     MessageColorManager.OnMessageAdd -= note;
                 }
                 lock (messages) Assert.Contains(messages, m => m.Contains("Arming held") && m.Contains("N11E020"));
+            }
+        }
+
+        // ------------------------------------------------------------------ connecting from the connection drop-down
+
+        static T Field<T>(string name) => (T)typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainView.GetInstance());
+
+        static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+
+        /// <summary>
+        /// The user at the program's main window (behind the licence check), answering the dialogs the program opens
+        /// while this lives: a value dialog or the file dialog gets the next of the answers given to Connect (null
+        /// presses Cancel or Skip), any other dialog is closed, which leaves things as they are (the safety profile's
+        /// differences shown once the parameters are read are ignored), and the connecting dialog is cancelled after
+        /// 30 s. Disposing disconnects.
+        /// </summary>
+        sealed class User : IDisposable
+        {
+            public readonly List<string> Messages = new List<string>();
+            public bool MissionLoaded;
+            readonly Queue<string> answers = new Queue<string>();
+            readonly Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
+            readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+
+            public User()
+            {
+                TheMainWindow.Get();
+                MessageColorManager.OnMessageAdd += Note;
+                MainView.Mission.CollectionChanged += Loaded;
+                timer.Tick += (s, e) => Answer();
+                timer.Start();
+            }
+
+            void Note(object sender, MessageColorManager.MessageAdd e) { lock (Messages) Messages.Add(e.Message.Text); }
+
+            void Loaded(object sender, torsaFen.MissionStorage.Mission.CollectionChangedEventArguments e) => MissionLoaded |= e.Action == torsaFen.MissionStorage.Mission.Action.Load;
+
+            /// <summary>Chooses <paramref name="entry"/> in the connection drop-down (null keeps it) and presses Connect.</summary>
+            public void Connect(string entry, params string[] values)
+            {
+                foreach (string value in values)
+                    answers.Enqueue(value);
+                if (entry != null)
+                    Field<ToolStripDropDownItem>("CMB_ConnectionDropDown").Text = entry;
+                Field<ToolStripButton>("BTN_Connect").PerformClick();
+                Assert.Empty(answers);
+            }
+
+            void Answer()
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    List<Control> controls = Controls(form).ToList();
+                    if (!seen.ContainsKey(form))
+                    {
+                        seen[form] = DateTime.Now;
+                        if ((form is ValueInputDialog || controls.OfType<ComboBox>().Any()) && answers.Count > 0)
+                        {
+                            string answer = answers.Dequeue();
+                            Control box = controls.FirstOrDefault(c => c.Name == "ValueBox") ?? controls.OfType<ComboBox>().First(c => c.Text == "");
+                            box.Text = answer ?? box.Text;
+                            controls.OfType<Button>().First(b => answer == null ? b.Text == "Cancel" || b.Text == "Skip" : b.Text == "Confirm" || b.Text == "Open").PerformClick();
+                        }
+                    }
+                    else if (!(form is ConnectionProgressReporterDialog))
+                        form.Close();
+                    else if (DateTime.Now > seen[form].AddSeconds(30))
+                        controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick();
+                }
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    if (MainView.GetInstance().IsConnected)
+                        Connect(null);
+                    object manager = typeof(MainView).GetField("mavManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    manager.GetType().GetMethod("RemoveAll").Invoke(manager, null);
+                }
+                finally
+                {
+                    timer.Dispose();
+                    MessageColorManager.OnMessageAdd -= Note;
+                    MainView.Mission.CollectionChanged -= Loaded;
+                }
+            }
+        }
+
+        [Fact]
+        public void ANewLinkAddedInTheDropDownConnectsToVehicleSimSavedToAUavFileOrKeptForTheSession()
+        {
+            using (var folders = new TestFolders())
+            {
+                int gcsPort = Ports.FreeUdpPort(), vehiclePort = Ports.FreeUdpPort();
+                Process sim = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VehicleSim.exe") + "\" --port " + vehiclePort + " --gcs-port " + gcsPort) { UseShellExecute = false });
+                try
+                {
+                    using (var user = new User())
+                    {
+                        // what the program does once connected: it reads the parameters, checks them against the
+                        // safety profile and downloads the (empty) mission
+                        Action settled = () =>
+                        {
+                            Until(() => { lock (user.Messages) return user.Messages.Any(m => m.Contains("Safety profile")); }, "parameters checked", 30000);
+                            Until(() => user.MissionLoaded && !MainView.Mission.SyncInProgress, "mission downloaded", 20000);
+                            lock (user.Messages) user.Messages.Clear();
+                            user.MissionLoaded = false;
+                        };
+                        MainView.Mission.ClearMission();
+                        // address, destination port, listen port, no key, system id, name
+                        user.Connect("Add new...", "127.0.0.1", vehiclePort.ToString(), gcsPort.ToString(), null, "1", "NEWSIM");
+                        Assert.True(MainView.GetInstance().IsConnected, "connected");
+                        Assert.Equal(MavAutopilot.MAV_AUTOPILOT_PX4, MainView.MavConnection.CurrentState.HeartBeat.Autopilot);
+                        Assert.Equal(vehiclePort.ToString(), ConnectionConfigs.GetInstance().ReadFromFile(Path.Combine(folders.UserData, "NEWSIM.uav")).Port);
+                        Until(() => Field<ToolStripDropDownItem>("CMB_ConnectionDropDown").DropDownItems.Cast<ToolStripItem>().Any(i => i.Text == "NEWSIM"), "NEWSIM listed");
+                        settled();
+                        user.Connect(null);
+                        Assert.False(MainView.GetInstance().IsConnected, "disconnected");
+
+                        // "Skip" at the name: the link is kept for this session only, under its address, for the next try
+                        user.Connect("Add new...", "127.0.0.1", vehiclePort.ToString(), gcsPort.ToString(), null, "1", null);
+                        Assert.True(MainView.GetInstance().IsConnected, "connected without a file");
+                        Assert.Equal(new[] { "NEWSIM.uav" }, Directory.GetFiles(folders.UserData, "*.uav").Select(Path.GetFileName));
+                        settled();
+                        user.Connect(null);
+                        user.Connect("127.0.0.1");
+                        Assert.True(MainView.GetInstance().IsConnected, "connected again");
+                        settled();
+                    }
+                }
+                finally
+                {
+                    sim.Kill();
+                    sim.WaitForExit(5000);
+                    // the fences read on connecting belong to VehicleSim, not to the next test's vehicle
+                    typeof(torsaFen.MissionStorage.Mission).GetProperty("FencesReadFromVehicleAt").SetValue(MainView.Mission, DateTime.MinValue);
+                }
+            }
+        }
+
+        [Fact]
+        public void ATlogTheProgramRecordedIsReplayedFromTheDropDownIntoTheTelemetry()
+        {
+            using (new TestFolders())
+            {
+                using (var link = new Link())
+                {
+                    // two seconds of the vehicle's heartbeat and speeds: the replayed state is made while the first ones pass
+                    for (int i = 0; i < 10; i++)
+                    {
+                        link.Heartbeat();
+                        link.Vehicle.Send(new UasVfrHud { Groundspeed = 12.5f, Airspeed = 14f });
+                        Thread.Sleep(200);
+                    }
+                    Until(() => link.Connection.CurrentState.VehicleGroundSpeed == 12.5f, "ground speed");
+                }
+                string tlog = Directory.GetFiles(LogFolders.Tlogs, "*.tlog").Single();
+                Control cell = MainView._dockTelemetry.TelemetryGrid.Controls.Cast<Control>().Single(c => "VehicleGroundSpeed".Equals(c.Tag));
+                using (var user = new User())
+                {
+                    user.Connect("TLog replay...", tlog);
+                    Assert.Equal("TLOG_LOCAL", MainView.MavConnection?.ConnectionName);
+                    Until(() => (string)cell.GetType().GetProperty("Number").GetValue(cell) == "12.50 m/s", "ground speed shown");
+                }
             }
         }
     }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Points the program's user data folder at a new empty folder for one test.</summary>
+    /// <summary>Points the program's user data folder at a new empty folder for one test, with no connection read from the last one.</summary>
     public sealed class TestFolders : IDisposable
     {
         public string UserData { get; } = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
@@ -18,6 +18,7 @@ namespace Program.Tests
         {
             Directory.CreateDirectory(UserData);
             torsaFen.Dir.UserData = UserData;
+            torsaFen.SeldaTra.ConnectionConfigs.GetInstance().Configs.Clear();
             Utilities.Settings.Instance["LogRoot"] = null;
             Utilities.LogFolders.SetDefaultSettings();
         }
