@@ -82,9 +82,10 @@ namespace Program.Tests
         /// <summary>Runs the program's start in a domain of its own and reports what the user sees.</summary>
         public class StartProbe : MarshalByRefObject
         {
-            public string Run(string exe, string userData)
+            public string Run(string exe, string userData, string plugins)
             {
                 torsaFen.Dir.UserData = userData;
+                torsaFen.Dir.Plugins = plugins;
                 TheMainWindow.KeepServersOnThisMachine();
                 PluginLoader.SetSwitchedOff(SwitchedOffPlugin, true);
                 string seen = "nothing within 60 s";
@@ -130,13 +131,15 @@ namespace Program.Tests
 
         static readonly Lazy<string> started = new Lazy<string>(() =>
         {
-            string folder = ProgramFolder(), exe = Path.Combine(folder, "torsaFen.exe");
+            // The program's plugins folder is the README's build's; the program itself and the libraries both
+            // builds share stay the tests' own, as Mono shares an assembly loaded by name between domains.
+            string exe = typeof(MainView).Assembly.Location, folder = Path.GetDirectoryName(exe);
             string userData = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
             AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = folder });
             try
             {
                 var probe = (StartProbe)domain.CreateInstanceFromAndUnwrap(typeof(StartProbe).Assembly.Location, typeof(StartProbe).FullName);
-                return probe.Run(exe, userData);
+                return probe.Run(exe, userData, ProgramFolder());
             }
             finally
             {
