@@ -115,17 +115,7 @@ namespace Program.Tests
         [Fact]
         public void WithLanguageUkTheBatteryCapacityWrittenOnConnectComesInUkrainian()
         {
-            string exe = typeof(torsaFen.MainView).Assembly.Location;
-            AppDomain domain = AppDomain.CreateDomain("torsaFen in Ukrainian", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-            try
-            {
-                var program = (StartedInUkrainian)domain.CreateInstanceFromAndUnwrap(typeof(StartedInUkrainian).Assembly.Location, typeof(StartedInUkrainian).FullName);
-                Assert.Equal("[GCS]:     Ємність батареї: 10000 мА·год", program.BatteryCapacityOnConnect(10000));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal("[GCS]:     Ємність батареї: 10000 мА·год", OwnDomain.Run((StartedInUkrainian program) => program.BatteryCapacityOnConnect(10000)));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DarkUI.Docking;
 using FenvaRa;
@@ -82,40 +81,22 @@ namespace Program.Tests
         /// <summary>Runs the program's start in a domain of its own and reports what the user sees.</summary>
         public class StartProbe : MarshalByRefObject
         {
-            public string Run(string exe, string userData, string plugins)
+            public string Run(string userData, string plugins)
             {
                 torsaFen.Dir.UserData = userData;
                 torsaFen.Dir.Plugins = plugins;
                 TheMainWindow.KeepServersOnThisMachine();
                 PluginLoader.SetSwitchedOff(SwitchedOffPlugin, true);
-                string seen = "nothing within 60 s";
-                var thread = new Thread(() =>
+                return OwnDomain.StartProgram(new string[0], 300, () =>
                 {
-                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                    int ticks = 0;
-                    timer.Tick += (s, e) =>
-                    {
-                        Form licence = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "LicenseForm");
-                        MainView main = MainView.GetInstance();
-                        if (licence != null && main != null && main.Visible)
-                        {
-                            var plugins = (ICollection<IPlugin>)typeof(MainView).GetField("LoadedPlugins", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
-                            seen = "licence form shown " + licence.Visible + ", main window enabled " + main.Enabled
-                                + ", plugins " + string.Join(" ", plugins.Select(p => p.GetType().Assembly.GetName().Name));
-                        }
-                        if (seen.StartsWith("licence") || ++ticks > 300)
-                        {
-                            timer.Stop();
-                            Application.Exit();
-                        }
-                    };
-                    timer.Start();
-                    AppDomain.CurrentDomain.ExecuteAssembly(exe, new string[0]);
+                    Form licence = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "LicenseForm");
+                    MainView main = MainView.GetInstance();
+                    if (licence == null || main == null || !main.Visible)
+                        return null;
+                    var plugins = (ICollection<IPlugin>)typeof(MainView).GetField("LoadedPlugins", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+                    return "licence form shown " + licence.Visible + ", main window enabled " + main.Enabled
+                        + ", plugins " + string.Join(" ", plugins.Select(p => p.GetType().Assembly.GetName().Name));
                 });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join(90000);
-                return seen;
             }
         }
 
@@ -129,23 +110,10 @@ namespace Program.Tests
         static readonly string[] TenPlugins = { "AirspeedPlotPlugin", "BatteryWidgetPlugin", "GeotaggingPlugin", "PhotoCameraPlugin",
             "RadioLinkCoveragePlugin", "SimulatorSettingsPlugin", "SORAPlugin", "TrimPlugin", "VibrationPlotPlugin", "VideoPlugin" };
 
-        static readonly Lazy<string> started = new Lazy<string>(() =>
-        {
-            // The program's plugins folder is the README's build's; the program itself and the libraries both
-            // builds share stay the tests' own, as Mono shares an assembly loaded by name between domains.
-            string exe = typeof(MainView).Assembly.Location, folder = Path.GetDirectoryName(exe);
-            string userData = Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N"));
-            AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = folder });
-            try
-            {
-                var probe = (StartProbe)domain.CreateInstanceFromAndUnwrap(typeof(StartProbe).Assembly.Location, typeof(StartProbe).FullName);
-                return probe.Run(exe, userData, ProgramFolder());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        });
+        // The program's plugins folder is the README's build's; the program itself and the libraries both builds share
+        // stay the tests' own, as Mono shares an assembly loaded by name between domains.
+        static readonly Lazy<string> started = new Lazy<string>(() => OwnDomain.Run((StartProbe probe) =>
+            probe.Run(Path.Combine(Path.GetTempPath(), "torsaFen-tests", Guid.NewGuid().ToString("N")), ProgramFolder())));
 
         [Fact]
         public void StartedTheReadmeWayTheLicenceFormIsShownAndTheMainWindowIsDisabled()

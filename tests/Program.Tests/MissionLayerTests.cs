@@ -135,33 +135,17 @@ namespace Program.Tests
         /// <summary>Runs the program's start in a domain of its own with a .plan argument and reports what the main window holds.</summary>
         public class PlanStartProbe : MarshalByRefObject
         {
-            public string Run(string exe, string userData, string plan)
+            public string Run(string userData, string plan)
             {
                 torsaFen.Dir.UserData = userData;
                 TheMainWindow.KeepServersOnThisMachine();
-                string seen = "nothing within 30 s";
-                var thread = new Thread(() =>
+                return OwnDomain.StartProgram(new[] { plan }, 150, () =>
                 {
-                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                    int ticks = 0;
-                    timer.Tick += (s, e) =>
-                    {
-                        MainView main = MainView.GetInstance();
-                        if (main != null && main.Visible && MainView.Mission.WaypointCount > 0)
-                            seen = "items " + string.Join(" ", MainView.Mission.GetWaypoints().Select(w => w.Waypoint.id)) + ", file " + MainView.Mission.MissionFilename;
-                        if (seen.StartsWith("items") || ++ticks > 150)
-                        {
-                            timer.Stop();
-                            Application.Exit();
-                        }
-                    };
-                    timer.Start();
-                    AppDomain.CurrentDomain.ExecuteAssembly(exe, new[] { plan });
+                    MainView main = MainView.GetInstance();
+                    if (main == null || !main.Visible || MainView.Mission.WaypointCount == 0)
+                        return null;
+                    return "items " + string.Join(" ", MainView.Mission.GetWaypoints().Select(w => w.Waypoint.id)) + ", file " + MainView.Mission.MissionFilename;
                 });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join(60000);
-                return seen;
             }
         }
 
@@ -175,17 +159,7 @@ namespace Program.Tests
                 mission.AddWP(new Locationwp().Set(50.11, 15.01, 120, Waypoint, Relative));
                 string plan = Path.Combine(folders.UserData, "m1.plan");
                 mission.SaveToFile(plan);
-                string exe = typeof(MainView).Assembly.Location;
-                AppDomain domain = AppDomain.CreateDomain("torsaFen start", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-                try
-                {
-                    var probe = (PlanStartProbe)domain.CreateInstanceFromAndUnwrap(typeof(PlanStartProbe).Assembly.Location, typeof(PlanStartProbe).FullName);
-                    Assert.Equal("items 84 16, file " + plan, probe.Run(exe, Path.Combine(folders.UserData, "start"), plan));
-                }
-                finally
-                {
-                    AppDomain.Unload(domain);
-                }
+                Assert.Equal("items 84 16, file " + plan, OwnDomain.Run((PlanStartProbe probe) => probe.Run(Path.Combine(folders.UserData, "start"), plan)));
             }
         }
 
