@@ -556,6 +556,7 @@ namespace torsaFen
             }
             log.Info("torsaFen restarts with the module manager" + (isReloadRequested ? " (pilot confirmed: UAV still connected)" : ""));
 
+            string exePath = Process.GetCurrentProcess().MainModule.FileName;
             // The form is closed and logs flushed before the single-instance lock is released, so
             // the new process can start without colliding with this one.
             Close();
@@ -563,9 +564,13 @@ namespace torsaFen
             LogFileWriter.CloseAll();
             Program.ReleaseSingleInstance();
 
+            var restart = new Process();
+            restart.StartInfo.FileName = exePath;
+            restart.StartInfo.UseShellExecute = true;
             // The new instance starts in module manager mode; this process then kills itself so no
             // shutdown code runs after the restart has begun.
-            Process.Start(RestartStartInfo());
+            restart.StartInfo.Arguments = (Type.GetType("Mono.Runtime") == null ? "" : "\"" + typeof(Program).Assembly.Location + "\" ") + "--module_manager";
+            restart.Start();
 
             try
             {
@@ -573,15 +578,6 @@ namespace torsaFen
             }
             catch { }
             return true;
-        }
-
-        /// <summary>The program's own exe in module manager mode; under Mono it goes through the runtime that runs this process.</summary>
-        public static ProcessStartInfo RestartStartInfo()
-        {
-            string exePath = typeof(Program).Assembly.Location;
-            if (Type.GetType("Mono.Runtime") == null)
-                return new ProcessStartInfo(exePath, "--module_manager") { UseShellExecute = true };
-            return new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + exePath + "\" --module_manager") { UseShellExecute = true };
         }
 
         #region USB Check

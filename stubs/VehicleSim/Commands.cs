@@ -112,8 +112,8 @@ namespace VehicleSim
             }
         }
 
-        /// <summary>The camera's report of a shot: where the vehicle is at this moment and how it lies, with the running image index.</summary>
         int imageIndex;
+        /// <summary>The camera's report of a shot: where the vehicle is at this moment and how it lies, with the running image index.</summary>
         UasCameraImageCaptured ImageCaptured()
         {
             double yaw = heading * Math.PI / 180;

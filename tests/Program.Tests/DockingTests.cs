@@ -60,26 +60,6 @@ namespace Program.Tests
             return new Point((int)p.X, (int)p.Y);
         }
 
-        static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child))
-                    yield return grandChild;
-            }
-        }
-
-        static void PumpUntil(Func<bool> done, int milliseconds = 10000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-        }
-
         static void DoubleClickWith(DockMap map, DockMap.GdPlannerTools tool, Point at)
         {
             map.SelectedTool = tool;
@@ -225,7 +205,7 @@ namespace Program.Tests
                 var handler = (EventHandler<MessageColorManager.MessageAdd>)Delegate.CreateDelegate(
                     typeof(EventHandler<MessageColorManager.MessageAdd>), messages,
                     typeof(DockMessages).GetMethod("HandleMessageAdd", BindingFlags.Instance | BindingFlags.NonPublic));
-                RichTextBox box = All(messages).OfType<RichTextBox>().First();
+                RichTextBox box = FormsTests.All<RichTextBox>(messages).First();
                 MessageColorManager.OnMessageAdd += handler;
                 try
                 {
@@ -260,7 +240,7 @@ namespace Program.Tests
                 Func<string> shown = () => (string)cell.GetType().GetProperty("Number").GetValue(cell);
 
                 link.Vehicle.Send(new MavLinkNet.UasVfrHud { Groundspeed = 10f });
-                PumpUntil(() => link.Connection.CurrentState.VehicleGroundSpeed == 10f);
+                FormsTests.Until(() => link.Connection.CurrentState.VehicleGroundSpeed == 10f, "the ground speed received");
                 Assert.Equal(10f, link.Connection.CurrentState.VehicleGroundSpeed);
 
                 // what the window does when a vehicle connects, and when it disconnects
@@ -271,13 +251,13 @@ namespace Program.Tests
                 connected.Invoke(telemetry, null);
                 try
                 {
-                    PumpUntil(() => shown() == "10.00 m/s");
+                    FormsTests.Until(() => shown() == "10.00 m/s", "the ground speed shown");
                     Assert.Equal("10.00 m/s", shown());
 
                     // imperial units, set as the program sets them from its settings at start
                     MainView.UnitsConverter.Initialize(UNITS_TYPE.Imperial);
                     MainView.untisTypeIndex = MainView.UnitsConverter.unitsTypeIndex;
-                    PumpUntil(() => shown() == "19.44 kn");
+                    FormsTests.Until(() => shown() == "19.44 kn", "the ground speed shown in knots");
                     Assert.Equal("19.44 kn", shown());
                 }
                 finally
@@ -286,7 +266,7 @@ namespace Program.Tests
                     MainView.untisTypeIndex = unitsIndex;
                     disconnected.Invoke(telemetry, null);
                     var loop = (System.Threading.Thread)typeof(DockTelemetry).GetField("UI_UpdateThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(telemetry);
-                    PumpUntil(() => loop == null || !loop.IsAlive, 3000);
+                    FormsTests.Until(() => loop == null || !loop.IsAlive, "the update loop ended", 3000);
                     telemetry.ResetState();
                 }
             }
@@ -301,7 +281,7 @@ namespace Program.Tests
                 MainView.Mission.ClearMission();
                 Control plot = (Control)typeof(MainView).GetField("_dockElevationPlot", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 IntPtr handle = plot.Handle;
-                OxyPlot.WindowsForms.PlotView plotView = All(plot).OfType<OxyPlot.WindowsForms.PlotView>().Single();
+                OxyPlot.WindowsForms.PlotView plotView = FormsTests.All<OxyPlot.WindowsForms.PlotView>(plot).Single();
                 LineSeries planned = plotView.Model.Series.OfType<LineSeries>().Single(s => s.GetType() == typeof(LineSeries));
 
                 byte relative = (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT;
@@ -313,8 +293,9 @@ namespace Program.Tests
                 MainView.Mission.AddWP(new Locationwp().Set(third.Lat, third.Lng, 120, 16, relative));
 
                 // the plot is rebuilt on the window's own thread after each change of the route
-                PumpUntil(() => planned.Points.Count == 3);
-                PumpUntil(() => false, 1500);
+                FormsTests.Until(() => planned.Points.Count == 3, "the route plotted");
+                DateTime settled = DateTime.Now.AddMilliseconds(1500);
+                FormsTests.Until(() => DateTime.Now > settled, "no further change");
 
                 Assert.Equal(3, planned.Points.Count);
                 Assert.Equal(0, planned.Points[0].X);
@@ -348,14 +329,14 @@ namespace Program.Tests
                     {
                         Settings.Instance["WeatherServer"] = "http://127.0.0.1:" + port;
                         MainView.isNetworkAvailable = true;
-                        Label info = All(map).OfType<Label>().First(l => l.Name == "WeatherInfoString1");
+                        Label info = FormsTests.All<Label>(map).First(l => l.Name == "WeatherInfoString1");
                         // the service may still be starting: asked again until it answers
-                        PumpUntil(() =>
+                        FormsTests.Until(() =>
                         {
                             typeof(DockMap).GetMethod("UpdateWeather", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, null);
                             typeof(DockMap).GetField("WF", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(map, Activator.CreateInstance(typeof(MainView).Assembly.GetType("torsaFen.WeatherForecast")));
                             return info.Text.StartsWith("Temp:");
-                        });
+                        }, "the weather shown");
                         Assert.Equal("Temp: 21.5 °C   Wind: E 6.5 m/s", info.Text);
                     }
                     finally

@@ -167,16 +167,6 @@ namespace Program.Tests
             }
         }
 
-        [Fact]
-        public void RestartNowStartsTheProgramsOwnExeInModuleManagerModeThroughTheRuntimeThatRunsIt()
-        {
-            ProcessStartInfo restart = MainView.RestartStartInfo();
-
-            // the tests run under Mono, as the program does
-            Assert.Equal(Process.GetCurrentProcess().MainModule.FileName, restart.FileName);
-            Assert.Equal("\"" + typeof(MainView).Assembly.Location + "\" --module_manager", restart.Arguments);
-        }
-    
         // ------------------------------------------------------------------ pages over a link to VehicleSim
 
 

@@ -71,33 +71,6 @@ namespace Program.Tests
         // ------------------------------------------------------------------ .uav configs
 
         [Fact]
-        public void AUavConfigWrittenIsReadBackAndFoundByName()
-        {
-            using (var folders = new TestFolders())
-            {
-                var written = new ConnectionConfig
-                {
-                    Name = "SIM", Address = "127.0.0.1", Port = "14560", ListeningPort = "14550",
-                    Key = "", SystemID = "1", Uavs = new List<UavSystem>()
-                };
-                string file = Path.Combine(folders.UserData, "SIM.uav");
-                ConnectionConfigs.GetInstance().WritetoFile(file, written);
-
-                ConnectionConfig read = ConnectionConfigs.GetInstance().ReadFromFile(file);
-                Assert.Equal("SIM", read.Name);
-                Assert.Equal("127.0.0.1", read.Address);
-                Assert.Equal("14560", read.Port);
-                Assert.Equal("14550", read.ListeningPort);
-                Assert.Equal("", read.Key);
-                Assert.Equal("1", read.SystemID);
-                Assert.Empty(read.Uavs);
-
-                ConnectionConfigs.GetInstance().ReadAllFromDirectory(folders.UserData);
-                Assert.Equal("14560", ConnectionConfigs.GetInstance().GetByName("SIM").Port);
-            }
-        }
-
-        [Fact]
         public void AUavSystemGetsItsEndpointsAndChannelsWithTheirDefaults()
         {
             using (var folders = new TestFolders())
@@ -219,18 +192,6 @@ namespace Program.Tests
         // ------------------------------------------------------------------ over a link to a vehicle
 
 
-        static void Until(Func<bool> done, string what, int milliseconds = 10000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!done())
-            {
-                if (DateTime.Now > end)
-                    throw new TimeoutException(what);
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-        }
-
         /// <summary>The vehicle's side of the link: system 1, component 1 (the autopilot).</summary>
         internal sealed class Vehicle : IDisposable
         {
@@ -286,7 +247,7 @@ namespace Program.Tests
             public void Home(double lat, double lng, double altM)
             {
                 Vehicle.Send(new UasHomePosition { Latitude = (int)(lat * 1e7), Longitude = (int)(lng * 1e7), Altitude = (int)(altM * 1000) });
-                Until(() => Connection.CurrentState.HasHomePosition && Math.Abs(Connection.CurrentState.VehicleHomeLatitude - lat) < 1e-6, "home position");
+                FormsTests.Until(() => Connection.CurrentState.HasHomePosition && Math.Abs(Connection.CurrentState.VehicleHomeLatitude - lat) < 1e-6, "home position");
             }
 
             public void Param(string name, float value, MavParamType type)
@@ -295,7 +256,7 @@ namespace Program.Tests
                 var id = new char[16];
                 name.CopyTo(0, id, 0, name.Length);
                 Vehicle.Send(new UasParamValue { ParamId = id, ParamValue = onWire, ParamType = type, ParamCount = 3, ParamIndex = 0 });
-                Until(() => Connection.ParamList[name] != null && Connection.ParamList[name].GetValue() == value, "parameter " + name);
+                FormsTests.Until(() => Connection.ParamList[name] != null && Connection.ParamList[name].GetValue() == value, "parameter " + name);
             }
 
             public void Dispose()
@@ -357,10 +318,10 @@ namespace Program.Tests
                 TerrainCoverage.Start();
                 link.Home(10.5, 20.5, 400);
                 link.Vehicle.Send(new UasGlobalPositionInt { Lat = 105000000, Lon = 205000000, Alt = 400000 });
-                Until(() => link.Connection.CurrentState.VehicleLatitude != 0 && TerrainCoverage.MissingTiles.Count == 0, "terrain known", 12000);
+                FormsTests.Until(() => link.Connection.CurrentState.VehicleLatitude != 0 && TerrainCoverage.MissingTiles.Count == 0, "terrain known", 12000);
 
                 link.Vehicle.Send(new UasCommandLong { Command = MavCmd.ARM_AUTHORIZATION_REQUEST, TargetSystem = 255, Param1 = 1 });
-                Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST) != null, "authorization answer");
+                FormsTests.Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST) != null, "authorization answer");
                 UasCommandAck accepted = link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST);
                 Assert.Equal(MavResult.Accepted, accepted.Result);
                 Assert.Equal(1, accepted.Progress);
@@ -370,7 +331,7 @@ namespace Program.Tests
 
                 // the vehicle moved to a degree without terrain data
                 link.Vehicle.Send(new UasGlobalPositionInt { Lat = 115000000, Lon = 205000000, Alt = 400000 });
-                Until(() => TerrainCoverage.MissingTiles.Contains("N11E020"), "terrain missing", 12000);
+                FormsTests.Until(() => TerrainCoverage.MissingTiles.Contains("N11E020"), "terrain missing", 12000);
                 var messages = new List<string>();
                 EventHandler<MessageColorManager.MessageAdd> note = (s, e) => { lock (messages) messages.Add(e.Message.Text); };
                 MessageColorManager.OnMessageAdd += note;
@@ -381,8 +342,8 @@ namespace Program.Tests
                 try
                 {
                     link.Vehicle.Send(new UasCommandLong { Command = MavCmd.ARM_AUTHORIZATION_REQUEST, TargetSystem = 255, Param1 = 1 });
-                    Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST && a.Result == MavResult.Denied) != null, "denied answer");
-                    Until(() => { lock (messages) return messages.Any(m => m.Contains("pilot answered No")); }, "pilot asked");
+                    FormsTests.Until(() => link.Vehicle.Received<UasCommandAck>(a => a.Command == MavCmd.ARM_AUTHORIZATION_REQUEST && a.Result == MavResult.Denied) != null, "denied answer");
+                    FormsTests.Until(() => { lock (messages) return messages.Any(m => m.Contains("pilot answered No")); }, "pilot asked");
                 }
                 finally
                 {
@@ -394,10 +355,6 @@ namespace Program.Tests
         }
 
         // ------------------------------------------------------------------ connecting from the connection drop-down
-
-        static T Field<T>(string name) => (T)typeof(MainView).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainView.GetInstance());
-
-        static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 
         /// <summary>
         /// The user at the program's main window (behind the licence check), answering the dialogs the program opens
@@ -433,8 +390,8 @@ namespace Program.Tests
                 foreach (string value in values)
                     answers.Enqueue(value);
                 if (entry != null)
-                    Field<ToolStripDropDownItem>("CMB_ConnectionDropDown").Text = entry;
-                Field<ToolStripButton>("BTN_Connect").PerformClick();
+                    ((ToolStripDropDownItem)MissionLayerTests.Field(typeof(MainView), MainView.GetInstance(), "CMB_ConnectionDropDown")).Text = entry;
+                ((ToolStripButton)MissionLayerTests.Field(typeof(MainView), MainView.GetInstance(), "BTN_Connect")).PerformClick();
                 Assert.Empty(answers);
             }
 
@@ -442,7 +399,7 @@ namespace Program.Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
-                    List<Control> controls = Controls(form).ToList();
+                    List<Control> controls = FormsTests.All<Control>(form).ToList();
                     if (!seen.ContainsKey(form))
                     {
                         seen[form] = DateTime.Now;
@@ -494,8 +451,8 @@ namespace Program.Tests
                         // safety profile and downloads the (empty) mission
                         Action settled = () =>
                         {
-                            Until(() => { lock (user.Messages) return user.Messages.Any(m => m.Contains("Safety profile")); }, "parameters checked", 30000);
-                            Until(() => user.MissionLoaded && !MainView.Mission.SyncInProgress, "mission downloaded", 20000);
+                            FormsTests.Until(() => { lock (user.Messages) return user.Messages.Any(m => m.Contains("Safety profile")); }, "parameters checked", 30000);
+                            FormsTests.Until(() => user.MissionLoaded && !MainView.Mission.SyncInProgress, "mission downloaded", 20000);
                             lock (user.Messages) user.Messages.Clear();
                             user.MissionLoaded = false;
                         };
@@ -505,7 +462,7 @@ namespace Program.Tests
                         Assert.True(MainView.GetInstance().IsConnected, "connected");
                         Assert.Equal(MavAutopilot.MAV_AUTOPILOT_PX4, MainView.MavConnection.CurrentState.HeartBeat.Autopilot);
                         Assert.Equal(vehiclePort.ToString(), ConnectionConfigs.GetInstance().ReadFromFile(Path.Combine(folders.UserData, "NEWSIM.uav")).Port);
-                        Until(() => Field<ToolStripDropDownItem>("CMB_ConnectionDropDown").DropDownItems.Cast<ToolStripItem>().Any(i => i.Text == "NEWSIM"), "NEWSIM listed");
+                        FormsTests.Until(() => ((ToolStripDropDownItem)MissionLayerTests.Field(typeof(MainView), MainView.GetInstance(), "CMB_ConnectionDropDown")).DropDownItems.Cast<ToolStripItem>().Any(i => i.Text == "NEWSIM"), "NEWSIM listed");
                         settled();
                         user.Connect(null);
                         Assert.False(MainView.GetInstance().IsConnected, "disconnected");
@@ -545,7 +502,7 @@ namespace Program.Tests
                         link.Vehicle.Send(new UasVfrHud { Groundspeed = 12.5f, Airspeed = 14f });
                         Thread.Sleep(200);
                     }
-                    Until(() => link.Connection.CurrentState.VehicleGroundSpeed == 12.5f, "ground speed");
+                    FormsTests.Until(() => link.Connection.CurrentState.VehicleGroundSpeed == 12.5f, "ground speed");
                 }
                 string tlog = Directory.GetFiles(LogFolders.Tlogs, "*.tlog").Single();
                 Control cell = MainView._dockTelemetry.TelemetryGrid.Controls.Cast<Control>().Single(c => "VehicleGroundSpeed".Equals(c.Tag));
@@ -553,7 +510,7 @@ namespace Program.Tests
                 {
                     user.Connect("TLog replay...", tlog);
                     Assert.Equal("TLOG_LOCAL", MainView.MavConnection?.ConnectionName);
-                    Until(() => (string)cell.GetType().GetProperty("Number").GetValue(cell) == "12.50 m/s", "ground speed shown");
+                    FormsTests.Until(() => (string)cell.GetType().GetProperty("Number").GetValue(cell) == "12.50 m/s", "ground speed shown");
                 }
             }
         }

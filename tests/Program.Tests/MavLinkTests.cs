@@ -22,17 +22,6 @@ namespace Program.Tests
     public class MavLinkTests
     {
 
-        static void Until(Func<bool> done, string what, int milliseconds = 5000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!done())
-            {
-                if (DateTime.Now > end)
-                    throw new TimeoutException(what);
-                Thread.Sleep(10);
-            }
-        }
-
         static char[] Chars(string text, int length)
         {
             var chars = new char[length];
@@ -66,11 +55,11 @@ namespace Program.Tests
                     });
                     vehicle.SendMessage(new UasGlobalPositionInt { Lat = 473977420, Lon = 85455940, Alt = 488000, RelativeAlt = 35500 });
                     vehicle.SendMessage(new UasVfrHud { Airspeed = 17.5f, Groundspeed = 12.5f, Heading = 271 });
-                    Until(() => link.MavlinkPacketsReceivedTotal >= 3, "vehicle state received");
+                    FormsTests.Until(() => link.MavlinkPacketsReceivedTotal >= 3, "vehicle state received");
                     vehicle.SendMessage(new UasStatustext { Severity = MavSeverity.WARNING, Text = Chars("Takeoff detected", 50) });
-                    Until(() => link.MavlinkPacketsReceivedTotal >= 4, "status text received");
+                    FormsTests.Until(() => link.MavlinkPacketsReceivedTotal >= 4, "status text received");
                     gcs.DoCommandFast(1, 1, MavCmd.DO_CHANGE_SPEED, 1, 15, -1, 0, 0, 0, 0);
-                    Until(() => { lock (commands) return commands.Count == 1; }, "command received");
+                    FormsTests.Until(() => { lock (commands) return commands.Count == 1; }, "command received");
                 }
                 finally
                 {

@@ -104,7 +104,7 @@ namespace Program.Tests
 
         // ------------------------------------------------------------------ mission jobs in the main window
 
-        static object Field(Type type, object owner, string name) =>
+        internal static object Field(Type type, object owner, string name) =>
             type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).GetValue(owner);
 
         [Fact]
