@@ -822,10 +822,10 @@ namespace torsaFen
 
         private void LogKeyFilesToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // Opens the Documents\torsaFen\Ulogs folder in Explorer.
+            // Opens the Documents\torsaFen\ULogs folder in Explorer (under Mono in the desktop's opener).
             String strPath = Path.Combine(Environment.GetFolderPath(
-                                       Environment.SpecialFolder.Personal), "torsaFen", "Ulogs");
-            Process.Start("explorer.exe", strPath);
+                                       Environment.SpecialFolder.Personal), "torsaFen", "ULogs");
+            Process.Start(Type.GetType("Mono.Runtime") == null ? "explorer.exe" : "xdg-open", strPath);
         }
 
         private void CompassToolStripMenuItem_Click(object sender, EventArgs e)

@@ -529,7 +529,8 @@ namespace torsaFen
                         // Start the file using the default application
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = file,
+                            FileName = Type.GetType("Mono.Runtime") == null ? file : "xdg-open",
+                            Arguments = Type.GetType("Mono.Runtime") == null ? "" : "\"" + file + "\"",
                             UseShellExecute = true
                         });
                     }
@@ -595,7 +596,8 @@ namespace torsaFen
                         // Start the file using the default application
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = file,
+                            FileName = Type.GetType("Mono.Runtime") == null ? file : "xdg-open",
+                            Arguments = Type.GetType("Mono.Runtime") == null ? "" : "\"" + file + "\"",
                             UseShellExecute = true
                         });
                     }

@@ -48,6 +48,30 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void HelpUserManualHandsTheShippedPdfToTheDesktopsOpener()
+        {
+            using (var folders = new TestFolders())
+            {
+                // An xdg-open first on PATH that writes down what it is given.
+                string opener = Path.Combine(folders.UserData, "xdg-open"), opened = Path.Combine(folders.UserData, "opened");
+                File.WriteAllText(opener, "#!/bin/sh\necho \"$@\" > '" + opened + "'\n");
+                Process.Start("chmod", "+x \"" + opener + "\"").WaitForExit();
+                string path = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", folders.UserData + ":" + path);
+                try
+                {
+                    ((ToolStripMenuItem)MissionLayerTests.Field(typeof(MainView), TheMainWindow.Get(), "userManualToolStripMenuItem")).PerformClick();
+                    FormsTests.Until(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"), "the opener is called");
+                    Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "Manual", "Technical_Manual_Songbird.pdf") + "\n", File.ReadAllText(opened));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
+            }
+        }
+
         /// <summary>The program as the README starts it: mono torsaFen.exe, in its own folder.</summary>
         static Process Start(string arguments, string home)
         {
