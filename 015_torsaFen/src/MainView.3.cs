@@ -195,9 +195,9 @@ namespace torsaFen
             {
                 SerialScan.Scan(false);
 
-                // Both a null and an empty scan result mean no heartbeat was found, so nothing is
+                // No heartbeat found by this scan, or an empty port name, means nothing is
                 // attempted.
-                if (SerialScan.portName == null)
+                if (!SerialScan.foundport)
                     return;
                 else if (SerialScan.portName.Length > 0)
                     portName = SerialScan.portName;

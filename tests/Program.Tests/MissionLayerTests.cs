@@ -123,12 +123,16 @@ namespace Program.Tests
                 FormsTests.Until(() => list.Items.Count == 2, "the items listed");
 
                 list.SelectItem(1);
-                ToolStripItem speed = menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Change speed");
-                typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(speed) });
+                Action<string> pick = type => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().Single(i => i.Text == type)) });
+                pick("Change speed");
 
                 Assert.Equal(178, mission.GetWaypoint(1).Waypoint.id);   // MAV_CMD_DO_CHANGE_SPEED
                 FormsTests.Until(() => list.Items[1].Text.EndsWith("Change speed"), "the item listed with its new type");
+
+                // a second change from the same menu changes the same item again, item 0 stays as it was
+                pick("Loiter unlimited");
+                Assert.Equal(new ushort[] { Takeoff, 17 }, mission.GetWaypoints().Select(w => w.Waypoint.id));   // MAV_CMD_NAV_LOITER_UNLIM
             }
         }
 
@@ -251,6 +255,38 @@ namespace Program.Tests
                 }
                 lock (messages) Assert.DoesNotContain(messages, m => m.Contains("write failed"));
                 Assert.False(mission.IsDirty);
+            }
+        }
+
+        [Fact]
+        public void AnUploadCancelledBeforeTheVehicleConfirmsLeavesTheMissionDirty()
+        {
+            int started = 0;
+            // Sync > Cancel pressed as the upload starts, before anything is sent to the vehicle
+            EventHandler<MessageColorManager.MessageAdd> cancel = (s, e) =>
+            {
+                if (e.Message.Text.Contains("Starting upload of") && Interlocked.Increment(ref started) == 1)
+                    MainView.GetInstance().BTN_Cancel_Click(null, EventArgs.Empty);
+            };
+            using (new TestFolders())
+            using (new FormsTests.Sim())
+            {
+                Mission mission = EmptyMission();
+                mission.AddWP(new Locationwp().Set(50.10, 15.00, 35, Takeoff, Relative));
+                MessageColorManager.OnMessageAdd += cancel;
+                try
+                {
+                    MainView.GetInstance().BTN_Upload_Click(null, EventArgs.Empty);
+                    // the fence, mission and rally stages each start and end at once; the click's result is kept right after
+                    FormsTests.Until(() => started == 3, "the three stages started");
+                    DateTime end = DateTime.Now.AddSeconds(1);
+                    FormsTests.Until(() => DateTime.Now > end, "the upload's result kept");
+                }
+                finally
+                {
+                    MessageColorManager.OnMessageAdd -= cancel;
+                }
+                Assert.True(mission.IsDirty);
             }
         }
 

@@ -2108,7 +2108,7 @@ namespace torsaFen.MissionStorage
             RallyPointsOnVehicleAt = rallyUploaded ? DateTime.Now : DateTime.MinValue;
 
             SyncInProgress = false;
-            return true;
+            return !cancelationToken.IsCancellationRequested;
         }
 
         /// <summary>

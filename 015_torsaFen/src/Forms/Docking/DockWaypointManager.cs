@@ -898,7 +898,7 @@ namespace torsaFen.Forms.Docking
                     }
 
                     updateSingleItem(e.ItemID);
-                    selectWaypoint(e.ItemID);
+                    WaypointList.SelectItem(e.ItemID);
 
                     break;
 
