@@ -20,7 +20,7 @@ namespace GDVideoPlayerCommon
 
         // Folder names on the SD card
         public string RemoteSDRoot { get; set; } = "recordings";
-        public string LocalSDRoot { get; set; } = "";
+        public string LocalSDRoot { get; set; } = "recordings";
         public string SD_channel0 { get; set; } = "channel_0";
         public string SD_channel1 { get; set; } = "channel_1";
         public string SDSnapshots { get; set; } = "snapshots";

@@ -97,6 +97,11 @@ namespace VehicleSim
                     Send(ParamValue(parameters[index], index));
                     Say(MavSeverity.WARNING, c.P2 == 1 ? "Failure injected: GPS off" : "Failure mended: GPS on");
                     return MavResult.ACCEPTED;
+                case MavCmd.WIND_STREAM:
+                    // the simulator's wind: north and east, m/s
+                    windNorth = c.P1;
+                    windEast = c.P2;
+                    return MavResult.ACCEPTED;
                 case MavCmd.EXTERNAL_POSITION_ESTIMATE:
                     if (!c.HasPosition) return MavResult.DENIED;
                     lat = c.X;
@@ -116,14 +121,20 @@ namespace VehicleSim
         /// <summary>The camera's report of a shot: where the vehicle is at this moment and how it lies, with the running image index.</summary>
         UasCameraImageCaptured ImageCaptured()
         {
-            double yaw = heading * Math.PI / 180;
-            double cr = Math.Cos(roll / 2), sr = Math.Sin(roll / 2), cp = Math.Cos(pitch / 2), sp = Math.Sin(pitch / 2), cy = Math.Cos(yaw / 2), sy = Math.Sin(yaw / 2);
             return new UasCameraImageCaptured
             {
                 TimeUtc = UnixUsec(DateTime.UtcNow), TimeBootMs = BootMs, Lat = (int)Math.Round(lat * 1e7), Lon = (int)Math.Round(lon * 1e7),
                 Alt = (int)((homeAlt + alt) * 1000), RelativeAlt = (int)(alt * 1000), ImageIndex = imageIndex++, CaptureResult = 1,
-                Q = new[] { (float)(cr * cp * cy + sr * sp * sy), (float)(sr * cp * cy - cr * sp * sy), (float)(cr * sp * cy + sr * cp * sy), (float)(cr * cp * sy - sr * sp * cy) },
+                Q = Quaternion(),
             };
+        }
+
+        /// <summary>How it lies (roll, pitch, heading) as a quaternion w, x, y, z.</summary>
+        float[] Quaternion()
+        {
+            double yaw = heading * Math.PI / 180;
+            double cr = Math.Cos(roll / 2), sr = Math.Sin(roll / 2), cp = Math.Cos(pitch / 2), sp = Math.Sin(pitch / 2), cy = Math.Cos(yaw / 2), sy = Math.Sin(yaw / 2);
+            return new[] { (float)(cr * cp * cy + sr * sp * sy), (float)(sr * cp * cy - cr * sp * sy), (float)(cr * sp * cy + sr * cp * sy), (float)(cr * cp * sy - sr * sp * cy) };
         }
 
         /// <summary>DO_REPOSITION and DO_ORBIT: hold at the point (an orbit at its radius), at its altitude when given.</summary>

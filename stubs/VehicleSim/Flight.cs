@@ -1,5 +1,7 @@
 // Stands in for the vehicle (a PX4 VTOL autopilot, a device these machines lack): its flight model. Flat ground at the
-// home altitude, no wind; it climbs and lands as a multicopter and cruises as a fixed wing, at fixed rates.
+// home altitude; it climbs and lands as a multicopter and cruises as a fixed wing, at fixed rates. In the air the wind
+// that WIND_STREAM sets carries it along: its ground track is its way through the air plus the wind (climbing or sinking
+// on the spot, it heads into the wind to stay there).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +22,9 @@ namespace VehicleSim
         bool armed;
         byte mainMode = MainAuto, subMode = SubLoiter;
         double lat, lon, alt; // alt: metres above home
-        double heading, groundSpeed, climb, roll, pitch;
+        double heading, airSpeed, climb, roll, pitch;
+        /// <summary>The wind, north and east, m/s (the way it blows to), as WIND_STREAM set it.</summary>
+        double windNorth, windEast;
         MavLandedState landed = MavLandedState.OnGround;
         MavVtolState vtol = MavVtolState.Mc;
         double homeLat, homeLon, homeAlt;
@@ -51,13 +55,14 @@ namespace VehicleSim
         void Step(double dt)
         {
             DrainBattery(dt);
-            groundSpeed = climb = roll = pitch = 0;
+            airSpeed = climb = roll = pitch = 0;
             if (!armed) return;
             if (mainMode == MainAuto && subMode == SubMission) StepMission(dt);
             else if (mainMode == MainAuto && subMode == SubTakeoff) { if (Climb(takeoffAlt, dt)) SetMode(MainAuto, SubLoiter); }
             else if (mainMode == MainAuto && subMode == SubRtl) StepReturn(dt);
             else if (mainMode == MainAuto && subMode == SubLand) Descend(dt);
             else if (InAir) Circle(holdLat, holdLon, holdAlt, holdRadius, dt);
+            if (InAir) Move(Math.Atan2(windEast, windNorth) * 180 / Math.PI, Math.Sqrt(windNorth * windNorth + windEast * windEast) * dt);
             // PX4 disarms by itself when it stays on the ground armed for ten seconds without taking off.
             if (armed && !InAir && (DateTime.Now - armedAt).TotalSeconds > 10 && (DateTime.Now - takeoffAt).TotalSeconds > 10)
                 Disarm("Disarmed by auto preflight disarming");
@@ -128,6 +133,7 @@ namespace VehicleSim
         {
             if (!InAir) TakeOff();
             vtol = MavVtolState.Mc;
+            HoldAgainstWind(dt);
             bool there = ChangeAltitude(Math.Max(target, alt), dt);
             if (there) landed = MavLandedState.InAir;
             return there;
@@ -154,9 +160,18 @@ namespace VehicleSim
             double step = Math.Min(distance, CruiseSpeed * dt);
             if (distance > 0.01) heading = Bearing(lat, lon, targetLat, targetLon);
             Move(heading, step);
-            groundSpeed = step / dt;
-            pitch = Math.Atan2(climb, Math.Max(groundSpeed, 1)) * (vtol == MavVtolState.Fw ? 1 : 0);
+            airSpeed = step / dt;
+            pitch = Math.Atan2(climb, Math.Max(airSpeed, 1)) * (vtol == MavVtolState.Fw ? 1 : 0);
             return levelled && distance - step <= AcceptRadius;
+        }
+
+        /// <summary>Keeps its spot while it only climbs or sinks: it flies into the wind as fast as the wind blows, which Step's drift undoes.</summary>
+        void HoldAgainstWind(double dt)
+        {
+            if (windNorth == 0 && windEast == 0) return;
+            heading = (Math.Atan2(-windEast, -windNorth) * 180 / Math.PI + 360) % 360;
+            airSpeed = Math.Sqrt(windNorth * windNorth + windEast * windEast);
+            Move(heading, airSpeed * dt);
         }
 
         /// <summary>Holds a point: a fixed wing circles it at <paramref name="radius"/>, a multicopter hovers over it.</summary>
@@ -174,7 +189,7 @@ namespace VehicleSim
             lon = centerLon;
             Move(angle, radius);
             heading = (angle + 90) % 360;
-            groundSpeed = CruiseSpeed;
+            airSpeed = CruiseSpeed;
             roll = Math.Atan(CruiseSpeed * CruiseSpeed / (radius * Gravity));
         }
 
@@ -184,6 +199,7 @@ namespace VehicleSim
             if (!InAir) return true;
             vtol = MavVtolState.Mc;
             landed = MavLandedState.Landing;
+            HoldAgainstWind(dt);
             if (!ChangeAltitude(0, dt)) return false;
             Landed();
             return true;

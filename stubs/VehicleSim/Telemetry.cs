@@ -15,7 +15,7 @@ namespace VehicleSim
         readonly Dictionary<uint, double> intervals = new Dictionary<uint, double>
         {
             [0] = 1, [1] = 1, [24] = 0.5, [33] = 0.2, [30] = 0.2, [74] = 0.25, [245] = 1, [242] = 2, [147] = 1,
-            [42] = 1, [141] = 0.5, [109] = 1, [230] = 1, [87] = 1, [411] = 1, [241] = 1,
+            [42] = 1, [141] = 0.5, [109] = 1, [230] = 1, [87] = 1, [411] = 1, [241] = 1, [231] = 1, [115] = 0.2,
         };
         readonly Dictionary<uint, double> defaultIntervals = new Dictionary<uint, double>();
         readonly Dictionary<uint, DateTime> due = new Dictionary<uint, DateTime>();
@@ -49,7 +49,9 @@ namespace VehicleSim
         {
             int latE7 = (int)Math.Round(lat * 1e7), lonE7 = (int)Math.Round(lon * 1e7);
             double amsl = homeAlt + alt;
-            double north = groundSpeed * Math.Cos(heading * Math.PI / 180), east = groundSpeed * Math.Sin(heading * Math.PI / 180);
+            // over the ground: through the air along the heading, and carried by the wind while in the air
+            double north = airSpeed * Math.Cos(heading * Math.PI / 180) + (InAir ? windNorth : 0), east = airSpeed * Math.Sin(heading * Math.PI / 180) + (InAir ? windEast : 0);
+            double groundSpeed = Math.Sqrt(north * north + east * east), course = (Math.Atan2(east, north) * 180 / Math.PI + 360) % 360;
             double remaining = BatteryRemaining;
             switch (id)
             {
@@ -77,7 +79,7 @@ namespace VehicleSim
                     {
                         TimeUsec = UnixUsec(DateTime.UtcNow), Lat = GpsOk ? latE7 : 0, Lon = GpsOk ? lonE7 : 0, Alt = GpsOk ? (int)(amsl * 1000) : 0,
                         Eph = (ushort)(GpsOk ? 80 : ushort.MaxValue), Epv = (ushort)(GpsOk ? 120 : ushort.MaxValue),
-                        Vel = (ushort)(groundSpeed * 100), Cog = (ushort)(heading * 100),
+                        Vel = (ushort)(groundSpeed * 100), Cog = (ushort)(course * 100),
                         FixType = GpsOk ? GpsFixType.GPS_FIX_TYPE_3D_FIX : GpsFixType.GPS_FIX_TYPE_NO_FIX, SatellitesVisible = (byte)(GpsOk ? 16 : 0),
                         AltEllipsoid = (int)((amsl + 18) * 1000), HAcc = GpsOk ? 600u : 0, VAcc = GpsOk ? 900u : 0, VelAcc = 150, HdgAcc = 0,
                     };
@@ -95,7 +97,7 @@ namespace VehicleSim
                 case 74:
                     return new UasVfrHud
                     {
-                        Airspeed = (float)groundSpeed, Groundspeed = (float)groundSpeed, Alt = (float)amsl, Climb = (float)climb,
+                        Airspeed = (float)airSpeed, Groundspeed = (float)groundSpeed, Alt = (float)amsl, Climb = (float)climb,
                         Heading = (short)Math.Round(heading), Throttle = (ushort)(!armed ? 0 : vtol == MavVtolState.Fw ? 55 : InAir ? 65 : 10),
                     };
                 case 87:
@@ -115,6 +117,14 @@ namespace VehicleSim
                     };
                 case 109:
                     return new UasRadioStatus { Rssi = 180, Remrssi = 178, Txbuf = 100, Noise = 40, Remnoise = 42 };
+                case 115:
+                    // the simulator's truth, whether or not the GNSS works: position, attitude and speeds (accelerations in mG)
+                    return new UasHilStateQuaternion
+                    {
+                        TimeUsec = (ulong)BootMs * 1000, AttitudeQuaternion = Quaternion(), Lat = latE7, Lon = lonE7, Alt = (int)(amsl * 1000),
+                        Vx = (short)(north * 100), Vy = (short)(east * 100), Vz = (short)(-climb * 100),
+                        IndAirspeed = (ushort)(airSpeed * 100), TrueAirspeed = (ushort)(airSpeed * 100), Zacc = -1000,
+                    };
                 case 141:
                     return new UasAltitude
                     {
@@ -140,6 +150,8 @@ namespace VehicleSim
                         // attitude, velocity, relative position, and the absolute position while the GPS works
                         Flags = (EstimatorStatusFlags)(1 | 2 | 4 | 8 | 32 | (GpsOk ? 16 : 0)),
                     };
+                case 231:
+                    return new UasWindCov { TimeUsec = (ulong)BootMs * 1000, WindX = (float)windNorth, WindY = (float)windEast, WindAlt = (float)amsl };
                 case 241:
                     // The motors shake the frame the more, the harder they work (the current they draw), most along z.
                     double shake = 0.05 + 0.1 * Current(), t = BootMs / 1000.0;

@@ -29,15 +29,15 @@ namespace Program.Tests
     public class FormsTests
     {
         /// <summary>
-        /// Runs <paramref name="open"/>, which shows a modal dialog of type T from its constructor, and
-        /// drives the dialog once it is on screen. A dialog still open after 10 seconds is closed, so
+        /// Runs <paramref name="open"/>, which shows a modal dialog of type T from its constructor (or one after
+        /// another), and drives each dialog once it is on screen. A dialog still open after 10 seconds is closed, so
         /// the test cannot hang.
         /// </summary>
         static T WithModal<T>(Func<T> open, Action<T> drive) where T : Form
         {
             Exception failure = null;
             int ticks = 0;
-            bool driven = false;
+            T driven = null;
             using (var timer = new Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
@@ -46,9 +46,9 @@ namespace Program.Tests
                     T form = Application.OpenForms.OfType<T>().FirstOrDefault();
                     if (form == null)
                         return;
-                    if (!driven)
+                    if (form != driven)
                     {
-                        driven = true;
+                        driven = form;
                         try { drive(form); }
                         catch (Exception ex) { failure = ex; }
                     }
@@ -60,7 +60,7 @@ namespace Program.Tests
                 timer.Stop();
                 if (failure != null)
                     throw new Exception("driving the dialog failed", failure);
-                Assert.True(driven, "the dialog was never shown");
+                Assert.True(driven != null, "the dialog was never shown");
                 return dialog;
             }
         }
@@ -343,6 +343,74 @@ namespace Program.Tests
                 MainView.GetInstance().BTN_TurnGPS_On_Off.PerformClick();
                 Until(() => shown() == GnssStatus.DisplayState.On, "GNSS on again");
                 Assert.Equal(0, VehicleValue(sim.Connection, "SENS_GNSS_OFF"));
+            }
+        }
+
+        // ------------------------------------------------------------------ the Simulator Settings plugin with VehicleSim
+
+        /// <summary>
+        /// The Simulator Settings plugin as the program loads it (PluginLoader, from a Plugins folder: here its DLL of the
+        /// README's build alone) and starts it, with the link to VehicleSim already up.
+        /// </summary>
+        static IPlugin StartSimulatorSettings(TestFolders folders)
+        {
+            string plugins = Directory.CreateDirectory(Path.Combine(folders.UserData, "Plugins")).FullName;
+            File.Copy(Path.Combine(MainViewTests.ProgramFolder(), "Plugins", "SimulatorSettingsPlugin.dll"), Path.Combine(plugins, "SimulatorSettingsPlugin.dll"));
+            torsaFen.Dir.Plugins = folders.UserData;
+            try
+            {
+                var log = new System.Text.StringBuilder();
+                IPlugin plugin = PluginLoader.LoadPlugins(ref log).Single();
+                plugin.RunOnStart();
+                return plugin;
+            }
+            finally
+            {
+                torsaFen.Dir.Plugins = null;
+            }
+        }
+
+        /// <summary>The plugin's item in the Settings menu (the last one added: each test starts the plugin anew).</summary>
+        static ToolStripItem SettingsItem(string name)
+        {
+            var settings = (ToolStripDropDownButton)MainView.GetInstance().TopMenuToolStrip.Items.Find("Menu_Settings", false).Single();
+            return settings.DropDownItems.Find(name, false).Last();
+        }
+
+        [Fact]
+        public void TheSimulatorWindSetInTheSettingsMenuComesBackInTheVehiclesWindReport()
+        {
+            using (var folders = new TestFolders())
+            using (var sim = new Sim())
+            {
+                StartSimulatorSettings(folders);
+                var answers = new Queue<string>(new[] { "4", "-3" }); // north, east
+                WithModal(() => { SettingsItem("setSimulatorWindToolStripMenuItem").PerformClick(); return (ValueInputDialog)null; },
+                          dialog => Enter(dialog, answers.Dequeue()));
+                Assert.Empty(answers);
+
+                Until(() => sim.Connection.CurrentState.WindCov.WindX == 4 && sim.Connection.CurrentState.WindCov.WindY == -3, "the wind in WIND_COV");
+            }
+        }
+
+        [Fact]
+        public void WithTheGnssOffTheSimulatorOverlayShowsTheVehiclesTruePosition()
+        {
+            using (var folders = new TestFolders())
+            using (var sim = new Sim())
+            {
+                IPlugin plugin = StartSimulatorSettings(folders);
+                var overlay = (GMap.NET.WindowsForms.GMapOverlay)MissionLayerTests.Field(plugin.GetType(), plugin, "SimulatorOverlay");
+                GnssStatus gnss = sim.Connection.Gnss;
+                Until(() => { gnss.Refresh(); return gnss.State == GnssStatus.DisplayState.On; }, "GNSS on, read from the vehicle", 15000);
+                Assert.Empty(overlay.Markers); // the GNSS works: no marker
+
+                WithModal(() => { MainView.GetInstance().BTN_TurnGPS_On_Off.PerformClick(); return (RedConfirmationDialog)null; },
+                          dialog => Find<Button>(dialog, "BTN_Confirm").PerformClick());
+                Until(() => overlay.Markers.Count == 1, "a marker in the simulator overlay");
+                UasGlobalPositionInt position = sim.Connection.CurrentState.GlobalPositionInt;
+                Assert.Equal(position.Lat / 1e7, overlay.Markers[0].Position.Lat, 5);
+                Assert.Equal(position.Lon / 1e7, overlay.Markers[0].Position.Lng, 5);
             }
         }
 

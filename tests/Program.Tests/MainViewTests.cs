@@ -101,7 +101,7 @@ namespace Program.Tests
         }
 
         /// <summary>The program's folder as the README's build leaves it (015_torsaFen/bin/Debug).</summary>
-        static string ProgramFolder()
+        internal static string ProgramFolder()
         {
             string tests = Path.GetDirectoryName(typeof(MainViewTests).Assembly.Location);
             return Path.GetFullPath(Path.Combine(tests, "..", "..", "..", "..", "015_torsaFen", "bin", Path.GetFileName(tests)));
