@@ -337,8 +337,8 @@ namespace GMap.NET.WindowsForms
                 SizeF n = g.MeasureString("N", font);
                 g.DrawString("N", font, Brushes.White, cx - n.Width / 2, cy - r + 1);
 
-                // The arrow flies with the wind: from WindDirection towards the opposite side.
-                double a = (WindDirection + 180 - Bearing) * Math.PI / 180;
+                // The arrow flies with the wind: towards WindDirection, where the wind blows to.
+                double a = (WindDirection - Bearing) * Math.PI / 180;
                 float dx = (float)Math.Sin(a), dy = (float)-Math.Cos(a);
                 pen.CustomEndCap = new AdjustableArrowCap(4, 4);
                 g.DrawLine(pen, cx - dx * (r - 8), cy - dy * (r - 8), cx + dx * (r - 8), cy + dy * (r - 8));

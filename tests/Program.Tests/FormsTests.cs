@@ -101,18 +101,20 @@ namespace Program.Tests
         [Fact]
         public void TheValueDialogTakesFractionsForAQuantityInUnitsAndAnyTextForAName()
         {
-            DialogResult tooLarge = DialogResult.None;
-            // as the loiter radius: a quantity in units, -999 to 999, with a comma as decimal point
+            DialogResult tooLarge = DialogResult.None, comma = DialogResult.None;
+            // as the loiter radius: a quantity in units, -999 to 999, read with the invariant culture
             ValueInputDialog radius = WithModal(
                 () => new ValueInputDialog("Enter loiter radius (m):", "80", -999, 999, true, true, "Confirm", "Cancel"),
                 d =>
                 {
                     tooLarge = Enter(d, "999.5");
-                    Enter(d, "-12,5");
+                    comma = Enter(d, "2,5");
+                    Enter(d, "-12.5");
                 });
             Assert.Equal(DialogResult.Cancel, tooLarge);
+            Assert.Equal(DialogResult.Cancel, comma);
             Assert.Equal(DialogResult.OK, radius.Result);
-            Assert.Equal("-12,5", radius.Value);
+            Assert.Equal("-12.5", radius.Value);
 
             // as the rename of a geofence: no number asked, any text goes
             ValueInputDialog name = WithModal(

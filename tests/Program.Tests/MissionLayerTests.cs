@@ -133,6 +133,13 @@ namespace Program.Tests
                 // a second change from the same menu changes the same item again, item 0 stays as it was
                 pick("Loiter unlimited");
                 Assert.Equal(new ushort[] { Takeoff, 17 }, mission.GetWaypoints().Select(w => w.Waypoint.id));   // MAV_CMD_NAV_LOITER_UNLIM
+
+                // a change of the row already selected rebuilds its editor for the new type
+                var info = (Label)Field(manager.GetType(), manager, "WaypointInfoLabel");
+                list.SelectItem(0);
+                FormsTests.Until(() => info.Text.StartsWith("Takeoff"), "the takeoff's editor");
+                pick("Loiter time");
+                FormsTests.Until(() => info.Text.StartsWith("Loiter around specified position for"), "the loiter time editor");
             }
         }
 

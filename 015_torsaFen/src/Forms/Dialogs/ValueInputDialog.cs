@@ -38,8 +38,7 @@ namespace torsaFen.Forms.Dialogs
         /// <summary>
         /// With integer false any text is taken. With integer true the text must be a number from
         /// min to max, a whole one unless units is set (a quantity in units, such as metres or m/s,
-        /// takes fractions); a comma is read as the decimal point. Empty button texts keep Confirm
-        /// and Cancel.
+        /// takes fractions). Empty button texts keep Confirm and Cancel.
         /// </summary>
         public ValueInputDialog(string title, string text, float min, float max, bool integer, bool units, string okText, string cancelText)
         {
@@ -102,7 +101,7 @@ namespace torsaFen.Forms.Dialogs
             if (!integer)
                 return true;
 
-            string trimmed = text.Trim().Replace(",", ".");
+            string trimmed = text.Trim();
             double number;
             if (units)
             {

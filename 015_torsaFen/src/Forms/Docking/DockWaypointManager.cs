@@ -898,7 +898,9 @@ namespace torsaFen.Forms.Docking
                     }
 
                     updateSingleItem(e.ItemID);
+                    _currentSeletedIndex = -1;
                     WaypointList.SelectItem(e.ItemID);
+                    selectWaypoint(e.ItemID);
 
                     break;
 
