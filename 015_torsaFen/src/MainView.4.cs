@@ -825,7 +825,7 @@ namespace torsaFen
             // Opens the Documents\torsaFen\ULogs folder in Explorer (under Mono in the desktop's opener).
             String strPath = Path.Combine(Environment.GetFolderPath(
                                        Environment.SpecialFolder.Personal), "torsaFen", "ULogs");
-            Process.Start(Type.GetType("Mono.Runtime") == null ? "explorer.exe" : "xdg-open", strPath);
+            Process.Start(Program.OnMono ? "xdg-open" : "explorer.exe", strPath);
         }
 
         private void CompassToolStripMenuItem_Click(object sender, EventArgs e)

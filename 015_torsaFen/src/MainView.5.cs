@@ -529,8 +529,8 @@ namespace torsaFen
                         // Start the file using the default application
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = Type.GetType("Mono.Runtime") == null ? file : "xdg-open",
-                            Arguments = Type.GetType("Mono.Runtime") == null ? "" : "\"" + file + "\"",
+                            FileName = Program.OnMono ? "xdg-open" : file,
+                            Arguments = Program.OnMono ? "\"" + file + "\"" : "",
                             UseShellExecute = true
                         });
                     }
@@ -596,8 +596,8 @@ namespace torsaFen
                         // Start the file using the default application
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = Type.GetType("Mono.Runtime") == null ? file : "xdg-open",
-                            Arguments = Type.GetType("Mono.Runtime") == null ? "" : "\"" + file + "\"",
+                            FileName = Program.OnMono ? "xdg-open" : file,
+                            Arguments = Program.OnMono ? "\"" + file + "\"" : "",
                             UseShellExecute = true
                         });
                     }

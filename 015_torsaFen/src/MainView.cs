@@ -569,7 +569,7 @@ namespace torsaFen
             restart.StartInfo.UseShellExecute = true;
             // The new instance starts in module manager mode; this process then kills itself so no
             // shutdown code runs after the restart has begun.
-            restart.StartInfo.Arguments = (Type.GetType("Mono.Runtime") == null ? "" : "\"" + typeof(Program).Assembly.Location + "\" ") + "--module_manager";
+            restart.StartInfo.Arguments = (Program.OnMono ? "\"" + typeof(Program).Assembly.Location + "\" " : "") + "--module_manager";
             restart.Start();
 
             try

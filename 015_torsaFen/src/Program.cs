@@ -21,6 +21,9 @@ namespace torsaFen
         static Mutex singleInstance;
         const int SW_RESTORE = 9;
 
+        /// <summary>True under Mono, where documents and folders go to the desktop's opener (xdg-open) and a restart goes through the runtime.</summary>
+        internal static bool OnMono => Type.GetType("Mono.Runtime") != null;
+
         [DllImport("user32.dll")]
         static extern bool IsIconic(IntPtr hWnd);
 

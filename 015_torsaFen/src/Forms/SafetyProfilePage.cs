@@ -474,7 +474,7 @@ namespace torsaFen.Forms
         void OpenProfilesFolder()
         {
             SafetyProfileStore.EnsureFolder();
-            System.Diagnostics.Process.Start(Type.GetType("Mono.Runtime") == null ? "explorer.exe" : "xdg-open", SafetyProfileStore.Folder);
+            System.Diagnostics.Process.Start(Program.OnMono ? "xdg-open" : "explorer.exe", SafetyProfileStore.Folder);
         }
 
         public override void Close()
