@@ -78,7 +78,7 @@ namespace AirspeedPlotPlugin
             Plot.Axes.Add(new LinearAxis() { Position = AxisPosition.Left, IsZoomEnabled = false, IsPanEnabled = false });
             // The windspeed series binds to this axis by its key, so the key and the series
             // YAxisKey must stay equal.
-            Plot.Axes.Add(new LinearAxis() { Position = AxisPosition.Top, IsZoomEnabled = false, IsPanEnabled = false, Key = "Windspeed", Title = "Windspeed" });
+            Plot.Axes.Add(new LinearAxis() { Position = AxisPosition.Right, IsZoomEnabled = false, IsPanEnabled = false, Key = "Windspeed", Title = "Windspeed" });
             Plot.Legends.Add(new Legend { LegendTitle = "", LegendPosition = LegendPosition.LeftTop, LegendTextColor = OxyColors.Gray });
 
             Airspeed = new AreaSeries { StrokeThickness = 2, LineStyle = LineStyle.Solid, Color = OxyColors.Blue, Color2 = OxyColors.Transparent, Fill = OxyColors.Transparent, DataFieldX2 = "X", Title = "Airspeed (" + MainView.UnitsConverter.GetSpeedUnits + ")", MarkerType = MarkerType.None };
