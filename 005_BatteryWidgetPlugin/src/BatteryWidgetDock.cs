@@ -96,9 +96,11 @@ namespace BatteryWidgetPlugin
         private void MAV_OnPacketReceived(object sender, MavLinkPacketBase packet)
         {
             var msg = packet.Message;
-            // Processing runs on a thread-pool thread, so UpdateUI and Invalidate are called off
-            // the UI thread. The fields it writes are shared with that thread without locking.
-            Task.Run(() =>
+            // Processing is marshalled to the UI thread, so UpdateUI and Invalidate run there and
+            // the fields it writes are only touched on that thread.
+            if (!IsHandleCreated || IsDisposed)
+                return;
+            BeginInvoke((MethodInvoker)(() =>
             {
                 if (msg is UasBatteryStatus)
                 {
@@ -115,7 +117,7 @@ namespace BatteryWidgetPlugin
 
                     UpdateUI();
                 }
-            });
+            }));
         }
         #endregion
 
