@@ -730,7 +730,7 @@ namespace VideoPlugin {
                         return;
                     }
 
-                    string recordingsRoot = Path.Combine(driveRoot, RecordingsFolderName);
+                    string recordingsRoot = Path.Combine(driveRoot, LocalRecordingsFolderName);
                     string[] extraFiles = GetLocalRecordingsExtraFiles(recordingsRoot);
 
                     using (LocalFileSource source = new LocalFileSource()) {
@@ -834,7 +834,7 @@ namespace VideoPlugin {
                         return;
                     }
 
-                    string recordingsRoot = Path.Combine(driveRoot, RecordingsFolderName);
+                    string recordingsRoot = Path.Combine(driveRoot, LocalRecordingsFolderName);
                     string[] extraFiles = GetLocalRecordingsExtraFiles(recordingsRoot);
 
                     // Nothing is deleted until the user answers Yes. Declining leaves the card
