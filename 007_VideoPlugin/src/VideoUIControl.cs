@@ -889,7 +889,8 @@ namespace VideoPlugin
         {
             // While a resize is in progress, the move is applied without re-detecting the
             // direction. This keeps the direction fixed even if the cursor leaves the border
-            // strip.
+            // strip. The grip runs its own resize, so its moves are left to the grip handlers.
+            if (sender == _resizeGrip) return;
             if (_resizing)
             {
                 ResizeControl();
