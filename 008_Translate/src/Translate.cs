@@ -294,9 +294,10 @@ namespace Translate
             // is found wins, so an earlier, looser entry can shadow a later one.
             foreach (var kv in ComplexDict[SourceWin])
             {
-                // Both accumulators are reset per entry, but originalText is not, so the text
-                // already consumed by a failed entry stays consumed for the next entry.
+                // Both accumulators and originalText are reset per entry, so each entry starts
+                // from the whole text.
                 auxStr = "";
+                originalText = text;
                 found = false;
                 // A "parsed" array alternates literal strings, which are skipped, with objects
                 // mapping an English fragment to its translation. Fragments must appear left to
