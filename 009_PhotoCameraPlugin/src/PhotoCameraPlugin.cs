@@ -137,10 +137,16 @@ namespace PhotoCameraPlugin
             // Footprints are cleared whenever the arming state changes.
             MainView.MavConnection.OnArmingStateChanged += (s, e) =>
             {
-                if (photoFootprintOverlay != null)
+                MethodInvoker clearFootprints = () =>
                 {
-                    photoFootprintOverlay.Markers.Clear();
-                }
+                    if (photoFootprintOverlay != null)
+                    {
+                        photoFootprintOverlay.Markers.Clear();
+                    }
+                };
+                var footprintMap = MainView._dockMap.ElbeLor.MapControl;
+                if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(clearFootprints);
+                else clearFootprints();
             };
         }
         private void OnDisconnectEventHandle()
@@ -195,17 +201,24 @@ namespace PhotoCameraPlugin
                     UpdateValue(8, im.ImageIndex);
                     UpdateValue(9, (int)im.CaptureResult);
 
-                    if (photoFootprintOverlay != null)
+                    var footprintPoint = new PointLatLng(im.Lat * 1e-7, im.Lon * 1e-7);
+                    MethodInvoker addFootprint = () =>
                     {
-                        photoFootprintOverlay.Markers.Add(new GMapMarkerFootprint(new PointLatLng(im.Lat * 1e-7, im.Lon * 1e-7)));
-
-                        // Keeps at most 50 footprints. The oldest markers sit at index 0 and are
-                        // dropped first: adding a 51st removes one.
-                        while(photoFootprintOverlay.Markers.Count - 50 > 0)
+                        if (photoFootprintOverlay != null)
                         {
-                            photoFootprintOverlay.Markers.RemoveAt(0);
+                            photoFootprintOverlay.Markers.Add(new GMapMarkerFootprint(footprintPoint));
+
+                            // Keeps at most 50 footprints. The oldest markers sit at index 0 and are
+                            // dropped first: adding a 51st removes one.
+                            while(photoFootprintOverlay.Markers.Count - 50 > 0)
+                            {
+                                photoFootprintOverlay.Markers.RemoveAt(0);
+                            }
                         }
-                    }
+                    };
+                    var footprintMap = MainView._dockMap.ElbeLor.MapControl;
+                    if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(addFootprint);
+                    else addFootprint();
                     break;
                 default:
                     break;
@@ -267,7 +280,9 @@ namespace PhotoCameraPlugin
         {
             // Rebuilt from ReportFields on every resize. Labels are named "name{id}" and
             // "value{id}", which ChangeTableValueByID looks up.
+            var oldLabels = ReporterTable.Controls.Cast<Control>().ToList();
             ReporterTable.Controls.Clear();
+            oldLabels.ForEach(c => c.Dispose());
             ReporterTable.RowCount = 0;
             ReporterTable.ColumnCount = 2;
 
