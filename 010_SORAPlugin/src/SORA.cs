@@ -19,6 +19,7 @@ namespace SORAPlugin
     public class SORA : IPlugin
     {
         GMapOverlay SoraVolumeOverlay = new GMapOverlay("SoraVolumeOverlay");
+        private readonly object volumeLock = new object();
         private ToolStripButton tsButton;
 
         public const double rad2deg = (180.0 / Math.PI);
@@ -117,7 +118,7 @@ namespace SORAPlugin
         private void Mission_CollectionChanged(object sender, torsaFen.MissionStorage.Mission.CollectionChangedEventArguments e)
         {
             // Recalculation runs on a worker thread so that mission edits do not block the UI.
-            Task.Run(() => { CalculateVolumes();});
+            Task.Run(() => { lock (volumeLock) { CalculateVolumes(); } });
         }
 
         private void TsButton_Click(object sender, EventArgs e)
@@ -125,7 +126,7 @@ namespace SORAPlugin
             // Each click toggles the overlay. The recalculation then either redraws the zones or
             // leaves them cleared.
             IsOverlayEnabled = !IsOverlayEnabled;
-            Task.Run(() => { CalculateVolumes(); });
+            Task.Run(() => { lock (volumeLock) { CalculateVolumes(); } });
         }
 
 		private void CalculateVolumes()
