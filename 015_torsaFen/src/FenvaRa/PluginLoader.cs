@@ -129,9 +129,17 @@ namespace FenvaRa
                         MainView.log.Info("Extension " + dllName + " is switched off (Tools > Manage extensions), not loaded");
                         continue;
                     }
-                    // Reading the assembly name sits outside the try, so a file that is not a
-                    // valid assembly throws out of this method.
-                    AssemblyName an = AssemblyName.GetAssemblyName(dllFile);
+                    // A file that is not a valid assembly is logged and skipped.
+                    AssemblyName an;
+                    try
+                    {
+                        an = AssemblyName.GetAssemblyName(dllFile);
+                    }
+                    catch (Exception ex)
+                    {
+                        sbLog.AppendLine(String.Format("Plugin {0} {1}", dllName, ex));
+                        continue;
+                    }
                     try
                     {
                         Assembly assembly = Assembly.Load(an);
@@ -152,9 +160,8 @@ namespace FenvaRa
                     {
                         try
                         {
-                            // A ReflectionTypeLoadException here is rethrown with every loader
-                            // message and fusion log, which aborts the whole load instead of
-                            // skipping this assembly.
+                            // A ReflectionTypeLoadException here is logged with every loader
+                            // message and fusion log, and this assembly is skipped.
                             Type[] types = assembly.GetTypes();
 
                             foreach (Type type in types)
@@ -191,7 +198,7 @@ namespace FenvaRa
                                 sb.AppendLine();
                             }
                             string errorMessage = sb.ToString();
-                            throw new Exception(errorMessage, ex);
+                            sbLog.AppendLine("Unable to load plugin: " + assembly.FullName + ". Error:" + errorMessage);
                         }
                         catch (Exception ex)
                         {
