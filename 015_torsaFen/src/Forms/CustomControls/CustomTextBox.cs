@@ -81,7 +81,7 @@ namespace torsaFen.Forms.CustomControls
             {
                 // The TryParse result is ignored; unparsable text leaves newValue at 0, so a step
                 // starts from 0 rather than from the typed text.
-                double.TryParse(InputField.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
+                double.TryParse(InputField.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
                 newValue += _increment;
                 // Only the upper limit is clamped here; a value already below MinValue is just
                 // incremented.
@@ -101,7 +101,7 @@ namespace torsaFen.Forms.CustomControls
         {
             try
             {
-                double.TryParse(InputField.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
+                double.TryParse(InputField.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
                 newValue -= _increment;
                 // MinValue is applied first and OnlyPositive second, so with MinValue -10 and
                 // OnlyPositive set, 3 - 5 gives 0, not -2.
@@ -153,7 +153,7 @@ namespace torsaFen.Forms.CustomControls
 
             // Parsed as float but compared with double limits; unparsable text such as "-" or "."
             // reads as 0.
-            float.TryParse(InputField.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var value);
+            float.TryParse(InputField.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var value);
             // Out-of-range text is only painted red; it is kept and OnValueChanged still fires.
             if (value > _maxValue || value < _minValue)
             {
