@@ -41,7 +41,10 @@ namespace torsaFen.Forms.CustomControls
         /// </summary>
         public void SetAllowedRange(List<Range> range)
         {
-            _allowedRange.Clear();
+            if (!ReferenceEquals(_allowedRange, range))
+            {
+                _allowedRange.Clear();
+            }
             _allowedRange = range;
         }
 
@@ -207,9 +210,9 @@ namespace torsaFen.Forms.CustomControls
                     return;
                 }
 
-                // The default uses the current culture while stepping writes invariant text, so a
-                // comma may appear here.
-                TB_ValueInput.Text = float.IsNaN(DefaultValue) ? "NaN" : DefaultValue.ToString();
+                // The default is written as invariant text, the same as stepping, so no comma
+                // appears here.
+                TB_ValueInput.Text = float.IsNaN(DefaultValue) ? "NaN" : DefaultValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 onValueChanged(EventArgs.Empty);
             };
         }
@@ -361,7 +364,7 @@ namespace torsaFen.Forms.CustomControls
 
             // Text made only of allowed signs but not a number, like "-" or "1-2", reads as 0 and
             // is checked as 0.
-            float.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
+            float.TryParse(value.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var newValue);
 
             var allowedRangeTests = 0;
             foreach (var range in _allowedRange)
