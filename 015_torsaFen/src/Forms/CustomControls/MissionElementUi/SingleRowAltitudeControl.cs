@@ -36,6 +36,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
 
                 absoluteMenu.Click += (s, e) =>
                 {
+                    if (wp.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL)
+                        return;
                     TerrainHeight terrain = Terrain.At(wp.lat, wp.lng);
                     // Without a known terrain height the relative altitude can't be turned into
                     // AMSL, so the waypoint is left untouched.
