@@ -157,10 +157,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 // consistent.
                 if (cGrid.Camera.Sidelap == (int)corridorSidelap.Value && cGrid.Camera.Overlap == (int)corridorOverlap.Value)
                 {
-                    // The row values are in display units but TrigDist and Spacing are in
-                    // autopilot units, so under non-metric units this check may fire even without
-                    // an edit.
-                    if(corridorTriggerDistanceRow.Value != cGrid.TrigDist || corridorSpacingRow.Value != cGrid.Spacing)
+                    // The row values are in display units, so they are compared in autopilot units.
+                    if(MainView.UnitsConverter.DistanceToApUnits(corridorTriggerDistanceRow.Value) != cGrid.TrigDist || MainView.UnitsConverter.DistanceToApUnits(corridorSpacingRow.Value) != cGrid.Spacing)
                     {
                         cGrid.TrigDist = MainView.UnitsConverter.DistanceToApUnits(corridorTriggerDistanceRow.Value);
                         // Overlap is recomputed from the new trigger distance and ground footprint
@@ -177,8 +175,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 cGrid.Camera.Sidelap = (int)corridorSidelap.Value;
                 cGrid.Camera.Overlap = (int)corridorOverlap.Value;
                 cGrid.UpdateCameraSettings();
-                corridorSpacingRow.Value = (float)cGrid.Spacing;
-                corridorTriggerDistanceRow.Value = (float)cGrid.TrigDist;
+                corridorSpacingRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Spacing);
+                corridorTriggerDistanceRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.TrigDist);
                 // Rebuild the grid geometry before pushing the modified item to the mission.
                 cGrid.Update();
                 MainView.Mission.ForceMissionUpdate(WaypointID, Mission.Action.Modify);
@@ -190,10 +188,10 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 // Cancel restores every staged row from the stored item, discarding unapplied
                 // edits.
                 corridorAltitude.Value = (float)cGrid.Altitude;
-                corridorSpacingRow.Value = (float)cGrid.Spacing;
-                corridorTriggerDistanceRow.Value = (float)cGrid.TrigDist;
-                corridorWidthRow.Value = (float)cGrid.Width;
-                corridorTurnaroundRow.Value = (float)cGrid.Overshoot;
+                corridorSpacingRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Spacing);
+                corridorTriggerDistanceRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.TrigDist);
+                corridorWidthRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Width);
+                corridorTurnaroundRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Overshoot);
                 corridorSidelap.Value = cGrid.Camera.Sidelap;
                 corridorOverlap.Value = cGrid.Camera.Overlap;
                 applyActionButton.Visible = false;
@@ -211,8 +209,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 if (cGrid.Camera.payloadType == PhotoCamera.PayloadType.PhotoCamera)
                 {
                     cGrid.UpdateCameraSettings();
-                    corridorSpacingRow.Value = (float)cGrid.Spacing;
-                    corridorTriggerDistanceRow.Value = (float)cGrid.TrigDist;
+                    corridorSpacingRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Spacing);
+                    corridorTriggerDistanceRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.TrigDist);
                     cGrid.Update();
                 }
                 else
@@ -222,7 +220,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                     cGrid.Altitude = cGrid.Camera.maxRecomendedHeight;
                     cGrid.UpdateCameraSettings();
                     corridorAltitude.Value = cGrid.Camera.maxRecomendedHeight;
-                    corridorSpacingRow.Value = (float)cGrid.Spacing;
+                    corridorSpacingRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(cGrid.Spacing);
                 }
                 
                 MainView.Mission.ForceMissionUpdate(WaypointID, Mission.Action.Modify);
