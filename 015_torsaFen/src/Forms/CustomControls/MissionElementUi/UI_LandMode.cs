@@ -75,8 +75,10 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             };
             applyActionButton.OnCancelPressed += (sender, e) =>
             {
-                // Cancel restores only the altitude. The checkboxes keep their edited state.
+                // Cancel restores the altitude and the checkboxes.
                 altitudeRow.Value = wp.alt;
+                landModeRow.IsChecked = (float)wp.p1 == 1;
+                landAtTakeoff.IsChecked = (float)wp.p2 == 1;
                 applyActionButton.Visible = false;
             };
 
