@@ -30,11 +30,11 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             // yaw.
             SingleRowCheckBox useLoiterYaw = new SingleRowCheckBox("Loiter 8 shape:", "Enable", !float.IsNaN(wp.p4));
 
-            // When the 8 shape is on, the minimum radius is 151. That value is not converted to
-            // display units, unlike the other limits.
+            // When the 8 shape is on, the minimum radius is 151. That value is converted to
+            // display units, like the other limits.
             SingleRowTextBox loiterRadiusRow = new SingleRowTextBox("Loiter radius (" + MainView.UnitsConverter.GetDistanceUnits + "):",
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : (double)wp.p3), // default level
-                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : 151f, // absolute min
+                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : (float)MainView.UnitsConverter.DistanceToDisplayUnits(151), // absolute min
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(1000),                            // absolute max
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(10), false);                          // 10 m resolution
 
@@ -55,10 +55,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             loiterYawRow.OnValueChanged += (sender, e) => { applyActionButton.Visible = true; };
             useLoiterYaw.OnValueChanged += (sender, e) =>
             {
-                // The test reads the stored wp.p3, not the radius on screen. Turning the shape on
-                // raises the radius to 151 only if the stored value is below 151.
-                if (useLoiterYaw.IsChecked && wp.p3 < 151)
-                    loiterRadiusRow.Value = 151;
+                // Turning the shape on raises the radius on screen to 151 m if it is below that.
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
 
                 loiterYawRow.Visible = useLoiterYaw.IsChecked;
                 applyActionButton.Visible = true;
@@ -69,6 +68,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
 
             applyActionButton.OnApplyPressed += (sender, e) =>
             {
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
+
                 // When the shape is off, p4 is written as NaN, which records the off state.
                 MainView.Mission.ModifyParams(WaypointID,
                                              p1: (float)loiterTimeRow.Value,
@@ -85,6 +87,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             };
             applyActionButton.OnCancelPressed += (sender, e) =>
             {
+                useLoiterYaw.IsChecked = !float.IsNaN(wp.p4);
                 loiterYawRow.Value = float.IsNaN(wp.p4) ? 0 : wp.p4;
                 loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : wp.p3);
                 loiterTimeRow.Value = wp.p1;
