@@ -28,10 +28,10 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             // A NaN in p4 means the 8 shape is off.
             SingleRowCheckBox useLoiterYaw = new SingleRowCheckBox("Loiter 8 shape:", "Enable", !float.IsNaN(wp.p4));
 
-            // When the 8 shape is on, the minimum radius is the fixed value 151.
+            // When the 8 shape is on, the minimum radius is 151 m, converted to display units.
             SingleRowTextBox loiterRadiusRow = new SingleRowTextBox("Loiter radius (" + MainView.UnitsConverter.GetDistanceUnits + "):",
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : (double)wp.p3), // default level
-                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : 151f, // absolute min
+                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : (float)MainView.UnitsConverter.DistanceToDisplayUnits(151), // absolute min
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(1000),                            // absolute max
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(10), false);                          // 10 m resolution
 
@@ -52,9 +52,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             loiterYawRow.OnValueChanged += (s, e) => { applyActionButton.Visible = true; };
             useLoiterYaw.OnValueChanged += (sender, e) =>
             {
-                // This compares against the stored p3, not the radius currently in the row.
-                if (useLoiterYaw.IsChecked && wp.p3 < 151)
-                    loiterRadiusRow.Value = 151;
+                // This compares the radius currently in the row, in metres, with the 151 m minimum.
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
 
                 loiterYawRow.Visible = useLoiterYaw.IsChecked;
                 applyActionButton.Visible = true;
@@ -65,6 +65,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
 
             applyActionButton.OnApplyPressed += (sender, e) =>
             {
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
+
                 // p4 is NaN when the shape is disabled.
                 MainView.Mission.ModifyParams(WaypointID,
                                               p1: (float)loiterTurnsRow.Value,
@@ -81,6 +84,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             };
             applyActionButton.OnCancelPressed += (sender, e) =>
             {
+                useLoiterYaw.IsChecked = !float.IsNaN(wp.p4);
                 loiterYawRow.Value = float.IsNaN(wp.p4) ? 0 : wp.p4;
                 loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : wp.p3);
                 loiterTurnsRow.Value = wp.p1;
