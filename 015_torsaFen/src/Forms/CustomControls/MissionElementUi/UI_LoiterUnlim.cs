@@ -25,10 +25,10 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             SingleRowTextBox loiterYawRow = new SingleRowTextBox("8 shape yaw (deg):", float.IsNaN(wp.p4) ? 0 : wp.p4, 0, 359, 10, false);
             SingleRowCheckBox useLoiterYaw = new SingleRowCheckBox("Loiter 8 shape:", "Enable", !float.IsNaN(wp.p4));
 
-            // A stored p3 of 0 is shown as 100 m, and the shape raises the minimum to 151.
+            // A stored p3 of 0 is shown as 100 m, and the shape raises the minimum to 151 m.
             SingleRowTextBox loiterRadiusRow = new SingleRowTextBox("Loiter radius (" + MainView.UnitsConverter.GetDistanceUnits + "):",
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : (double)wp.p3), // default level
-                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : 151f, // absolute min
+                                                          float.IsNaN(wp.p4) ? (float)MainView.UnitsConverter.DistanceToDisplayUnits(-1000) : (float)MainView.UnitsConverter.DistanceToDisplayUnits(151), // absolute min
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(1000),                            // absolute max
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(10), false);                          // 10 m resolution
 
@@ -48,10 +48,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             loiterYawRow.OnValueChanged += (s, e) => { applyActionButton.Visible = true; };
             useLoiterYaw.OnValueChanged += (sender, e) =>
             {
-                // This compares against the stored p3 and ignores any radius edit that has not
-                // been applied.
-                if (useLoiterYaw.IsChecked && wp.p3 < 151)
-                    loiterRadiusRow.Value = 151;
+                // This compares the radius currently in the row, in metres, with the 151 m minimum.
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
 
                 loiterYawRow.Visible = useLoiterYaw.IsChecked;
                 applyActionButton.Visible = true;
@@ -61,6 +60,9 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
 
             applyActionButton.OnApplyPressed += (sender, e) =>
             {
+                if (useLoiterYaw.IsChecked && MainView.UnitsConverter.DistanceToApUnits(loiterRadiusRow.Value) < 151)
+                    loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(151);
+
                 // p1 is always sent as NaN here.
                 MainView.Mission.ModifyParams(WaypointID,
                                              p1: float.NaN,
@@ -76,6 +78,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             };
             applyActionButton.OnCancelPressed += (sender, e) =>
             {
+                useLoiterYaw.IsChecked = !float.IsNaN(wp.p4);
                 loiterYawRow.Value = float.IsNaN(wp.p4) ? 0 : wp.p4;
                 loiterRadiusRow.Value = (float)MainView.UnitsConverter.DistanceToDisplayUnits(wp.p3 == 0 ? 100 : wp.p3);
                 altitudeRow.Value = wp.alt;
