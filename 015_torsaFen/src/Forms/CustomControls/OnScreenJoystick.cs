@@ -32,7 +32,7 @@ namespace torsaFen.Forms.CustomControls
 		private LineCap rayCap;
 		private bool mouseIn;
 		public double movementSizeScaling;
-		private bool isEnabled;
+		private bool isEnabled = true;
 
 		// Public vars
 		public double JoystickMovX;
