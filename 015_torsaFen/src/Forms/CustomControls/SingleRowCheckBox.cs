@@ -13,6 +13,7 @@ namespace torsaFen.Forms.CustomControls
         private string _labelText;
         private string _checkBoxText;
         private bool _isChecked;
+        private CheckBox _inputCheckBox;
 
         // Events
         public event EventHandler OnValueChanged;
@@ -45,6 +46,7 @@ namespace torsaFen.Forms.CustomControls
                 if (this._isChecked != value)
                 {
                     this._isChecked = value;
+                    if (this._inputCheckBox != null) this._inputCheckBox.Checked = value;
                 }
             }
         }
@@ -104,6 +106,7 @@ namespace torsaFen.Forms.CustomControls
 
             parentPanel.Controls.Add(label);
             parentPanel.Controls.Add(inputCheckBox);
+            _inputCheckBox = inputCheckBox;
 
             Controls.Add(parentPanel);
             Height = parentPanel.Height; // Adjust the height to fit the parentPanel
