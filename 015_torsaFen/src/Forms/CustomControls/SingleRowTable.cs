@@ -21,6 +21,10 @@ namespace torsaFen.Forms.CustomControls
                 if (this._labelText != value)
                 {
                     this._labelText = value;
+                    if (this.captionLabel != null)
+                    {
+                        this.captionLabel.Text = _labelText;
+                    }
                 }
             }
         }
@@ -45,6 +49,7 @@ namespace torsaFen.Forms.CustomControls
 
         // Controls
         private Label valueLabel;
+        private Label captionLabel;
 
         public SingleRowTable(string labelText, string value)
         {
@@ -76,13 +81,14 @@ namespace torsaFen.Forms.CustomControls
             };
 
             // The caption is not docked; Top = 7 lines it up with the value label by hand.
-            parentPanel.Controls.Add(new Label()
+            captionLabel = new Label()
             {
                 Text = _labelText,
                 AutoSize = true,
                 TextAlign = ContentAlignment.MiddleLeft,
                 Top = 7
-            });
+            };
+            parentPanel.Controls.Add(captionLabel);
 
             // Fixed at 80 px with AutoSize off, so values wider than that don't widen the label.
             valueLabel = new Label()
