@@ -236,13 +236,14 @@ namespace torsaFen.Forms.CustomControls
             // this row.
             inputTextBox.OnValueChanged += (sender, e) =>
             {
-                var value = 0f;
-                // Text that won't parse reads as 0. Parsing goes through float, so the stored
-                // value carries float precision.
-                float.TryParse(inputTextBox.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out value);
-                // Raises only when the parsed number differs from the stored one, so retyping the
-                // same number stays silent.
-                if (value != _value)
+                var value = 0.0;
+                // Text that won't parse reads as 0. Parsing goes through double, so the stored
+                // value keeps double precision.
+                // A comma is read as the decimal mark, as the text box reads it.
+                double.TryParse(inputTextBox.Value.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out value);
+                // Raises only when the parsed number, written as text, differs from the stored one
+                // written the same way, so the echo of Value and retyping the same number stay silent.
+                if (value.ToString(CultureInfo.InvariantCulture) != _value.ToString(CultureInfo.InvariantCulture))
                 {
                     _value = value;
                     onValueChanged(EventArgs.Empty);
