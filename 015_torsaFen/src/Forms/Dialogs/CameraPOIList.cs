@@ -68,7 +68,8 @@ namespace torsaFen.Forms.Dialogs
             poiList = new List<CameraPOI>();
             poiNameList = new List<string>();
             // Rows must be added in poiNameList order so row i matches poiList[i].
-            CreatePOIList(mission);
+            if (mission != null)
+                CreatePOIList(mission);
             foreach (var poi in poiNameList)
                 listView.Items.Add(new DarkListItem(poi));
 
