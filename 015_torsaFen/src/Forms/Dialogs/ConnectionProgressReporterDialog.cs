@@ -34,6 +34,8 @@ namespace torsaFen.Forms.Dialogs
         
         private DateTime startTime;
 
+        private volatile bool workDone;
+
         /// <summary>
         /// Backkground thread working arguments and response
         /// </summary>
@@ -78,6 +80,7 @@ namespace torsaFen.Forms.Dialogs
             InitializeComponent();
 
             Load += (s, e) => { this.Focus(); };
+            Shown += (s, e) => { if (workDone) { if (failedCases) BTN_Cancel.Enabled = true; else { StatusUpdateTimer.Stop(); this.Close(); } } };
             BTN_Cancel.Enabled = cancelable;
             this.BTN_Cancel.Click += new System.EventHandler(this.BTN_Cancel_Click);
             //set up our thread worker event
@@ -238,10 +241,13 @@ namespace torsaFen.Forms.Dialogs
                 System.Threading.Thread.Sleep(2000);
             }
 
+            workDone = true;
             if (!failedCases)
             {
                 CloseDialog();
             }
+            else if (this.IsHandleCreated)
+                this.BeginInvoke((MethodInvoker)delegate () { BTN_Cancel.Enabled = true; });
         }
 
         /// <summary>
