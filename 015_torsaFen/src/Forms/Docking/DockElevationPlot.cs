@@ -9,6 +9,7 @@ using OxyPlot.WindowsForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Utilities;
@@ -218,22 +219,28 @@ namespace torsaFen.Forms.Docking
             if (this.IsHandleCreated)
             {
                 var taskUpdatePlot = new Task(() => UpdatePlotAsync());
-                // This waits while a previous update has the flag set. After more than 10 checks
-                // the flag is forced clear, so a stuck update cannot block new ones indefinitely.
-                while (this.plotIsUpdating)
+                // This waits, off the UI thread, while a previous update has the flag set. After more
+                // than 10 checks a second apart the flag is forced clear, so a stuck update cannot
+                // block new ones indefinitely.
+                Task.Run(() =>
                 {
-                    if (this.lockCounter++ > 10)
+                    while (this.plotIsUpdating)
                     {
-                        plotIsUpdating = false;
+                        if (this.lockCounter++ > 10)
+                        {
+                            plotIsUpdating = false;
+                        }
+                        Thread.Sleep(1000);
                     }
-                    Task.Delay(1000);
-                }
-                taskUpdatePlot.Start();
+                    this.lockCounter = 0;
+                    taskUpdatePlot.Start();
+                });
             }
         }
 
         /// <summary>
-        /// This runs on a worker task. Every control change is marshalled through BeginInvoke, and
+        /// This runs on a worker task. Every control change is marshalled through BeginInvoke, the
+        /// plot's data is rebuilt under the model's lock, which drawing also takes, and
         /// plotIsUpdating stays true for the whole rebuild.
         /// </summary>
         private void UpdatePlotAsync()
@@ -243,7 +250,10 @@ namespace torsaFen.Forms.Docking
                 ProgressLoop.Visible = true;
             });
             var wps = MainView.Mission.GeneratePlainMission();
-            UpdatePlot(wps);
+            lock (Plot.SyncRoot)
+            {
+                UpdatePlot(wps);
+            }
             UpdatePlotAxisScale();
             BeginInvoke((MethodInvoker)delegate {
                 ProgressLoop.Visible = false;
