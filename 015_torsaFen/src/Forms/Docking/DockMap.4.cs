@@ -359,6 +359,7 @@ namespace torsaFen.Forms.Docking
                         if (MainView.MissionLocked)
                         {
                             ElbeLor.CurrentRectMarker = null;
+                            ElbeLor.isMouseDraging = false;
                             return;
                         }
 
@@ -401,6 +402,7 @@ namespace torsaFen.Forms.Docking
                         if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.RALLY)
                         {
                             ElbeLor.CurrentRectMarker = null;
+                            ElbeLor.isMouseDraging = false;
                             return;
                         }
 
