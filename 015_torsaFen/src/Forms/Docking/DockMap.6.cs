@@ -580,6 +580,7 @@ namespace torsaFen.Forms.Docking
                 }
                 else //Disarmed
                 {
+                    _flightModeQuickControls = null;
                     ITB_ChangeAirspeed.Visible = false;
                     ITB_ChangeAltitude.Visible = false;
                     ITB_ChangeLoiterRadius.Visible = false;
