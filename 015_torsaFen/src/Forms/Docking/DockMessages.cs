@@ -96,7 +96,9 @@ namespace torsaFen.Forms.Docking
             if (lines.Length > maxLines)
             {
                 string[] linesToKeep = lines.Take(maxLines - 100).ToArray();
-                box.Lines = linesToKeep;
+                int keepLength = Math.Min(linesToKeep.Sum(l => l.Length + 1), box.TextLength);
+                box.Select(keepLength, box.TextLength - keepLength);
+                box.SelectedText = "";
 
                 box.SelectionStart = 0;
                 box.ScrollToCaret();
