@@ -34,7 +34,7 @@ namespace torsaFen.Forms.Docking
         bool UI_UpdateThreadRun;
 
         private bool shownArmed;
-        private int currentNavPoint;
+        private int currentNavPoint = int.MinValue;
         private int remainingDistance;
         private DateTime lastUpdate;
 
@@ -402,6 +402,9 @@ namespace torsaFen.Forms.Docking
                             if (control.ValueGetter == null)
                                 setTM(control);
 
+                            if (control.ValueGetter == null)
+                                continue;
+
                             object value = control.ValueGetter(MainView.MavConnection.CurrentState);
 
                             // When a cell shows missionTimeLeft, the estimate is kept up to date
@@ -767,7 +770,7 @@ namespace torsaFen.Forms.Docking
             int rows = TelemetryGrid.RowCount;
             int cols = TelemetryGrid.ColumnCount;
 
-            ValueInputDialog inputBoxCols = new ValueInputDialog("Enter columns count:", cols.ToString(), float.MinValue, float.MaxValue, true, false, "Confirm", "Cancel");
+            ValueInputDialog inputBoxCols = new ValueInputDialog("Enter columns count:", cols.ToString(), 1, float.MaxValue, true, false, "Confirm", "Cancel");
 
             // Both dialogs must be confirmed. Cancelling either one leaves the grid unchanged.
             if (inputBoxCols.Result == DialogResult.OK)
@@ -775,7 +778,7 @@ namespace torsaFen.Forms.Docking
             else
                 return;
 
-            ValueInputDialog inputBoxRows = new ValueInputDialog("Enter rows count:", rows.ToString(), float.MinValue, float.MaxValue, true, false, "Confirm", "Cancel");
+            ValueInputDialog inputBoxRows = new ValueInputDialog("Enter rows count:", rows.ToString(), 1, float.MaxValue, true, false, "Confirm", "Cancel");
 
             if (inputBoxRows.Result == DialogResult.OK)
                 rows = int.Parse(inputBoxRows.Value);
