@@ -65,6 +65,7 @@ namespace torsaFen.Forms
         }
 
         readonly List<FieldRow> rows = new List<FieldRow>();
+        readonly List<Font> sectionFonts = new List<Font>();
 
         public SafetyProfilePage()
         {
@@ -499,7 +500,12 @@ namespace torsaFen.Forms
             // Layout is suspended while the whole table is replaced, so controls are not laid out
             // one at a time.
             content.SuspendLayout();
+            toolTip.RemoveAll();
+            List<Control> oldControls = content.Controls.Cast<Control>().ToList();
             content.Controls.Clear();
+            foreach (Control control in oldControls) control.Dispose();
+            foreach (Font font in sectionFonts) font.Dispose();
+            sectionFonts.Clear();
 
             if (sectionId == "overview")
                 BuildOverview();
@@ -528,9 +534,17 @@ namespace torsaFen.Forms
             for (int column = 0; column < headers.Length; column++)
             {
                 table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-                table.Controls.Add(new DarkLabel { Text = headers[column], AutoSize = true, Font = new Font(Font, FontStyle.Bold), Margin = new Padding(3, 3, 8, 6) }, column, 0);
+                table.Controls.Add(new DarkLabel { Text = headers[column], AutoSize = true, Font = BoldFont(), Margin = new Padding(3, 3, 8, 6) }, column, 0);
             }
             return table;
+        }
+
+        // bold font for the section content; disposed when the section is rebuilt
+        Font BoldFont()
+        {
+            Font bold = new Font(Font, FontStyle.Bold);
+            sectionFonts.Add(bold);
+            return bold;
         }
 
         static Label WrappingLabel(string text, int width)
@@ -587,7 +601,7 @@ namespace torsaFen.Forms
             {
                 Text = "Built in: PX4 decides the action",
                 AutoSize = true,
-                Font = new Font(Font, FontStyle.Bold),
+                Font = BoldFont(),
                 Margin = new Padding(3, 16, 8, 6)
             };
             table.Controls.Add(builtIn, 0, row);
