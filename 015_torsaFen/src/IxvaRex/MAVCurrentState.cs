@@ -1299,7 +1299,9 @@ namespace torsaFen.IxvaRex
                 double WindRelativeAngleDeg = (((_WindDirection - 180) % 360) - _BearingHome) % 360;
                 double DriftAngleRad = Math.Asin(Math.Sin(WindRelativeAngleDeg * deg2rad) * _WindSpeed / IASFromTAS);
                 double DriftAngleDeg = DriftAngleRad * rad2deg;
-                double newGroundSpeed = (_WindSpeed) * Math.Sin((WindRelativeAngleDeg * deg2rad) - DriftAngleRad) / Math.Sin(DriftAngleDeg * deg2rad);
+                double newGroundSpeed = DriftAngleRad == 0
+                    ? IASFromTAS - _WindSpeed * Math.Cos(WindRelativeAngleDeg * deg2rad)
+                    : (_WindSpeed) * Math.Sin((WindRelativeAngleDeg * deg2rad) - DriftAngleRad) / Math.Sin(DriftAngleDeg * deg2rad);
                 double answer = (_DistanceHome) / (newGroundSpeed);
                 // Any NaN, such as from Asin out of range when the wind exceeds the airspeed, or
                 // any negative time, gives 0.
