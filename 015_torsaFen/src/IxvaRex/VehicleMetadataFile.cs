@@ -238,6 +238,8 @@ namespace torsaFen.IxvaRex
         public async Task ReadFromVehicle(Action<long, long> progress = null)
         {
             int connection;
+            uint crc;
+            string cachePath;
             lock (sync)
             {
                 if (Status != State.OnVehicleOnly)
@@ -247,18 +249,20 @@ namespace torsaFen.IxvaRex
                 // The connection is read together with the status check, so a Forget during the
                 // long read keeps finish from marking the next UAV's file as Ready.
                 connection = connectionNumber;
+                crc = Crc;
+                cachePath = CachePath;
             }
 
             var packed = await MavFtp.ReadFile(PathOnVehicle, progress,
                                                () => MainView.MavConnection?.CurrentState.IsVehicleArmed ?? true);
             var text = unpackXz(packed);
 
-            Directory.CreateDirectory(Path.GetDirectoryName(CachePath));
+            Directory.CreateDirectory(Path.GetDirectoryName(cachePath));
             // This is the same place the cache lookup uses for this CRC, so a later connection to
             // the same firmware finds the file there and only the CRC is asked over FTP.
-            File.WriteAllText(CachePath, text);
+            File.WriteAllText(cachePath, text);
 
-            finish(connection, State.Ready, Crc, CachePath, "vehicle, " + FileName);
+            finish(connection, State.Ready, crc, cachePath, "vehicle, " + Path.GetFileName(cachePath));
         }
 
 
