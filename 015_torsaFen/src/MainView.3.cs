@@ -281,7 +281,10 @@ namespace torsaFen
                 return;
 
             if (!IsConnected)
+            {
                 log.Info("Connect: not connected when the progress dialog closed");
+                return;
+            }
 
             if (MavConnection == null)
                 return;
