@@ -246,12 +246,17 @@ namespace torsaFen
             {
                 try
                 {
-                    // A failure is only logged, and the operator sees no message for it.
-                    MavConnection.doEmergencyDisarm();
+                    // A failure is logged and reported to the operator.
+                    if (!MavConnection.doEmergencyDisarm())
+                    {
+                        log.Error("Emergency Disarm failed: not sent");
+                        Translate.MessageColorManager.AddMessage("EMERGENCY DISARM failed: not sent", "GCS", "Warning", "DockMessages", false);
+                    }
                 }
                 catch (Exception ex)
                 {
                     log.Error("Emergency Disarm failed", ex);
+                    Translate.MessageColorManager.AddMessage("EMERGENCY DISARM failed: " + ex.Message, "GCS", "Warning", "DockMessages", false);
                 }
             }
         }
@@ -562,18 +567,24 @@ namespace torsaFen
 
         private void NoLogEncryptionToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // Needs a live MavConnection; there is no null check here, unlike the other MAVLink
+            // Needs a live MavConnection; without one nothing is sent, as with the other MAVLink
             // actions.
+            if (MavConnection == null)
+                return;
             MavConnection.SetParam("SDLOG_CRYPTO", 0);
         }
 
         private void LogEncryption1ToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (MavConnection == null)
+                return;
             MavConnection.SetParam("SDLOG_CRYPTO", 1);
         }
 
         private void LogEncryption2ToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (MavConnection == null)
+                return;
             MavConnection.SetParam("SDLOG_CRYPTO", 2);
         }
 
