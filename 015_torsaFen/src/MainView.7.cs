@@ -687,7 +687,7 @@ namespace torsaFen {
                 this.BTN_NotFollow.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
                 this.BTN_NotFollow.Name = "BTN_NotFollow";
                 this.BTN_NotFollow.ShortcutKeys = ((System.Windows.Forms.Keys)(((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift) 
-                |System.Windows.Forms.Keys.U)));
+                |System.Windows.Forms.Keys.D1)));
                 this.BTN_NotFollow.Size = new System.Drawing.Size(271, 26);
                 this.BTN_NotFollow.Text = "✅ Not follow";
                 this.BTN_NotFollow.Click += new System.EventHandler(this.ToggleFollowUAV);
@@ -697,7 +697,7 @@ namespace torsaFen {
                 this.BTN_UavOnBorder.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
                 this.BTN_UavOnBorder.Name = "BTN_UavOnBorder";
                 this.BTN_UavOnBorder.ShortcutKeys = ((System.Windows.Forms.Keys)(((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift) 
-                |System.Windows.Forms.Keys.D)));
+                |System.Windows.Forms.Keys.D2)));
                 this.BTN_UavOnBorder.Size = new System.Drawing.Size(271, 26);
                 this.BTN_UavOnBorder.Text = "Catch at border";
                 this.BTN_UavOnBorder.Click += new System.EventHandler(this.ToggleFollowUAV);
@@ -707,7 +707,7 @@ namespace torsaFen {
                 this.BTN_UavInCenter.ForeColor = System.Drawing.Color.FromArgb(220, 220, 220);
                 this.BTN_UavInCenter.Name = "BTN_UavInCenter";
                 this.BTN_UavInCenter.ShortcutKeys = ((System.Windows.Forms.Keys)(((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift) 
-                |System.Windows.Forms.Keys.C)));
+                |System.Windows.Forms.Keys.D3)));
                 this.BTN_UavInCenter.Size = new System.Drawing.Size(271, 26);
                 this.BTN_UavInCenter.Text = "UAV in center";
                 this.BTN_UavInCenter.Click += new System.EventHandler(this.ToggleFollowUAV);
