@@ -305,6 +305,7 @@ namespace torsaFen
                     "torsaFen", "relays.json");
                 if (!File.Exists(docsPath))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(docsPath));
                     File.Copy(filename, docsPath);
                 }
                 
