@@ -375,7 +375,7 @@ namespace torsaFen
                         // frame, so the point is nudged 8 px inward before testing; otherwise a
                         // maximized window on a secondary screen would be judged off-screen and
                         // fall back to the default position.
-                        if (s.Bounds.Contains(new Point(x - (Math.Sign(x) * num), y + (Math.Sign(y) * num))))
+                        if (s.Bounds.Contains(new Point(x - (Math.Sign(x) * num), y - (Math.Sign(y) * num))))
                         {
                             StartPosition = FormStartPosition.Manual;
                             Location = new Point(x, y);
