@@ -24,10 +24,11 @@ namespace torsaFen.MissionStorage
             }
 
             // Make sure that the polygon is closed before doing anything
-            if (polygon[0] != polygon[polygon.Count - 1])
+            bool addedClosingPoint = polygon[0] != polygon[polygon.Count - 1];
+            if (addedClosingPoint)
             {
                 // The caller's list is closed here and reopened below, so it is mutated during the
-                // call; it is only restored if both ends still match afterwards.
+                // call; the added point is removed again before returning.
                 polygon.Add(polygon[0]);
             }
 
@@ -65,7 +66,7 @@ namespace torsaFen.MissionStorage
 
 
             // Remove the closing lat lng pair
-            if (polygon[0] == polygon[polygon.Count - 1])
+            if (addedClosingPoint)
             {
                 polygon.RemoveAt(polygon.Count - 1);
             }
