@@ -231,7 +231,7 @@ namespace torsaFen.MissionStorage
                  * Update the waypoint tag after modifing a grid item
                  * Modification in lines count or new lines added in grids must trigger an update
                 */
-                int idx = GetWaypointIndexByTag(e.ItemID);
+                int idx = e.ItemID;
                 // The index must be above 0, so an edit to item 0 never retags through this
                 // branch.
                 if (idx > 0 && idx < missionOriginator._waypoints.Count)
@@ -318,8 +318,7 @@ namespace torsaFen.MissionStorage
             {
                 return;
             }
-            // idx is a list index, while the Modify branch of OnCollectionChanged looks it up
-            // again as a tag.
+            // idx is a list index, as the Modify branch of OnCollectionChanged expects.
             OnCollectionChanged(missionOriginator._waypoints, 
                 new CollectionChangedEventArguments() { Action = action, ItemID = idx });
         }
@@ -1882,8 +1881,8 @@ namespace torsaFen.MissionStorage
            
             while (downloadFinished == false)
             {
-                // On a cancel the loop breaks and the later stages still run, so this method can
-                // return true after a failed stage.
+                // On a cancel the loop breaks and the later stages still run; the method then
+                // returns false.
                 if (cancelationToken.IsCancellationRequested)
                     break;
                 else if (!MainView.MavConnection.IsConnected)
@@ -1967,7 +1966,7 @@ namespace torsaFen.MissionStorage
 
             SyncInProgress = false;
 
-            return true;
+            return !cancelationToken.IsCancellationRequested;
         }
 
         private void applyDownloadedRallyPoints(Locationwp[] waypoints)
@@ -2658,7 +2657,12 @@ namespace torsaFen.MissionStorage
                         continue;
 
 
-                    Locationwp temp = mlist[ncnt - 1];
+                    int prev = ncnt - 1;
+                    while (prev >= 0 && !Common.isValidPosition(mlist[prev]))
+                        prev--;
+                    if (prev < 0)
+                        continue;
+                    Locationwp temp = mlist[prev];
                     Locationwp temp2 = mlist[ncnt];
                     dist += (int)temp.toLatLonAlt().GetDistance(temp2.toLatLonAlt());
                     // negate the distance travled in a loiter
