@@ -155,7 +155,7 @@ namespace torsaFen.MissionStorage
                 Grid = MissionStorage.Grid.CreateGridFull(Bounds, Altitude, Spacing, TrigDist,
                     TrigDist, Angle, Overshoot, Overshoot, LaneSeparation, (float) Overshoot,
                     GridStartPoint, null, frame, DoTerrainFollowing);
-                if (DoCrosspattern)
+                if (DoCrosspattern && Grid.Count > 0)
                 {
                     Grid.AddRange(MissionStorage.Grid.CreateGridFull(Bounds, Altitude2, Spacing, TrigDist,
                         TrigDist, Angle + 90, Overshoot, Overshoot, LaneSeparation, (float) Overshoot,
