@@ -29,6 +29,7 @@ namespace torsaFen
         private string _cloudsType;
         private float _visibility;
         private DateTime _lastUpdateTime = DateTime.MinValue;
+        private string _lastUrl;
 
         public float Temperature { get { return _temperature; } }
         public float Humidity { get { return _humidity; } }
@@ -90,9 +91,9 @@ namespace torsaFen
 
         private void GetFormattedXml(string url)
         {
-            // Any call within 60 seconds of the last attempt does nothing, even for a different
-            // location, and the caller still reports success.
-            if ((DateTime.Now - _lastUpdateTime).TotalSeconds < 60)
+            // A call for the same URL within 60 seconds of the last attempt does nothing, and the
+            // caller still reports success.
+            if (url == _lastUrl && (DateTime.Now - _lastUpdateTime).TotalSeconds < 60)
             {
                 return;
             }
@@ -100,6 +101,7 @@ namespace torsaFen
             // The timestamp is set before the request, so failures are throttled the same as
             // successes.
             _lastUpdateTime = DateTime.Now;
+            _lastUrl = url;
             var http = System.Net.WebRequest.Create(url);
             // One-second timeout keeps a slow network from stalling the caller for long.
             http.Timeout = 1000;
