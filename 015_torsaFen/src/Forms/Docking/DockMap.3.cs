@@ -496,7 +496,7 @@ namespace torsaFen.Forms.Docking
                                     MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.FIXEDROTOR)
                                 {
                                     ConfirmationDialog dialog = new ConfirmationDialog("NEXT WAYPOINT", "Set next waypoint to LAND?", "Yes", "No");
-                                    if (dialog.Result == DialogResult.No)
+                                    if (dialog.Result != DialogResult.Yes)
                                     {
                                         return;
                                     }
