@@ -321,11 +321,11 @@ namespace torsaFen
                 await Task.Run(() =>
                         {
                             ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, "Visible", true);
-                            Mission.DownloadWPS(MainProgressBar);
+                            bool status = Mission.DownloadWPS(MainProgressBar);
                             ControlPropertyHelper.SetControlPropertyThreadSafe(MainProgressBar, "Visible", false);
-                            // After a download the local mission matches the vehicle, so it is no
-                            // longer dirty.
-                            Mission.IsDirty = false;
+                            // After a whole download the local mission matches the vehicle, so it
+                            // is no longer dirty.
+                            Mission.IsDirty = !status;
                         });
             }
             catch (Exception ex)
