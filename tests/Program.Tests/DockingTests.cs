@@ -192,6 +192,18 @@ namespace Program.Tests
             Assert.Equal(legs, distance);
             Assert.InRange(distance, 299, 301);
             Assert.Equal(0, new GMapClass().getMissionDistance(route.Take(1).ToList()));
+
+            // The mission's own distance passes over a command that has no position (a speed change).
+            using (new TestFolders())
+            {
+                Map();
+                MainView.Mission.ClearMission();
+                byte relative = (byte)MAVLink.MAV_FRAME.GLOBAL_RELATIVE_ALT;
+                MainView.Mission.AddWP(new Locationwp().Set(route[0].Lat, route[0].Lng, 35, 84, relative));
+                MainView.Mission.AddWP(new Locationwp().Set(0, 0, 0, 178, relative));
+                MainView.Mission.AddWP(new Locationwp().Set(route[1].Lat, route[1].Lng, 35, 16, relative));
+                Assert.Equal((int)route[0].GetDistance(route[1]), MainView.Mission.GetMissionDistance());
+            }
         }
 
         [Fact]

@@ -358,6 +358,8 @@ namespace Program.Tests
         {
             string plugins = Directory.CreateDirectory(Path.Combine(folders.UserData, "Plugins")).FullName;
             File.Copy(Path.Combine(MainViewTests.ProgramFolder(), "Plugins", "SimulatorSettingsPlugin.dll"), Path.Combine(plugins, "SimulatorSettingsPlugin.dll"));
+            // a file that is no assembly is passed over, and the plugin beside it still loads
+            File.WriteAllText(Path.Combine(plugins, "Broken.dll"), "not an assembly");
             torsaFen.Dir.Plugins = folders.UserData;
             try
             {
@@ -392,6 +394,11 @@ namespace Program.Tests
                 Assert.Empty(answers);
 
                 Until(() => sim.Connection.CurrentState.WindCov.WindX == 4 && sim.Connection.CurrentState.WindCov.WindY == -3, "the wind in WIND_COV");
+
+                // The time home: 1000 m at 20 m/s in calm air, and against a 5 m/s wind blowing
+                // south while home lies north.
+                Assert.Equal(50, MAVCurrentState.ComputeFlightTimeToHome(0, 20, 0, 0, 0, 1000), 1);
+                Assert.Equal(66.7, MAVCurrentState.ComputeFlightTimeToHome(0, 20, 180, 5, 0, 1000), 1);
             }
         }
 
