@@ -99,9 +99,9 @@ namespace RadioLinkCoveragePlugin
             });
             // Inserted at index 0 so the overlay lies beneath the host's other overlays; the
             // Contains check keeps it from being added twice.
-            if (!MainView._dockMap.ElbeLor.MapControl.Overlays.Contains(infooverlay))
+            if (!MainView._dockMap.MapHelper.MapControl.Overlays.Contains(infooverlay))
             {
-                MainView._dockMap.ElbeLor.MapControl.Overlays.Insert(0, infooverlay);
+                MainView._dockMap.MapHelper.MapControl.Overlays.Insert(0, infooverlay);
             }
             MainView._dockMap.OnFlightRouteGenerated += new EventHandler<torsaFen.Forms.Docking.DockMap.FlightRouteEventArgs>(OnFlightRouteGenerated);
         }

@@ -81,9 +81,9 @@ namespace SimulatorSettingsPlugin
 
             // The Contains check keeps a second initialisation from adding the overlay twice.
             // Index 0 puts it first in the overlay list, ahead of the map's other overlays.
-            if (!MainView._dockMap.ElbeLor.MapControl.Overlays.Contains(SimulatorOverlay))
+            if (!MainView._dockMap.MapHelper.MapControl.Overlays.Contains(SimulatorOverlay))
             {
-                MainView._dockMap.ElbeLor.MapControl.Overlays.Insert(0, SimulatorOverlay);
+                MainView._dockMap.MapHelper.MapControl.Overlays.Insert(0, SimulatorOverlay);
             }
         }
 
@@ -230,7 +230,7 @@ namespace SimulatorSettingsPlugin
             MainView._dockMap.MainMap.MouseDown -= MainMap_MouseDown;
             MainView.GetInstance().KeyDown -= SimulatorSettings_KeyDown;
             MainView._dockMap.MainMap.Cursor = cursorState;
-            PointLatLng newHomeLocation = MainView._dockMap.ElbeLor.MapControl.FromLocalToLatLng(e.X, e.Y);
+            PointLatLng newHomeLocation = MainView._dockMap.MapHelper.MapControl.FromLocalToLatLng(e.X, e.Y);
             SendSimulatorHomePosition(newHomeLocation);
         }
 

@@ -111,11 +111,11 @@ namespace PhotoCameraPlugin
             Resize += (sender, e) => { CreateGrid(); };
             MainView._dockMap.MainMap.HandleCreated += (s, e) =>
             {
-                if (!MainView._dockMap.ElbeLor.MapControl.Overlays.Contains(photoFootprintOverlay))
+                if (!MainView._dockMap.MapHelper.MapControl.Overlays.Contains(photoFootprintOverlay))
                 {
                     // Index 0 places the footprints beneath the other overlays. The Contains check
                     // stops a second insert if the map handle is created again.
-                    MainView._dockMap.ElbeLor.MapControl.Overlays.Insert(0, photoFootprintOverlay);
+                    MainView._dockMap.MapHelper.MapControl.Overlays.Insert(0, photoFootprintOverlay);
                 }
             };
 
@@ -144,7 +144,7 @@ namespace PhotoCameraPlugin
                         photoFootprintOverlay.Markers.Clear();
                     }
                 };
-                var footprintMap = MainView._dockMap.ElbeLor.MapControl;
+                var footprintMap = MainView._dockMap.MapHelper.MapControl;
                 if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(clearFootprints);
                 else clearFootprints();
             };
@@ -216,7 +216,7 @@ namespace PhotoCameraPlugin
                             }
                         }
                     };
-                    var footprintMap = MainView._dockMap.ElbeLor.MapControl;
+                    var footprintMap = MainView._dockMap.MapHelper.MapControl;
                     if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(addFootprint);
                     else addFootprint();
                     break;

@@ -94,9 +94,9 @@ namespace SORAPlugin
 
             // The overlay is added only once and at index 0, below overlays that were registered
             // earlier.
-            if (!MainView._dockMap.ElbeLor.MapControl.Overlays.Contains(SoraVolumeOverlay))
+            if (!MainView._dockMap.MapHelper.MapControl.Overlays.Contains(SoraVolumeOverlay))
             {
-                MainView._dockMap.ElbeLor.MapControl.Overlays.Insert(0, SoraVolumeOverlay);
+                MainView._dockMap.MapHelper.MapControl.Overlays.Insert(0, SoraVolumeOverlay);
             }
 
             // The icon is swapped to the variant that matches the day or night colour mode.

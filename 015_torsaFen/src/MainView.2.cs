@@ -467,7 +467,7 @@ namespace torsaFen
                                 {
                                     Mission.LoadFromFile(param);
                                     UpdateWindowTitle();
-                                    _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
+                                    _dockMap.MapHelper.MapControl.ZoomAndCenterMarkers("objects");
                                     Mission.IsDirty = true;
                                 };
                             }

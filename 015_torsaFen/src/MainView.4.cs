@@ -347,7 +347,7 @@ namespace torsaFen
                     if (_dockMap.IsHandleCreated)
                         _dockMap.BeginInvoke(new MethodInvoker(() =>
                         {
-                            _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
+                            _dockMap.MapHelper.MapControl.ZoomAndCenterMarkers("objects");
                         }));
                 }
                 catch (Exception ex)
@@ -419,7 +419,7 @@ namespace torsaFen
             }
             // This runs even when no file was picked, and it marks the mission dirty in that case
             // too.
-            _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
+            _dockMap.MapHelper.MapControl.ZoomAndCenterMarkers("objects");
             Mission.IsDirty = true;
         }
 
@@ -441,7 +441,7 @@ namespace torsaFen
                 
                 }
             }
-            _dockMap.ElbeLor.MapControl.ZoomAndCenterMarkers("objects");
+            _dockMap.MapHelper.MapControl.ZoomAndCenterMarkers("objects");
             Mission.IsDirty = true;
         }
 
@@ -594,7 +594,7 @@ namespace torsaFen
             GetInstance().KeyDown -= escapeToCancel_KeyDown;
             _dockMap.MainMap.Cursor = Cursors.Arrow;
             // The clicked pixel is converted to latitude/longitude and becomes the home position.
-            homePosition = _dockMap.ElbeLor.MapControl.FromLocalToLatLng(e.X, e.Y);
+            homePosition = _dockMap.MapHelper.MapControl.FromLocalToLatLng(e.X, e.Y);
             _dockMap.MainMap.CleanWarningMessages();
             simpleLoiterWizard_proceed();
         }

@@ -143,7 +143,7 @@ namespace Program.Tests
                 MainView.Mission.AddWP(new Locationwp().Set(50.03, 14.00, 0, 195, relative));
                 MainView.Mission.AddWP(new Locationwp().Set(50.04, 14.00, 0, 85, relative));
 
-                List<GMapMarker> markers = map.ElbeLor.objectsoverlay.Markers.ToList();
+                List<GMapMarker> markers = map.MapHelper.objectsoverlay.Markers.ToList();
                 Func<GMapMarker, string> caption = m => (string)m.GetType().GetProperty("Caption")?.GetValue(m);
                 List<string> inner = markers.Where(m => m.GetType().Name != "GMapMarkerRect")
                     .Select(m => m.GetType().Name == "GMapMarkerWP" ? "WP " + caption(m) : m.GetType().Name).ToList();
@@ -168,11 +168,11 @@ namespace Program.Tests
                 Paint(map.MainMap);
 
                 Mouse(map.MainMap, "OnMouseMove", MouseButtons.None, new Point(502, 299));
-                Assert.Equal(1, map.ElbeLor.SelectedPoint);
+                Assert.Equal(1, map.MapHelper.SelectedPoint);
                 Assert.Equal(1, MainView.Mission.SelectedWaypoint);
 
                 Mouse(map.MainMap, "OnMouseMove", MouseButtons.None, new Point(650, 450));
-                Assert.Equal(-1, map.ElbeLor.SelectedPoint);
+                Assert.Equal(-1, map.MapHelper.SelectedPoint);
             }
         }
 

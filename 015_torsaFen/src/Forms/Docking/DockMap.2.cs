@@ -149,8 +149,8 @@ public partial class DockMap : DarkUI.Docking.DarkDocument
             {
                 // Arming clears the old track and routes, so the map shows only the new flight.
                 // Failures here are ignored, so the controls below still update.
-                ElbeLor.ClearTrack();
-                ElbeLor.planeoverlay.Routes.Clear();
+                MapHelper.ClearTrack();
+                MapHelper.planeoverlay.Routes.Clear();
             }
         }
         catch

@@ -31,7 +31,7 @@ namespace torsaFen.Forms.Docking
         {
             // All plane markers are rebuilt on every call, so a vehicle that stops reporting
             // disappears from the map at the next update.
-            this.ElbeLor.planeoverlay.Markers.Clear();
+            this.MapHelper.planeoverlay.Markers.Clear();
 
             //----------------------------------------------------------------------------------
             if (MainView.MavConnection == null)
@@ -65,7 +65,7 @@ namespace torsaFen.Forms.Docking
                             }
                         }
                     }
-                    this.ElbeLor.planeoverlay.Markers.Add(new GMapMarkerWP(MainView.MavConnection.CurrentState.VehicleHomeLocation, -1, "H", drawRcLine: drawRcLine));
+                    this.MapHelper.planeoverlay.Markers.Add(new GMapMarkerWP(MainView.MavConnection.CurrentState.VehicleHomeLocation, -1, "H", drawRcLine: drawRcLine));
                 }
                 catch (Exception ex)
                 {
@@ -82,14 +82,14 @@ namespace torsaFen.Forms.Docking
                 if (double.IsNaN(previousLocation.Lat) || double.IsNaN(previousLocation.Lng))
                 {
                     previousLocation = currentLocation;
-                    this.ElbeLor.planeoverlay.Routes.Clear();
+                    this.MapHelper.planeoverlay.Routes.Clear();
                 }
                 bool addPlaneTrack = false;
 
                 // After a position jump the track is broken, so no line is drawn across the jump.
                 if (positionJumped(cs))
                 {
-                    this.ElbeLor.BreakTrack();
+                    this.MapHelper.BreakTrack();
                     addPlaneTrack = true;
                 }
                 else if (previousLocation.GetDistance(currentLocation) > 25)
@@ -100,13 +100,13 @@ namespace torsaFen.Forms.Docking
                 {
                     // The route list is locked while the track is changed, since the map may be
                     // reading the same routes to draw them.
-                    lock (this.ElbeLor.planeoverlay.Routes)
+                    lock (this.MapHelper.planeoverlay.Routes)
                     {
                         // The oldest point is dropped first, so the track never holds more than
                         // MAX_TRACK_POINTS.
-                        if (this.ElbeLor.planetrack.Points.Count >= MAX_TRACK_POINTS) this.ElbeLor.planetrack.Points.RemoveAt(0);
-                        this.ElbeLor.planetrack.Points.Add(currentLocation);
-                        this.ElbeLor.ShowTrack(this.ElbeLor.planeoverlay);
+                        if (this.MapHelper.planetrack.Points.Count >= MAX_TRACK_POINTS) this.MapHelper.planetrack.Points.RemoveAt(0);
+                        this.MapHelper.planetrack.Points.Add(currentLocation);
+                        this.MapHelper.ShowTrack(this.MapHelper.planeoverlay);
                     }
                     // previousLocation moves only when a point is added, so distance keeps adding
                     // up over small steps until it passes 25 m.
@@ -142,11 +142,11 @@ namespace torsaFen.Forms.Docking
 
                     if (state == MavVtolState.UNDEFINED)
                     {
-                        this.ElbeLor.planeoverlay.Markers.Add(new GMapMarkerArrow(t.Item1, t.Item2, 0, t.Item3.Equals(MainView.GetInstance().ActiveConnection), t.Item3, accuracy, outdated, uavlabel));
+                        this.MapHelper.planeoverlay.Markers.Add(new GMapMarkerArrow(t.Item1, t.Item2, 0, t.Item3.Equals(MainView.GetInstance().ActiveConnection), t.Item3, accuracy, outdated, uavlabel));
                     }
                     else
                     {
-                        this.ElbeLor.planeoverlay.Markers.Add(new GMapMarkerPlane(t.Item1, t.Item2, 0, t.Item3.Equals(MainView.GetInstance().ActiveConnection), t.Item3, accuracy, outdated, uavlabel));
+                        this.MapHelper.planeoverlay.Markers.Add(new GMapMarkerPlane(t.Item1, t.Item2, 0, t.Item3.Equals(MainView.GetInstance().ActiveConnection), t.Item3, accuracy, outdated, uavlabel));
                     }
                 }
             }
@@ -157,7 +157,7 @@ namespace torsaFen.Forms.Docking
                     if (MainView.MavConnection.CurrentState.VehicleVTOL_Status == MavVtolState.UNDEFINED)
                     {
                         // standard UAV
-                        this.ElbeLor.planeoverlay.Markers.Add(new
+                        this.MapHelper.planeoverlay.Markers.Add(new
                             GMapMarkerArrow(currentLocation,
                             MainView.MavConnection.CurrentState.VehicleYaw,
                             0, true, ""));
@@ -165,7 +165,7 @@ namespace torsaFen.Forms.Docking
                     else
                     {
                         // VTOL
-                        this.ElbeLor.planeoverlay.Markers.Add(new
+                        this.MapHelper.planeoverlay.Markers.Add(new
                             GMapMarkerPlane(currentLocation,
                             MainView.MavConnection.CurrentState.VehicleYaw,
                             0, true, ""));
@@ -178,11 +178,11 @@ namespace torsaFen.Forms.Docking
                 // GNSS fix for viewing
                 if (pos.ShowGnss)
                 {
-                    this.ElbeLor.planeoverlay.Markers.Add(new GMapMarkerGnss(pos.GnssLocation, pos.GnssAccuracy, cs.VehicleYaw));
+                    this.MapHelper.planeoverlay.Markers.Add(new GMapMarkerGnss(pos.GnssLocation, pos.GnssAccuracy, cs.VehicleYaw));
 
                     // Add direction line when GNSS fix off target.
                     if (pos.Uav != UavPositionStatus.UavState.Valid)
-                        this.ElbeLor.planeoverlay.Markers.Add(new GMapMarkerGnssDirection(pos.UavLocation, pos.GnssDistance, pos.GnssBearing));
+                        this.MapHelper.planeoverlay.Markers.Add(new GMapMarkerGnssDirection(pos.UavLocation, pos.GnssDistance, pos.GnssBearing));
                 }
             }
 
@@ -352,7 +352,7 @@ namespace torsaFen.Forms.Docking
             {
                 if (MainView.MavConnection.CurrentState.TargetGlobalIntUpdated || forceRedraw)
                 {
-                    this.ElbeLor.guidedoverlay.Markers.Clear();
+                    this.MapHelper.guidedoverlay.Markers.Clear();
 
                     MAVCurrentState cs = MainView.MavConnection.CurrentState;
                     int altRel = (int)Math.Round(MainView.UnitsConverter.AltitudeToDisplayUnits(cs.GuidedPositionRelativeAlt));
@@ -371,19 +371,19 @@ namespace torsaFen.Forms.Docking
                     // the loiter target is only displayed in QuadPlane for now
                     double radiusShown = cs.VehicleVTOL_Status == MavVtolState.QUADRUPLANE ? cs.GuidedPositionRadius : 0;
 
-                    this.ElbeLor.addGotoHereMarker(-1, cs.GuidedPositionLon, cs.GuidedPositionLat, radiusShown, cs.GuidedPositionYaw, pointName, 60);
+                    this.MapHelper.addGotoHereMarker(-1, cs.GuidedPositionLon, cs.GuidedPositionLat, radiusShown, cs.GuidedPositionYaw, pointName, 60);
                 }
             }
             else
             {
-                if (this.ElbeLor.guidedoverlay.Markers.Count > 0) this.ElbeLor.guidedoverlay.Markers.Clear();
+                if (this.MapHelper.guidedoverlay.Markers.Count > 0) this.MapHelper.guidedoverlay.Markers.Clear();
             }
         }
 
         private int pickMarker(GMapMarker item)
         {
             // No marker is picked during a drag, so moving the map does not change the selection.
-            if (this.ElbeLor.isMouseDraging) return -1;
+            if (this.MapHelper.isMouseDraging) return -1;
 
             if (item is GMapMarkerRect)
             {
@@ -415,17 +415,17 @@ namespace torsaFen.Forms.Docking
                     // must not be resolved against the mission waypoint map.
                     if (m.InnerMarker is GMapMarkerRallyPoint)
                     {
-                        this.ElbeLor.SelectedRallyPoint = selected;
-                        MainView.Mission.SelectedRallyWaypoint = this.ElbeLor.SelectedRallyPoint;
+                        this.MapHelper.SelectedRallyPoint = selected;
+                        MainView.Mission.SelectedRallyWaypoint = this.MapHelper.SelectedRallyPoint;
                     }
                     else
                     {
-                        this.ElbeLor.SelectedPoint = selected;
-                        MainView.Mission.SelectedWaypoint = MainView.Mission.GetWaypointIndexByTag(this.ElbeLor.SelectedPoint);
+                        this.MapHelper.SelectedPoint = selected;
+                        MainView.Mission.SelectedWaypoint = MainView.Mission.GetWaypointIndexByTag(this.MapHelper.SelectedPoint);
                     }
                 }
 
-                this.ElbeLor.CurrentRectMarker = m;
+                this.MapHelper.CurrentRectMarker = m;
                 return selected;
             }
             else if (item is GMapMarkerCommand)
@@ -435,7 +435,7 @@ namespace torsaFen.Forms.Docking
                 // value TryParse sets on failure.
                 if(int.TryParse((item.Tag).ToString(), out selected))
                 {
-                    this.ElbeLor.SelectedPoint = selected;
+                    this.MapHelper.SelectedPoint = selected;
                 }
                 
                 return selected;
@@ -448,7 +448,7 @@ namespace torsaFen.Forms.Docking
         { 
             // Hover selection is skipped while the mouse button is down, so a marker being dragged
             // stays selected.
-            if (!this.ElbeLor.isMouseDown)
+            if (!this.MapHelper.isMouseDown)
             {
                 pickMarker(item);
             }
@@ -456,16 +456,16 @@ namespace torsaFen.Forms.Docking
 
         private void onMarkerLeave(GMapMarker item)
         {
-            if (!this.ElbeLor.isMouseDown)
+            if (!this.MapHelper.isMouseDown)
             {
                 if (item is GMapMarkerRect)
                 {
-                    this.ElbeLor.CurrentRectMarker = null;
+                    this.MapHelper.CurrentRectMarker = null;
                 }
                 // Leaving a marker clears the selection, which is why a click picks the marker
                 // again first.
-                this.ElbeLor.SelectedPoint = -1;
-                this.ElbeLor.SelectedPointReset();
+                this.MapHelper.SelectedPoint = -1;
+                this.MapHelper.SelectedPointReset();
             }
         }
 
@@ -479,9 +479,9 @@ namespace torsaFen.Forms.Docking
 
                     // Only a selected mission waypoint leads on; clicking on the map itself leaves
                     // SelectedPoint at -1.
-                    if (ElbeLor.SelectedPoint >= 0)
+                    if (MapHelper.SelectedPoint >= 0)
                     {
-                        MainView.Mission.SelectedWaypoint = MainView.Mission.GetWaypointIndexByTag(this.ElbeLor.SelectedPoint);
+                        MainView.Mission.SelectedWaypoint = MainView.Mission.GetWaypointIndexByTag(this.MapHelper.SelectedPoint);
 
                         if (MainView.MavConnection != null && MainView.MavConnection.CurrentState.IsVehicleArmed)
                         {
@@ -507,10 +507,10 @@ namespace torsaFen.Forms.Docking
 
                             // SelectedPoint is zero-based, so waypoint 0 is shown to the operator
                             // as #1.
-                            ConfirmationDialog confirmation = new ConfirmationDialog("NEXT WAYPOINT", "Set next mission waypoint to #" + (ElbeLor.SelectedPoint + 1), "Yes", "No");
+                            ConfirmationDialog confirmation = new ConfirmationDialog("NEXT WAYPOINT", "Set next mission waypoint to #" + (MapHelper.SelectedPoint + 1), "Yes", "No");
                             if (confirmation.Result == DialogResult.Yes)
                             {
-                                int gotoSeq = this.ElbeLor.SelectedPoint;
+                                int gotoSeq = this.MapHelper.SelectedPoint;
                                 // The commands run on a worker thread so the UI does not wait on
                                 // the vehicle; gotoSeq and modeIsReturn are copied first, because
                                 // SelectedPoint can change on marker leave before the task runs.
@@ -645,7 +645,7 @@ namespace torsaFen.Forms.Docking
             }
 
 
-            using (CoordinateInputDialog dialog = new CoordinateInputDialog("Enter Camera Point coordinates", "InFlight Camera Point", ElbeLor.MouseDownStart.Lat, ElbeLor.MouseDownStart.Lng))
+            using (CoordinateInputDialog dialog = new CoordinateInputDialog("Enter Camera Point coordinates", "InFlight Camera Point", MapHelper.MouseDownStart.Lat, MapHelper.MouseDownStart.Lng))
             {
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
@@ -701,7 +701,7 @@ namespace torsaFen.Forms.Docking
             }
             else if (MainView.Mission.WaypointCount > 0 && _toolsMode == DockWaypointManager.ToolsMode.Off)
             {
-                int index = MainView.Mission.GetWaypointIndexByTag(ElbeLor.SelectedPoint);
+                int index = MainView.Mission.GetWaypointIndexByTag(MapHelper.SelectedPoint);
 
                 MainMap.ContextMenuStrip = MapPlanningToolsMenu;
 

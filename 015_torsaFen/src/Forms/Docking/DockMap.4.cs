@@ -34,12 +34,12 @@ namespace torsaFen.Forms.Docking
         private void onMouseDown(object sender, MouseEventArgs e)
         {
             // A mouse-down that only closed a context menu must not also start a drag or a pick.
-            if (ElbeLor.isMouseClickOffMenu)
+            if (MapHelper.isMouseClickOffMenu)
                 return;
 
             // This is the anchor for panning in onMouseMove and for the "no movement" check there.
             // It is set before any early exit for the right button so both buttons share it.
-            ElbeLor.MouseDownStart = ElbeLor.MapControl.FromLocalToLatLng(e.X, e.Y);
+            MapHelper.MouseDownStart = MapHelper.MapControl.FromLocalToLatLng(e.X, e.Y);
             if (e.Button == MouseButtons.Right)
             {
                 // Check whether the click is on the GNSS marker.
@@ -50,7 +50,7 @@ namespace torsaFen.Forms.Docking
 
             try
             {
-                foreach (GMapMarker m in ElbeLor.objectsoverlay.Markers)
+                foreach (GMapMarker m in MapHelper.objectsoverlay.Markers)
                 {
                     if (m is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFence)
                     {
@@ -73,7 +73,7 @@ namespace torsaFen.Forms.Docking
                                 e.Y,
                                 15);
                             if (marker.m_selectedIndex >= 0)
-                                ElbeLor.CurrentFenceMarker = marker;
+                                MapHelper.CurrentFenceMarker = marker;
                         }
                     }
                     if (m is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFenceCircle)
@@ -89,7 +89,7 @@ namespace torsaFen.Forms.Docking
                                      (int)(e.Y - MainMap.Height * 0.5f),
                                      15))
                             {
-                                ElbeLor.CurrentFenceMarkerCircle = marker;
+                                MapHelper.CurrentFenceMarkerCircle = marker;
                             }
                         }
                     }
@@ -105,7 +105,7 @@ namespace torsaFen.Forms.Docking
                                          (int)(e.Y - MainMap.Height * 0.5f),
                                          15))
                                 {
-                                    ElbeLor.CurrentLoiterMarker = marker;
+                                    MapHelper.CurrentLoiterMarker = marker;
                                 }
                             }
                         }
@@ -151,7 +151,7 @@ namespace torsaFen.Forms.Docking
                                     15);
 
                                 if (marker.m_selectedIndex >= 0)
-                                    ElbeLor.CurrentSurveyMarker = marker;
+                                    MapHelper.CurrentSurveyMarker = marker;
                             }
                         }
                         // This is set for every survey or corridor marker scanned, even without a
@@ -203,7 +203,7 @@ namespace torsaFen.Forms.Docking
                         // locked or the mode is not PLAN. onMouseMove drops the selection again in
                         // those cases.
                         if (marker.m_selectedIndex >= 0)
-                            ElbeLor.CurrentCoridorMarker = marker;
+                            MapHelper.CurrentCoridorMarker = marker;
 
                         pickedPolygonToRedraw = new Tuple<bool, int>(true, IndexOfWP);
 
@@ -222,7 +222,7 @@ namespace torsaFen.Forms.Docking
             {
                 // Plane picking uses a 60 px radius, larger than the 15 px used for mission
                 // shapes, so vehicles are easy to select.
-                foreach (GMapMarker m in ElbeLor.planeoverlay.Markers)
+                foreach (GMapMarker m in MapHelper.planeoverlay.Markers)
                 {
                     if (m is torsaFen.ElbeLor.GMapMarkers.GMapMarkerPlane)
                     {
@@ -256,14 +256,14 @@ namespace torsaFen.Forms.Docking
             // later, once an item actually moves.
             if (e.Button == MouseButtons.Left)
             {
-                ElbeLor.isMouseDown = true;
-                ElbeLor.isMouseDraging = false;
+                MapHelper.isMouseDown = true;
+                MapHelper.isMouseDraging = false;
             }
         }
 
         private void onMouseMove(object sender, MouseEventArgs e)
         {
-            PointLatLng point = ElbeLor.MapControl.FromLocalToLatLng(e.X, e.Y);
+            PointLatLng point = MapHelper.MapControl.FromLocalToLatLng(e.X, e.Y);
             // The same terrain lookup runs twice per move. When terrain is unknown, the coordinate
             // label keeps its previous text and only the altitude shows N/A.
             if (srtm.getAltitude(point.Lat, point.Lng, 16) != srtm.altresponce.Invalid)
@@ -280,141 +280,141 @@ namespace torsaFen.Forms.Docking
 
             // Without movement from the press point, nothing is dragged or panned, so a plain
             // click never shifts an item.
-            if (ElbeLor.MouseDownStart == point)
+            if (MapHelper.MouseDownStart == point)
                 return;
 
             // The cursor marker follows every real move. Double-click reads its position as the
             // place for new items.
-            ElbeLor.CurrentMarker.Position = point;
+            MapHelper.CurrentMarker.Position = point;
 
             try
             {
                 // The branches below are exclusive and checked in a fixed order: loiter radius,
                 // circle fence radius, fence vertex, survey, corridor, mission point, rally point,
                 // then panning. Reordering them changes which item wins when several are selected.
-                if (e.Button == MouseButtons.Left && ElbeLor.isMouseDown)
+                if (e.Button == MouseButtons.Left && MapHelper.isMouseDown)
                 {
                     // This holds back redraws while positions change. A single Invalidate at the
                     // end repaints once per move.
                     MainMap.HoldInvalidation = true;
 
-                    if (ElbeLor.CurrentLoiterMarker != null)
+                    if (MapHelper.CurrentLoiterMarker != null)
                     {
 
                         // If the mission becomes locked or the tool mode changes mid-drag, the
                         // selection is dropped and the drag ends without moving anything.
                         if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.PLAN)
                         {
-                            ElbeLor.CurrentLoiterMarker = null;
+                            MapHelper.CurrentLoiterMarker = null;
                             return;
                         }
                         PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        ElbeLor.CurrentLoiterMarker.DragRadius(p);
+                        MapHelper.CurrentLoiterMarker.DragRadius(p);
                     }
-                    else if (ElbeLor.CurrentFenceMarkerCircle != null)
+                    else if (MapHelper.CurrentFenceMarkerCircle != null)
                     {
-                        if (MainView.MissionLocked && ElbeLor.CurrentFenceMarkerCircle.isActive)
+                        if (MainView.MissionLocked && MapHelper.CurrentFenceMarkerCircle.isActive)
                         {
-                            ElbeLor.CurrentFenceMarkerCircle = null;
+                            MapHelper.CurrentFenceMarkerCircle = null;
                             return;
                         }
                         PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        ElbeLor.CurrentFenceMarkerCircle.DragRadius(p);
+                        MapHelper.CurrentFenceMarkerCircle.DragRadius(p);
                     }
-                    else if (ElbeLor.CurrentFenceMarker != null)
-                    {
-                        if (MainView.MissionLocked)
-                        {
-                            ElbeLor.CurrentFenceMarker = null;
-                            return;
-                        }
-
-                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        ElbeLor.CurrentFenceMarker.MoveSelectedBound(p);
-                    }
-                    else if (ElbeLor.CurrentSurveyMarker != null)
-                    {
-                        if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.PLAN)
-                        {
-                            ElbeLor.CurrentSurveyMarker = null;
-                            return;
-                        }
-
-                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        ElbeLor.CurrentSurveyMarker.MoveSelectedBound(p);
-                    }
-                    else if (ElbeLor.CurrentCoridorMarker != null)
-                    {
-                        if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.PLAN)
-                        {
-                            ElbeLor.CurrentCoridorMarker = null;
-                            return;
-                        }
-
-                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
-                        ElbeLor.CurrentCoridorMarker.MoveSelectedBound(p);
-                    }
-                    else if (ElbeLor.CurrentRectMarker != null && ElbeLor.SelectedPoint >= 0)
+                    else if (MapHelper.CurrentFenceMarker != null)
                     {
                         if (MainView.MissionLocked)
                         {
-                            ElbeLor.CurrentRectMarker = null;
-                            ElbeLor.isMouseDraging = false;
+                            MapHelper.CurrentFenceMarker = null;
+                            return;
+                        }
+
+                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
+                        MapHelper.CurrentFenceMarker.MoveSelectedBound(p);
+                    }
+                    else if (MapHelper.CurrentSurveyMarker != null)
+                    {
+                        if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.PLAN)
+                        {
+                            MapHelper.CurrentSurveyMarker = null;
+                            return;
+                        }
+
+                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
+                        MapHelper.CurrentSurveyMarker.MoveSelectedBound(p);
+                    }
+                    else if (MapHelper.CurrentCoridorMarker != null)
+                    {
+                        if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.PLAN)
+                        {
+                            MapHelper.CurrentCoridorMarker = null;
+                            return;
+                        }
+
+                        PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
+                        MapHelper.CurrentCoridorMarker.MoveSelectedBound(p);
+                    }
+                    else if (MapHelper.CurrentRectMarker != null && MapHelper.SelectedPoint >= 0)
+                    {
+                        if (MainView.MissionLocked)
+                        {
+                            MapHelper.CurrentRectMarker = null;
+                            MapHelper.isMouseDraging = false;
                             return;
                         }
 
                         // This marks a real drag, so onMouseUp commits the new position to the
                         // mission.
-                        ElbeLor.isMouseDraging = true;
+                        MapHelper.isMouseDraging = true;
                         PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
 
                         // Circle fences can be moved only in FENCE mode. All other mission markers
                         // can be moved only in PLAN mode.
-                        if (ElbeLor.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFenceCircle)
+                        if (MapHelper.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFenceCircle)
                         {
                             if (_toolsMode != DockWaypointManager.ToolsMode.FENCE)
                             {
-                                ElbeLor.CurrentRectMarker = null;
-                                ElbeLor.isMouseDraging = false;
+                                MapHelper.CurrentRectMarker = null;
+                                MapHelper.isMouseDraging = false;
                                 return;
                             }
-                            ElbeLor.CurrentRectMarker.InnerMarker.Position = p;
-                            ElbeLor.CurrentRectMarker.Position = p;
+                            MapHelper.CurrentRectMarker.InnerMarker.Position = p;
+                            MapHelper.CurrentRectMarker.Position = p;
                         }
                         else
                         {
                             if (_toolsMode != DockWaypointManager.ToolsMode.PLAN)
                             {
-                                ElbeLor.CurrentRectMarker = null;
-                                ElbeLor.isMouseDraging = false;
+                                MapHelper.CurrentRectMarker = null;
+                                MapHelper.isMouseDraging = false;
                                 return;
                             }
-                            ElbeLor.CurrentRectMarker.Position = p;
+                            MapHelper.CurrentRectMarker.Position = p;
 
-                            if (ElbeLor.CurrentRectMarker.InnerMarker != null)
-                                ElbeLor.CurrentRectMarker.InnerMarker.Position = p;
+                            if (MapHelper.CurrentRectMarker.InnerMarker != null)
+                                MapHelper.CurrentRectMarker.InnerMarker.Position = p;
                         }
 
                     }
-                    else if (ElbeLor.CurrentRectMarker != null && ElbeLor.SelectedRallyPoint >= 0)
+                    else if (MapHelper.CurrentRectMarker != null && MapHelper.SelectedRallyPoint >= 0)
                     {
 
                         if (MainView.MissionLocked || _toolsMode != DockWaypointManager.ToolsMode.RALLY)
                         {
-                            ElbeLor.CurrentRectMarker = null;
-                            ElbeLor.isMouseDraging = false;
+                            MapHelper.CurrentRectMarker = null;
+                            MapHelper.isMouseDraging = false;
                             return;
                         }
 
-                        ElbeLor.isMouseDraging = true;
+                        MapHelper.isMouseDraging = true;
                         PointLatLng p = MainMap.FromLocalToLatLng(e.X, e.Y);
 
-                        if (ElbeLor.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerRallyPoint)
+                        if (MapHelper.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerRallyPoint)
                         {
-                            ElbeLor.CurrentRectMarker.Position = p;
+                            MapHelper.CurrentRectMarker.Position = p;
 
-                            if (ElbeLor.CurrentRectMarker.InnerMarker != null)
-                                ElbeLor.CurrentRectMarker.InnerMarker.Position = p;
+                            if (MapHelper.CurrentRectMarker.InnerMarker != null)
+                                MapHelper.CurrentRectMarker.InnerMarker.Position = p;
                         }
                     }
                     else
@@ -424,60 +424,60 @@ namespace torsaFen.Forms.Docking
                         if (FollowUAV != Follow_UAV.Off) onFollowUAV_StatusChanged(EventArgs.Empty);
                         // MouseDownStart stays fixed. Each move shifts the view by the gap between
                         // it and the cursor, which keeps the grabbed point under the pointer.
-                        double latdif = ElbeLor.MouseDownStart.Lat - point.Lat;
-                        double lngdif = ElbeLor.MouseDownStart.Lng - point.Lng;
+                        double latdif = MapHelper.MouseDownStart.Lat - point.Lat;
+                        double lngdif = MapHelper.MouseDownStart.Lng - point.Lng;
 
                         // After a zoom, the view position is re-read from the pixel centre first,
                         // so the pan offset is applied to what is actually on screen.
-                        if (ElbeLor.MapControl.IsZoomChanged)
+                        if (MapHelper.MapControl.IsZoomChanged)
                         {
-                            PointF centerPoint = new PointF((float)ElbeLor.MapControl.Width / 2.0F, (float)ElbeLor.MapControl.Height / 2.0F);
-                            ElbeLor.MapControl.Position = ElbeLor.MapControl.FromLocalToLatLng((int)centerPoint.X, (int)centerPoint.Y);
-                            ElbeLor.MapControl.IsZoomChanged = false;
+                            PointF centerPoint = new PointF((float)MapHelper.MapControl.Width / 2.0F, (float)MapHelper.MapControl.Height / 2.0F);
+                            MapHelper.MapControl.Position = MapHelper.MapControl.FromLocalToLatLng((int)centerPoint.X, (int)centerPoint.Y);
+                            MapHelper.MapControl.IsZoomChanged = false;
                         }
 
-                        ElbeLor.MapControl.Position = new PointLatLng(ElbeLor.MapControl.Position.Lat + latdif, ElbeLor.MapControl.Position.Lng + lngdif);
+                        MapHelper.MapControl.Position = new PointLatLng(MapHelper.MapControl.Position.Lat + latdif, MapHelper.MapControl.Position.Lng + lngdif);
                     }
 
                     MainMap.Invalidate();
                 }
                 else if (e.Button == MouseButtons.None)
                 {
-                    if (ElbeLor.CurrentLoiterMarker != null)
+                    if (MapHelper.CurrentLoiterMarker != null)
                     {
                         // A tag that does not parse stays 0, and lookup then uses tag 0.
                         int tagId = 0;
-                        int.TryParse(ElbeLor.CurrentLoiterMarker.Tag.ToString(), out tagId);
+                        int.TryParse(MapHelper.CurrentLoiterMarker.Tag.ToString(), out tagId);
                         int IndexOfWP = MainView.Mission.GetWaypointIndexByTag(tagId);
 
-                        MainView.Mission.ModifyLoiterRadius(IndexOfWP, ElbeLor.CurrentLoiterMarker.m_loiterRadius);
-                        ElbeLor.CurrentLoiterMarker = null;
+                        MainView.Mission.ModifyLoiterRadius(IndexOfWP, MapHelper.CurrentLoiterMarker.m_loiterRadius);
+                        MapHelper.CurrentLoiterMarker = null;
                     }
-                    if (ElbeLor.CurrentFenceMarker != null)
+                    if (MapHelper.CurrentFenceMarker != null)
                     {
-                        ElbeLor.CurrentFenceMarker = null;
+                        MapHelper.CurrentFenceMarker = null;
                     }
-                    if (ElbeLor.CurrentFenceMarkerCircle != null)
+                    if (MapHelper.CurrentFenceMarkerCircle != null)
                     {
                         int tag = 0;
                         try
                         {
-                            int.TryParse(ElbeLor.CurrentFenceMarkerCircle.Tag.ToString(), out tag);
+                            int.TryParse(MapHelper.CurrentFenceMarkerCircle.Tag.ToString(), out tag);
                         }
                         catch (Exception ex)
                         {
                             MainView.log.Error($"DockMap:OnMouseMove CurrentFenceMarker failed", ex);
                         }
 
-                        MainView.Mission.ModifyFenceRadius(tag, ElbeLor.CurrentFenceMarkerCircle.m_fenceRadius);
-                        ElbeLor.CurrentFenceMarkerCircle = null;
+                        MainView.Mission.ModifyFenceRadius(tag, MapHelper.CurrentFenceMarkerCircle.m_fenceRadius);
+                        MapHelper.CurrentFenceMarkerCircle = null;
                     }
-                    if (ElbeLor.CurrentSurveyMarker != null)
+                    if (MapHelper.CurrentSurveyMarker != null)
                     {
                         int tag = 0;
                         try
                         {
-                            int.TryParse(ElbeLor.CurrentSurveyMarker.Tag.ToString(), out tag);
+                            int.TryParse(MapHelper.CurrentSurveyMarker.Tag.ToString(), out tag);
                         }
                         catch (Exception ex)
                         {
@@ -489,14 +489,14 @@ namespace torsaFen.Forms.Docking
                         int i = MainView.Mission.GetWaypointIndexByTag(tag);
                         GenericMissionItem gmi = MainView.Mission.GetWaypoint(i);
                         gmi.Update();
-                        ElbeLor.CurrentSurveyMarker = null;
+                        MapHelper.CurrentSurveyMarker = null;
                     }
-                    if (ElbeLor.CurrentCoridorMarker != null)
+                    if (MapHelper.CurrentCoridorMarker != null)
                     {
                         int tag = 0;
                         try
                         {
-                            int.TryParse(ElbeLor.CurrentCoridorMarker.Tag.ToString(), out tag);
+                            int.TryParse(MapHelper.CurrentCoridorMarker.Tag.ToString(), out tag);
                         }
                         catch (Exception ex)
                         {
@@ -506,11 +506,11 @@ namespace torsaFen.Forms.Docking
                         int i = MainView.Mission.GetWaypointIndexByTag(tag);
                         GenericMissionItem gmi = MainView.Mission.GetWaypoint(i);
                         gmi.Update();
-                        ElbeLor.CurrentCoridorMarker = null;
+                        MapHelper.CurrentCoridorMarker = null;
                     }
 
                     // This clears the press flag as well, in case the release was missed.
-                    ElbeLor.isMouseDown = false;
+                    MapHelper.isMouseDown = false;
                 }
             }
             catch (Exception ex)
@@ -522,44 +522,44 @@ namespace torsaFen.Forms.Docking
 
         private void onMouseUp(object sender, MouseEventArgs e)
         {
-            ElbeLor.MouseDownEnd = MainMap.FromLocalToLatLng(e.X, e.Y);
+            MapHelper.MouseDownEnd = MainMap.FromLocalToLatLng(e.X, e.Y);
 
             // The GNSS menu opens on release, at the point stored on mouse-down.
             if (e.Button == MouseButtons.Right && gnssMenuClick != null)
                 gnssMarkerMenu().Show(MainMap, gnssMenuClick.Value);
 
-            if (ElbeLor.isMouseDown && e.Button == MouseButtons.Left)
+            if (MapHelper.isMouseDown && e.Button == MouseButtons.Left)
             {
-                ElbeLor.isMouseDown = false;
+                MapHelper.isMouseDown = false;
             }
 
 
             // Only a drag flagged in onMouseMove commits a position. A plain click changes
             // nothing.
-            if (ElbeLor.isMouseDraging && e.Button == MouseButtons.Left)
+            if (MapHelper.isMouseDraging && e.Button == MouseButtons.Left)
             {
                 int tag = 0;
                 // A non-numeric tag becomes -1, so no mission item is found for it.
-                if (!int.TryParse(ElbeLor.CurrentRectMarker.Tag.ToString(), out tag))
+                if (!int.TryParse(MapHelper.CurrentRectMarker.Tag.ToString(), out tag))
                 {
                     tag = -1;
                 }
 
-                if (ElbeLor.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerRallyPoint)
+                if (MapHelper.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerRallyPoint)
                 {
                     // Rally points are saved by the selected rally index, not by tag, with
                     // altitude 0.
                     MainView.Mission.ModifyRallyPosition(MainView.Mission.SelectedRallyWaypoint,
-                        new PointLatLngAlt(ElbeLor.MouseDownEnd.Lat,
-                        ElbeLor.MouseDownEnd.Lng,
+                        new PointLatLngAlt(MapHelper.MouseDownEnd.Lat,
+                        MapHelper.MouseDownEnd.Lng,
                         0.0f));
                 }
-                else if (ElbeLor.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFenceCircle)
+                else if (MapHelper.CurrentRectMarker.InnerMarker is torsaFen.ElbeLor.GMapMarkers.GMapMarkerFenceCircle)
                 {
                     int tagId = 0;
                     try
                     {
-                        int.TryParse(ElbeLor.CurrentRectMarker.Tag.ToString(), out tagId);
+                        int.TryParse(MapHelper.CurrentRectMarker.Tag.ToString(), out tagId);
                     }
                     catch
                     {
@@ -568,17 +568,17 @@ namespace torsaFen.Forms.Docking
                     {
                         // Failures here are ignored, so a bad fence tag does not stop the rest of
                         // the mouse-up handling.
-                        MainView.Mission.ModifyFencePosition(tagId, new PointLatLngAlt(ElbeLor.MouseDownEnd.Lat, ElbeLor.MouseDownEnd.Lng, 0.0f));
+                        MainView.Mission.ModifyFencePosition(tagId, new PointLatLngAlt(MapHelper.MouseDownEnd.Lat, MapHelper.MouseDownEnd.Lng, 0.0f));
                     }
                     catch { }
                 }
-                else if (ElbeLor.CurrentRectMarker != null)
+                else if (MapHelper.CurrentRectMarker != null)
                     MainView.Mission.ModifyPosition(MainView.Mission.GetWaypointIndexByTag(tag),
-                        new PointLatLngAlt(ElbeLor.MouseDownEnd.Lat, ElbeLor.MouseDownEnd.Lng, double.NaN),
+                        new PointLatLngAlt(MapHelper.MouseDownEnd.Lat, MapHelper.MouseDownEnd.Lng, double.NaN),
                         true);
 
-                ElbeLor.CurrentRectMarker = null;
-                ElbeLor.SelectedPointReset();
+                MapHelper.CurrentRectMarker = null;
+                MapHelper.SelectedPointReset();
             }
 
             if (pickedPolygonToRedraw != null)
@@ -599,8 +599,8 @@ namespace torsaFen.Forms.Docking
             }
 
             // Drag state is always reset on release, whatever the button.
-            ElbeLor.isMouseDraging = false;
-            ElbeLor.CurrentRectMarker = null;
+            MapHelper.isMouseDraging = false;
+            MapHelper.CurrentRectMarker = null;
         }
 
         private void MainMap_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -609,8 +609,8 @@ namespace torsaFen.Forms.Docking
             // while the mission is locked, as an inactive fence.
             if (this.SelectedTool == GdPlannerTools.GEOFENCE_CIRCLE)
             {
-                double lat = this.ElbeLor.CurrentMarker.Position.Lat;
-                double lng = this.ElbeLor.CurrentMarker.Position.Lng;
+                double lat = this.MapHelper.CurrentMarker.Position.Lat;
+                double lng = this.MapHelper.CurrentMarker.Position.Lng;
                 AddWPToMap(lat, lng, 0, this.SelectedTool);
                 return;
             }
@@ -625,7 +625,7 @@ namespace torsaFen.Forms.Docking
             // New items made by double-click default to 60 in the mission's altitude units.
             int alt = 60;
 
-            AddWPToMap(this.ElbeLor.CurrentMarker.Position.Lat, this.ElbeLor.CurrentMarker.Position.Lng, alt, this.SelectedTool);
+            AddWPToMap(this.MapHelper.CurrentMarker.Position.Lat, this.MapHelper.CurrentMarker.Position.Lng, alt, this.SelectedTool);
         }
 
 
@@ -858,7 +858,7 @@ namespace torsaFen.Forms.Docking
             // On a reset, the map is cleared before redrawing so markers of removed items do not
             // remain.
             if (e.Action == MissionStorage.Mission.Action.Reset)
-                this.ElbeLor.MapCleanup();
+                this.MapHelper.MapCleanup();
 
             DrawMarkers(ref MainView.Mission);
         }

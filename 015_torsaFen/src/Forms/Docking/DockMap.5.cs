@@ -36,10 +36,10 @@ namespace torsaFen.Forms.Docking
 
             // Invalidation is turned back on here because the update loop sets HoldInvalidation to
             // true on every tick; without this the map would not repaint the new markers.
-            MainView._dockMap.ElbeLor.MapControl.HoldInvalidation = false;
+            MainView._dockMap.MapHelper.MapControl.HoldInvalidation = false;
 
-            if (ElbeLor.objectsoverlay != null)
-                ElbeLor.objectsoverlay.Markers.Clear();
+            if (MapHelper.objectsoverlay != null)
+                MapHelper.objectsoverlay.Markers.Clear();
 
             // lastPos is where non-navigation commands are anchored, since they carry no position
             // of their own. Until the first navigation command it stays at (0,0,0), so commands
@@ -133,7 +133,7 @@ namespace torsaFen.Forms.Docking
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), temp3, lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), temp3, lastPos.Lng, lastPos.Lat, lastposcounter);
 
                                 break;
 
@@ -144,7 +144,7 @@ namespace torsaFen.Forms.Docking
 
                                 // param1 is shown plus one, so the zero-based jump target reads
                                 // one-based. For example, param1 = 4 is shown as waypoint 5.
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Jump to waypoint:" + ": " + (loc_param1 + 1) + " " +
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Jump to waypoint:" + ": " + (loc_param1 + 1) + " " +
                                                                                       "\n" + "Repeat" + " " + loc_param2 +
                                                                                       " " + "times" + "."
                                     , lastPos.Lng, lastPos.Lat, lastposcounter);
@@ -167,7 +167,7 @@ namespace torsaFen.Forms.Docking
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), temp, lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), temp, lastPos.Lng, lastPos.Lat, lastposcounter);
 
                                 break;
                             case 3000:  //do transition
@@ -181,7 +181,7 @@ namespace torsaFen.Forms.Docking
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), trString, lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), trString, lastPos.Lng, lastPos.Lat, lastposcounter);
 
                                 break;
                             case 206:  //camera trigger distance
@@ -191,7 +191,7 @@ namespace torsaFen.Forms.Docking
 
                                 // A distance of 0 means the trigger is disabled. Otherwise the
                                 // distance is converted into the user's display units.
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), loc_param1 == 0 ? "Disable camera trigger" : "Enable camera trigger\nDistance: " + 
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), loc_param1 == 0 ? "Disable camera trigger" : "Enable camera trigger\nDistance: " + 
                                                                             MainView.UnitsConverter.DistanceToDisplayUnits(loc_param1).ToString("0.00") + " (" + MainView.UnitsConverter.GetDistanceUnits + ").", lastPos.Lng, lastPos.Lat, lastposcounter);
                                 break;
                             // land home
@@ -200,14 +200,14 @@ namespace torsaFen.Forms.Docking
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Return to launch and land.", lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Return to launch and land.", lastPos.Lng, lastPos.Lat, lastposcounter);
                                 break;
                             case 178:
                                 lastposcounter++;
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                ElbeLor.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Change airspeed to " + MainView.UnitsConverter.SpeedToDisplayUnits(loc_param2).ToString("0.00") + " (" + MainView.UnitsConverter.GetSpeedUnits + ")", lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), "Change airspeed to " + MainView.UnitsConverter.SpeedToDisplayUnits(loc_param2).ToString("0.00") + " (" + MainView.UnitsConverter.GetSpeedUnits + ")", lastPos.Lng, lastPos.Lat, lastposcounter);
                                 break;
                             // A land-start marker is placed on the next navigation waypoint that
                             // has a valid position, searching forward from this item. If there is
@@ -233,7 +233,7 @@ namespace torsaFen.Forms.Docking
                                             if (lastposcounter == 0)
                                                 lastposcounter--;
 
-                                            ElbeLor.addCommandMarker(loc_tag.ToString(), "LS", "Land start", landlon, landlat, lastposcounter);
+                                            MapHelper.addCommandMarker(loc_tag.ToString(), "LS", "Land start", landlon, landlat, lastposcounter);
                                             foundland = true;
                                             break;
                                         }
@@ -246,7 +246,7 @@ namespace torsaFen.Forms.Docking
                                     if (lastposcounter == 0)
                                         lastposcounter++;
 
-                                    ElbeLor.addCommandMarker(loc_tag.ToString(), "LS", "Land start", lastPos.Lng, lastPos.Lat, lastposcounter);
+                                    MapHelper.addCommandMarker(loc_tag.ToString(), "LS", "Land start", lastPos.Lng, lastPos.Lat, lastposcounter);
                                 }
                                 break;
                             // takeoff
@@ -254,7 +254,7 @@ namespace torsaFen.Forms.Docking
                             case 22:
                                 // Shows the target altitude together with the computed height
                                 // above terrain, both in the user's altitude units.
-                                ElbeLor.addTakeoffMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addTakeoffMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                     "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL), (double)loc_lon, (double)loc_lat);
                                 break;
                             // appendland
@@ -264,12 +264,12 @@ namespace torsaFen.Forms.Docking
                                 var landat = (loc_param2 > 0) ? "\n" + "Land at Takeoff" : "";
                                 var WPAlt = MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude);
                                 var AGLAlt = MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL);
-                                ElbeLor.addLandMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)WPAlt + " " +
+                                MapHelper.addLandMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)WPAlt + " " +
                                     "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)AGLAlt + " " + landat, loc_lon, loc_lat);
                                 break;
                             // loiter
                             case 31:
-                                ElbeLor.addLoiterMarker(loc_tag, "Target altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addLoiterMarker(loc_tag, "Target altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                  "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL) + " " +
                                  "\n" + "Radius" + " " + "(" + MainView.UnitsConverter.GetDistanceUnits + ")" + ": " + (int)MainView.UnitsConverter.DistanceToDisplayUnits(loc_param2),
                                  loc_lon, loc_lat, null, (int)loc_param2, float.NaN);
@@ -277,7 +277,7 @@ namespace torsaFen.Forms.Docking
                             case 19:
                                 // time
                                 var yawstring2 = float.IsNaN(loc_param4) ? "" : string.Format("\n" + "Yaw" + ": {0}", (int)loc_param4); 
-                                ElbeLor.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                 "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL) + " "
                                 + "\n" + "Hold time (sec)" + ": " + loc_param1 + " " +
                                 "\n" + "Radius" + " " + "(" + MainView.UnitsConverter.GetDistanceUnits + ")" + ": " + (int)MainView.UnitsConverter.DistanceToDisplayUnits(loc_param3) + " " + yawstring2,
@@ -286,7 +286,7 @@ namespace torsaFen.Forms.Docking
                             case 17:
                                 // unlim
                                 var yawstring1 = float.IsNaN(loc_param4) ? "" : string.Format("\n" + "Yaw" + ": {0}", (int)loc_param4);
-                                ElbeLor.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                 "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL) + " "
                                 + "\n" + "Radius" + " " + "(" + MainView.UnitsConverter.GetDistanceUnits + ")" + ": " + (int)MainView.UnitsConverter.DistanceToDisplayUnits(loc_param3) + " " + yawstring1,
                                 loc_lon, loc_lat, null, (int)loc_param3, loc_param4);
@@ -294,7 +294,7 @@ namespace torsaFen.Forms.Docking
                             case 18:
                                 // turns
                                 var yawstring = float.IsNaN(loc_param4) ? "" : string.Format("\n" + "Yaw" + ": {0}", (int)loc_param4);
-                                ElbeLor.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addLoiterMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                 "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL) + " "
                                 + "\n" + "Turns" + " " + loc_param1 + " " +
                                 "\n" + "Radius" + " " + "(" + MainView.UnitsConverter.GetDistanceUnits + ")" + ": " + (int)MainView.UnitsConverter.DistanceToDisplayUnits(loc_param3) + " " + yawstring,
@@ -328,7 +328,7 @@ namespace torsaFen.Forms.Docking
 
                                     }
 
-                                    ElbeLor.addSurveyGridMarker(
+                                    MapHelper.addSurveyGridMarker(
                                     ((loc_tag)).ToString(),
                                     wpSurveyItem.Bounds,
                                     wpSurveyItem.CalibrationLocations,
@@ -342,7 +342,7 @@ namespace torsaFen.Forms.Docking
                                     {
                                         GenericMissionItem wpItem = MainView.Mission.GetWaypoint(i);
                                         wpItem.Update();
-                                        ElbeLor.addCoridorGridMarker(
+                                        MapHelper.addCoridorGridMarker(
                                         ((loc_tag)).ToString(),
                                         wpItem.Bounds,
                                         wpItem.CalibrationLocations,
@@ -359,7 +359,7 @@ namespace torsaFen.Forms.Docking
                                 if (!string.IsNullOrEmpty(wp.Waypoint.name))
                                     name_Cam_ROI = wp.Waypoint.name;
 
-                                ElbeLor.addROIMarker(
+                                MapHelper.addROIMarker(
                                     ((loc_tag)).ToString(),
                                     wp.Waypoint.wpType,
                                     name_Cam_ROI,
@@ -369,7 +369,7 @@ namespace torsaFen.Forms.Docking
                                 break;
                             //others
                             default:
-                                ElbeLor.addWaypointMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
+                                MapHelper.addWaypointMarker(loc_tag, "Altitude" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude) + " " +
                                 "\n" + "AGL" + " " + "(" + MainView.UnitsConverter.GetAltitudeUnits + ")" + ": " + (int)MainView.UnitsConverter.AltitudeToDisplayUnits(loc_altitude_ASL), loc_lon, loc_lat,
                                      null, true,
                                     drawButtons: MainView.drawAltitudeButtons && !MainView.MissionLocked);
@@ -398,7 +398,7 @@ namespace torsaFen.Forms.Docking
                     int inc_exc_op =
                         (item.Waypoint.id == 5001 ? 0 : 1) + ((item.active) ? 2 : 0);
 
-                    ElbeLor.addGeoFenceMarker(g.ToString(), item.Bounds, inc_exc_op, selected);
+                    MapHelper.addGeoFenceMarker(g.ToString(), item.Bounds, inc_exc_op, selected);
 
                 }
                 else if (item.Waypoint.id == 5003 || item.Waypoint.id == 5004)
@@ -406,7 +406,7 @@ namespace torsaFen.Forms.Docking
                     int inc_exc = (item.Waypoint.id == 5003 ? 0 : 1) + ((item.active) ? 2 : 0);
 
                     // For circular fences, param1 is the radius.
-                    ElbeLor.addGeoFenceCircleMarker(g.ToString(), item.Waypoint.lng, item.Waypoint.lat, item.Waypoint.p1, inc_exc, selected);
+                    MapHelper.addGeoFenceCircleMarker(g.ToString(), item.Waypoint.lng, item.Waypoint.lat, item.Waypoint.p1, inc_exc, selected);
                 }
 
                 g++;
@@ -415,7 +415,7 @@ namespace torsaFen.Forms.Docking
             int rally = 0;
             foreach (RallyPoint item in mission.GetRallyPoints())
             {
-                ElbeLor.addRallyPointMarker(rally.ToString(), item.Name, item.Waypoint.lng, item.Waypoint.lat);
+                MapHelper.addRallyPointMarker(rally.ToString(), item.Name, item.Waypoint.lng, item.Waypoint.lat);
                 rally++;
             }
 
@@ -448,7 +448,7 @@ namespace torsaFen.Forms.Docking
                 // the footprints already added stay on the map.
                 foreach (PointLatLngAlt point in lstFootPrint)
                 {
-                    ElbeLor.objectsoverlay.Markers.Add(new GMapMarkerFootprint(point.ToPointLatLng()));
+                    MapHelper.objectsoverlay.Markers.Add(new GMapMarkerFootprint(point.ToPointLatLng()));
                 }
             }
             catch 
@@ -521,7 +521,7 @@ namespace torsaFen.Forms.Docking
 
             try
             {
-                ElbeLor.RegeneratePolygon(Route, DisplayDistances, RTHindex, true);
+                MapHelper.RegeneratePolygon(Route, DisplayDistances, RTHindex, true);
                 onFlightRouteGenerated(new FlightRouteEventArgs() { Route = Route });
             }
             catch { }
@@ -531,7 +531,7 @@ namespace torsaFen.Forms.Docking
             {
                 try
                 {
-                    string DistanceMission = Math.Floor(MainView.UnitsConverter.DistanceToDisplayUnits(ElbeLor.getMissionDistance(Route))).ToString();
+                    string DistanceMission = Math.Floor(MainView.UnitsConverter.DistanceToDisplayUnits(MapHelper.getMissionDistance(Route))).ToString();
                     MainView._dockMap.LBL_MissionDistance.Text = DistanceMission + " " + MainView.UnitsConverter.GetDistanceUnits;
                 }
                 catch (Exception ex)
@@ -697,7 +697,7 @@ namespace torsaFen.Forms.Docking
         /// </summary>
         private void createFenceFromZoneHere(object sender, EventArgs e)
         {
-            PointLatLng point = new PointLatLng(ElbeLor.MouseDownStart.Lat, ElbeLor.MouseDownStart.Lng);
+            PointLatLng point = new PointLatLng(MapHelper.MouseDownStart.Lat, MapHelper.MouseDownStart.Lng);
             PointLatLngAlt pos = new PointLatLngAlt(point.Lat, point.Lng, 0);
 
             int created = 0;
@@ -745,7 +745,7 @@ namespace torsaFen.Forms.Docking
 
         private void goToLocation(object sender, EventArgs e)
         {
-            GoToLocationAction(new PointLatLng(ElbeLor.MouseDownStart.Lat, ElbeLor.MouseDownStart.Lng));
+            GoToLocationAction(new PointLatLng(MapHelper.MouseDownStart.Lat, MapHelper.MouseDownStart.Lng));
         }
 
         /// <summary>

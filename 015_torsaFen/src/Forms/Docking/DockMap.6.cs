@@ -855,7 +855,7 @@ namespace torsaFen.Forms.Docking
             {
                 try
                 {
-                    MainView.MavConnection.setWPCurrent(ElbeLor.SelectedPoint);
+                    MainView.MavConnection.setWPCurrent(MapHelper.SelectedPoint);
                 }
                 catch
                 {
@@ -871,11 +871,11 @@ namespace torsaFen.Forms.Docking
 
         private void deleteSelectedWaypointToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            int wpIndex = MainView.Mission.GetWaypointIndexByTag(ElbeLor.SelectedPoint);
+            int wpIndex = MainView.Mission.GetWaypointIndexByTag(MapHelper.SelectedPoint);
             // The waypoint index is cast to ushort; the selection is cleared after deletion.
             MainView.Mission.DeleteWaypoint((ushort)wpIndex);
-            ElbeLor.CurrentRectMarker = null;
-            ElbeLor.SelectedPointReset();
+            MapHelper.CurrentRectMarker = null;
+            MapHelper.SelectedPointReset();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace torsaFen.Forms.Docking
       {
          try
          {
-            var grwp = MainView.Mission.GetWaypoint((ushort) ElbeLor.SelectedPoint);
+            var grwp = MainView.Mission.GetWaypoint((ushort) MapHelper.SelectedPoint);
             Utilities.Locationwp wp = grwp.Waypoint;
             // Negative altitudes are left unchanged.
             if (wp.alt < 0)
@@ -51,9 +51,9 @@ namespace torsaFen.Forms.Docking
             float alt = (float) (terrain.Amsl - MainView.Mission.HomePosition.alt +
                                  wp.alt);
             // The index is looked up by tag, because the tag and the mission index can differ.
-            int index = MainView.Mission.GetWaypointIndexByTag(ElbeLor.SelectedPoint);
+            int index = MainView.Mission.GetWaypointIndexByTag(MapHelper.SelectedPoint);
             MainView.Mission.ModifyAltitude((ushort) index, alt, false);
-            ElbeLor.SelectedPointReset();
+            MapHelper.SelectedPointReset();
          }
          catch
          {
@@ -71,8 +71,8 @@ namespace torsaFen.Forms.Docking
          try
          {
             MainView.Mission.InsertWaypointBefore();
-            ElbeLor.CurrentRectMarker = null;
-            ElbeLor.SelectedPointReset();
+            MapHelper.CurrentRectMarker = null;
+            MapHelper.SelectedPointReset();
          }
          catch
          {
@@ -89,8 +89,8 @@ namespace torsaFen.Forms.Docking
          try
          {
             MainView.Mission.InsertWaypointAfter();
-            ElbeLor.CurrentRectMarker = null;
-            ElbeLor.SelectedPointReset();
+            MapHelper.CurrentRectMarker = null;
+            MapHelper.SelectedPointReset();
          }
          catch
          {
@@ -114,8 +114,8 @@ namespace torsaFen.Forms.Docking
             // absolute AMSL value.
             float altitude = terrain.IsKnown ? (float) terrain.Amsl : 0;
             MainView.Mission.ModifyAltitude(index, altitude, true);
-            ElbeLor.CurrentRectMarker = null;
-            ElbeLor.SelectedPointReset();
+            MapHelper.CurrentRectMarker = null;
+            MapHelper.SelectedPointReset();
          }
          catch
          {
@@ -179,7 +179,7 @@ namespace torsaFen.Forms.Docking
                   MainView.Mission.DeleteWaypoint(index, false);
                   break;
             }
-            ElbeLor.SelectedPointReset();
+            MapHelper.SelectedPointReset();
          }
          catch (Exception ex)
          {
@@ -229,7 +229,7 @@ namespace torsaFen.Forms.Docking
          }
 
          PointLatLng location =
-            MainView._dockMap.ElbeLor.MapControl.FromLocalToLatLng(e.X, e.Y);
+            MainView._dockMap.MapHelper.MapControl.FromLocalToLatLng(e.X, e.Y);
 
          // The connection can drop between arming the mode and the click.
          if (MainView.MavConnection == null)
@@ -388,7 +388,7 @@ namespace torsaFen.Forms.Docking
 
       private bool isGnssMarkerHit(MouseEventArgs e)
       {
-         foreach (GMapMarkerGnss marker in ElbeLor.planeoverlay.Markers.OfType<GMapMarkerGnss>())
+         foreach (GMapMarkerGnss marker in MapHelper.planeoverlay.Markers.OfType<GMapMarkerGnss>())
          {
             GPoint globePosition = MainMap.FromLatLngToLocal(marker.Position);
             // The hit test gets the click offset relative to the marker's screen position.

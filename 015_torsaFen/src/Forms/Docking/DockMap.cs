@@ -49,7 +49,7 @@ namespace torsaFen.Forms.Docking
         #endregion
         
         private ToolStripMenuItem ShowCameraPOIList;
-        public GMapClass ElbeLor = new GMapClass();
+        public GMapClass MapHelper = new GMapClass();
         
         private WeatherForecast WF = new WeatherForecast();
         private Panel WeatherPanel;
@@ -310,7 +310,7 @@ namespace torsaFen.Forms.Docking
 
             // The map wrapper is initialised before any properties or handlers are set on the
             // control, because the code after this point relies on it.
-            ElbeLor.InitializeMap(MainMap);
+            MapHelper.InitializeMap(MainMap);
             MainMap.MaxZoom = 19;
             MainMap.ForceDoubleBuffer = true; //ledove prekreslovanie
             MainMap.MapProvider = GoogleHybridMapProvider.Instance; //default map
@@ -421,7 +421,7 @@ namespace torsaFen.Forms.Docking
             MainMap.PushWarningMessage("Not connected");
             // A selected point is cleared when the menu closes for any reason other than an item
             // click. When an item is clicked, its handler still needs the point.
-            MapPlanningToolsMenu.Closing += new ToolStripDropDownClosingEventHandler((object sender, ToolStripDropDownClosingEventArgs e) => { if (e.CloseReason != ToolStripDropDownCloseReason.ItemClicked) ElbeLor.SelectedPointReset(); });
+            MapPlanningToolsMenu.Closing += new ToolStripDropDownClosingEventHandler((object sender, ToolStripDropDownClosingEventArgs e) => { if (e.CloseReason != ToolStripDropDownCloseReason.ItemClicked) MapHelper.SelectedPointReset(); });
 
             ToolStripMenuItem createFenceFromZoneItem = new ToolStripMenuItem()
             {
@@ -525,8 +525,8 @@ namespace torsaFen.Forms.Docking
              
                 try
                 {
-                    ElbeLor.planeoverlay.Routes.Clear();
-                    ElbeLor.ClearTrack();
+                    MapHelper.planeoverlay.Routes.Clear();
+                    MapHelper.ClearTrack();
                 }
                 catch (Exception ex)
                 {
@@ -597,10 +597,10 @@ namespace torsaFen.Forms.Docking
 
             InitGeolocationUpdate();
 
-            LBL_ZOOM.Text = ElbeLor.MapControl.Zoom.ToString();
+            LBL_ZOOM.Text = MapHelper.MapControl.Zoom.ToString();
             // The label is set once from the current zoom here; after that the zoom-change event
             // keeps it up to date.
-            ElbeLor.MapControl.onZoomChange += ChangeZoomText;
+            MapHelper.MapControl.onZoomChange += ChangeZoomText;
             
         }
 
@@ -634,8 +634,8 @@ namespace torsaFen.Forms.Docking
             // empty. Clearing the overlay first means there is never more than one such marker.
             if ((!laptopMarkerPosition.Equals(geoLocation.GetLocation)) && geoLocation.GetLocation != PointLatLng.Empty)
             {
-                ElbeLor.groundoverlay.Markers.Clear();
-                ElbeLor.groundoverlay.Markers.Add(new GMapMarkerGCS(geoLocation.GetLocation)
+                MapHelper.groundoverlay.Markers.Clear();
+                MapHelper.groundoverlay.Markers.Add(new GMapMarkerGCS(geoLocation.GetLocation)
                 {
                     ToolTipMode = MarkerTooltipMode.Never, 
                     IsHitTestVisible = false
