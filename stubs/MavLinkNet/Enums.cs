@@ -53,7 +53,7 @@ namespace MavLinkNet
         AIRLINKER_ACTION = 31010, // custom: MAV_CMD_USER_1
         WIND_STREAM = 31011, // custom: MAV_CMD_USER_2
         EXTERNAL_POSITION_ESTIMATE = 43003,
-        SurveyGridPattern = 50000, // the program's own mission item ids (DockMap.5.cs, DockWaypointManager.cs)
+        SurveyGridPattern = 50000, // the program's own mission item ids (DockMap.Drawing.cs, DockWaypointManager.cs)
         CorridorGridPattern = 50001,
     }
 
@@ -175,8 +175,8 @@ namespace Mavlink.Net.Messages
     }
 }
 
-// The unqualified names that MissionStorage/Mission.cs and DockMap.3.cs use. They live in the global namespace: in
-// namespace MavLinkNet they would be ambiguous with Mavlink.Common.MAV_CMD in DockMap.3.cs, which imports both.
+// The unqualified names that MissionStorage/Mission.cs and DockMap.Markers.cs use. They live in the global namespace: in
+// namespace MavLinkNet they would be ambiguous with Mavlink.Common.MAV_CMD in DockMap.Markers.cs, which imports both.
 public enum MAV_CMD : ushort
 {
     WAYPOINT = 16, LOITER_UNLIM = 17, LOITER_TURNS = 18, LOITER_TIME = 19, RETURN_TO_LAUNCH = 20, LAND = 21, TAKEOFF = 22,
