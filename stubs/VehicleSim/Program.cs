@@ -1,6 +1,6 @@
 // Stands in for the vehicle: the program's jobs need a PX4 VTOL autopilot, a device these machines lack. VehicleSim
 // is one on UDP on 127.0.0.1, speaking MAVLink 2 through the MavLinkNet stand-in as system 1, component 1: it flies a
-// simple model of itself and answers what the program asks (shared/survey/mavlink.md section 5).
+// simple model of itself and answers what the program asks.
 using System;
 using System.Globalization;
 using System.IO;
