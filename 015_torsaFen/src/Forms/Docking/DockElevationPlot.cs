@@ -207,9 +207,8 @@ namespace torsaFen.Forms.Docking
                 this.Plot.PlotType = PlotType.Cartesian;
             }
 
-            var m_saveButton = ElevationPlotOxy;
-            m_saveButton.ActualModel.ResetAllAxes();
-            m_saveButton.InvalidatePlot(false);
+            ElevationPlotOxy.ActualModel.ResetAllAxes();
+            ElevationPlotOxy.InvalidatePlot(false);
         }
 
         void OnFlightRouteGenerated(object sender, EventArgs e)
@@ -486,9 +485,8 @@ namespace torsaFen.Forms.Docking
                             if (pt.Y < yMin) yMin = pt.Y;
                         });
 
-                        var m_saveButton = ElevationPlotOxy;
-                        m_saveButton.ActualModel.ResetAllAxes();
-                        m_saveButton.InvalidatePlot(false);
+                        ElevationPlotOxy.ActualModel.ResetAllAxes();
+                        ElevationPlotOxy.InvalidatePlot(false);
                     });
                 }                
             }
