@@ -940,25 +940,25 @@ namespace torsaFen.IxvaRex
 				#endregion
 
 				#region ParamValue
-				case UasParamValue Mavlinkbeat:
+				case UasParamValue paramValue:
                     {
-						var paramID = new string(Mavlinkbeat.ParamId);
-						var queuedOffsets = paramID.IndexOf('\0');
-						if (queuedOffsets != -1)
-							paramID = paramID.Substring(0, queuedOffsets);
+						var paramID = new string(paramValue.ParamId);
+						var nulIndex = paramID.IndexOf('\0');
+						if (nulIndex != -1)
+							paramID = paramID.Substring(0, nulIndex);
 
-						paramsCount = Mavlinkbeat.ParamCount;
+						paramsCount = paramValue.ParamCount;
 
 						MAVLinkParam newParam;
 						if (currentState.HeartBeat.Autopilot == MavAutopilot.MAV_AUTOPILOT_ARDUPILOTMEGA)
 						{
-							newParam = new MAVLinkParam(paramID, BitConverter.GetBytes(Mavlinkbeat.ParamValue), MavParamType.MAV_PARAM_TYPE_REAL32, Mavlinkbeat.ParamType)
-							{ ParamIndex = Mavlinkbeat.ParamIndex };
+							newParam = new MAVLinkParam(paramID, BitConverter.GetBytes(paramValue.ParamValue), MavParamType.MAV_PARAM_TYPE_REAL32, paramValue.ParamType)
+							{ ParamIndex = paramValue.ParamIndex };
 						}
 						else
 						{
-							newParam = new MAVLinkParam(paramID, BitConverter.GetBytes(Mavlinkbeat.ParamValue), Mavlinkbeat.ParamType, Mavlinkbeat.ParamType)
-							{ ParamIndex = Mavlinkbeat.ParamIndex };
+							newParam = new MAVLinkParam(paramID, BitConverter.GetBytes(paramValue.ParamValue), paramValue.ParamType, paramValue.ParamType)
+							{ ParamIndex = paramValue.ParamIndex };
 						}
 
 						
