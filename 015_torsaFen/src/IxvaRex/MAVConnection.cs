@@ -2021,9 +2021,9 @@ namespace torsaFen.IxvaRex
 		{
 			if (commandEntry.Command == MavCmd.DoSetMode)
 			{
-				var dasmode = (uint)commandEntry.CmdParams[1];
-				var dascustommode = (uint)commandEntry.CmdParams[2];
-				var modename = Common.GetNameByMode(dasmode, dascustommode);
+				var mainMode = (uint)commandEntry.CmdParams[1];
+				var subMode = (uint)commandEntry.CmdParams[2];
+				var modename = Common.GetNameByMode(mainMode, subMode);
 				return "DoSetMode " + modename;
 			}
 			return commandEntry.Command.ToString();
