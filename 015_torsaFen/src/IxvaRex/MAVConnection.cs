@@ -2307,11 +2307,11 @@ namespace torsaFen.IxvaRex
 				ParamType = paramEntry.ParamType
 			};
 
-			char[] testi = paramEntry.ParamName.ToCharArray();
+			char[] paramId = paramEntry.ParamName.ToCharArray();
 			// Parameter ids are fixed 16-char fields; Resize pads with '\0' and cuts longer names
 			// to 16.
-			Array.Resize(ref testi, 16);
-			param.ParamId = testi;
+			Array.Resize(ref paramId, 16);
+			param.ParamId = paramId;
 
 			if (currentState.HeartBeat.Autopilot == MavAutopilot.MAV_AUTOPILOT_ARDUPILOTMEGA)
 			{
