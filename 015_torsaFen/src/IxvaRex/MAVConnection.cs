@@ -266,7 +266,7 @@ namespace torsaFen.IxvaRex
 				if (!channels.Any(x => x.connName.Equals(epName)))
 				{
 					bool okparse = int.TryParse(endpoint.ListeningPort, out int cooked);
-					var state = new MavLinkUdpTransport
+					var transport = new MavLinkUdpTransport
 					{
 						TargetIpAddress = Helpers.getIP(endpoint.Address),
 						UdpTargetPort = int.Parse(endpoint.Port),
@@ -280,13 +280,13 @@ namespace torsaFen.IxvaRex
 						LogFilePath = Utilities.LogFolders.Tlogs,
 					};
 
-					var connx = new Channel
+					var channel = new Channel
 					{
 						connName = epName,
-						connTx = state,
-						connRx = state,
+						connTx = transport,
+						connRx = transport,
 					};
-					channels.Add(connx);
+					channels.Add(channel);
 				}
 			}
 			this.connectionName = connectionName;
@@ -471,7 +471,7 @@ namespace torsaFen.IxvaRex
 
 						int cooked = 0;
 						bool okparse = connectionArguments.Length > 2 && int.TryParse(connectionArguments[2], out cooked);
-						var state = new MavLinkUdpTransport
+						var transport = new MavLinkUdpTransport
 						{
 							TargetIpAddress = Helpers.getIP(connectionArguments[0]),
 							UdpTargetPort = int.Parse(connectionArguments[1]),
@@ -485,7 +485,7 @@ namespace torsaFen.IxvaRex
 							LogFilePath = Utilities.LogFolders.Tlogs,
 						};
 
-						connection = state;
+						connection = transport;
                     }
 					break;
 
