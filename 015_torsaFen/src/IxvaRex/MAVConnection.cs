@@ -265,12 +265,12 @@ namespace torsaFen.IxvaRex
 				string epName = $"{endpoint.Address}:{endpoint.Port}:{endpoint.ListeningPort}";
 				if (!channels.Any(x => x.connName.Equals(epName)))
 				{
-					bool okparse = int.TryParse(endpoint.ListeningPort, out int cooked);
+					bool hasListeningPort = int.TryParse(endpoint.ListeningPort, out int listeningPort);
 					var transport = new MavLinkUdpTransport
 					{
 						TargetIpAddress = Helpers.getIP(endpoint.Address),
 						UdpTargetPort = int.Parse(endpoint.Port),
-						UdpListeningPort = okparse ? cooked : int.Parse(endpoint.Port),
+						UdpListeningPort = hasListeningPort ? listeningPort : int.Parse(endpoint.Port),
 						ChooseLocalIP = "bigger",
 						MavlinkSystemId = 255,
 						MavlinkComponentId = 1,
@@ -469,13 +469,13 @@ namespace torsaFen.IxvaRex
 							}
 						}
 
-						int cooked = 0;
-						bool okparse = connectionArguments.Length > 2 && int.TryParse(connectionArguments[2], out cooked);
+						int listeningPort = 0;
+						bool hasListeningPort = connectionArguments.Length > 2 && int.TryParse(connectionArguments[2], out listeningPort);
 						var transport = new MavLinkUdpTransport
 						{
 							TargetIpAddress = Helpers.getIP(connectionArguments[0]),
 							UdpTargetPort = int.Parse(connectionArguments[1]),
-							UdpListeningPort = okparse ? cooked : int.Parse(connectionArguments[1]),
+							UdpListeningPort = hasListeningPort ? listeningPort : int.Parse(connectionArguments[1]),
 							ChooseLocalIP = "bigger",
 							MavlinkSystemId = 255,
 							MavlinkComponentId =	1,
