@@ -920,10 +920,10 @@ namespace torsaFen.IxvaRex
                     {
 						if (timesync.Tc1 == 0)
 						{
-							var datearg1 = DateTime.UtcNow; // using utc, as its posix time
+							var utcNow = DateTime.UtcNow; // using utc, as its posix time
 							// Ticks multiplied by 100 give nanoseconds since 1970 for Tc1; only
 							// requests with Tc1 0 are answered.
-							var posixTime = (datearg1.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) * 100;
+							var posixTime = (utcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) * 100;
 
 							var timesync2 = new UasTimesync
 							{
@@ -2881,9 +2881,9 @@ namespace torsaFen.IxvaRex
 		public void SendSystemTime(byte sysid, byte compid)
 		{
 			//Set the system time with UTC time
-			DateTime datearg1 = DateTime.UtcNow; 
+			DateTime utcNow = DateTime.UtcNow; 
 			DateTime unixRef20150101 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			TimeSpan span = datearg1 - unixRef20150101; // time since the unix epoch
+			TimeSpan span = utcNow - unixRef20150101; // time since the unix epoch
 			// One tick is 100 ns, so dividing by 10 gives microseconds since 1970.
 			ulong posixTime = (ulong)(span.Ticks) / 10; // microseconds
 
