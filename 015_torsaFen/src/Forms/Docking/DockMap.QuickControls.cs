@@ -48,18 +48,18 @@ namespace torsaFen.Forms.Docking
             var vtol = MainView.MavConnection.CurrentState.VehicleVTOL_Status;
             bool transition = vtol == MavVtolState.TransitionToFw ||
                               vtol == MavVtolState.TransitionToMc;
-            bool flang = !float.IsNaN(figure8Yaw);
+            bool isFigure8 = !float.IsNaN(figure8Yaw);
 
             // Transition is checked before the figure 8 test, so a vehicle in transition always
             // gets the transition message.
             if (transition)
             {
-                MessageColorManager.AddMessage((flang ? "Unable to fly figure 8" : "Unable to go to location") + ": vehicle is in transition",
+                MessageColorManager.AddMessage((isFigure8 ? "Unable to fly figure 8" : "Unable to go to location") + ": vehicle is in transition",
                     "GCS", "Warning");
                 return;
             }
 
-            if (flang && vtol != MavVtolState.Fw)
+            if (isFigure8 && vtol != MavVtolState.Fw)
             {
                 MessageColorManager.AddMessage("Figure 8 is only possible in fixed wing flight",
                     "GCS", "Warning");
