@@ -45,17 +45,17 @@ namespace torsaFen.MissionStorage
             #region Takeoff Path
 
             double desired_heading_at_takeoff = comp_bearing;
-            PointLatLngAlt yprediversion = home.newpos(desired_heading_at_takeoff, 150, 35);
+            PointLatLngAlt takeoffPoint = home.newpos(desired_heading_at_takeoff, 150, 35);
 
             // takeoff point 150m off home in desired takeoff path
 
-            _dockMap.AddWPToMap(yprediversion.Lat, yprediversion.Lng, (int)yprediversion.Alt, DockMap.GdPlannerTools.TAKEOFF);
+            _dockMap.AddWPToMap(takeoffPoint.Lat, takeoffPoint.Lng, (int)takeoffPoint.Alt, DockMap.GdPlannerTools.TAKEOFF);
 
             // keep flying straight and climb
             desired_heading_at_takeoff += 0 * cw_slice;
             dist = 200;
             alt = dist * towerDeclimbrate_m_per_m;
-            PointLatLngAlt firstWPafterTakeOff = yprediversion.newpos(desired_heading_at_takeoff, dist, alt);
+            PointLatLngAlt firstWPafterTakeOff = takeoffPoint.newpos(desired_heading_at_takeoff, dist, alt);
             _dockMap.AddWPToMap(firstWPafterTakeOff.Lat, firstWPafterTakeOff.Lng, (int)firstWPafterTakeOff.Alt, DockMap.GdPlannerTools.WAYPOINT);
 
             // turn 90deg and keep climbing
