@@ -302,10 +302,10 @@ namespace SORAPlugin
 
         private static List<List<utmpos>> GenerateOffsets(List<utmpos> utmpositions, double offset, int utmzone, List<PointLatLngAlt> points = null)
         {
-            bool draindown = false;
+            bool useTerrainHeights = false;
             // The per-vertex terrain widening is only applied when every UTM position has a
             // matching geographic point, because points[i] is indexed in step with utmpositions.
-            if (points != null && points.Count == utmpositions.Count) draindown = true;
+            if (points != null && points.Count == utmpositions.Count) useTerrainHeights = true;
 
             Path64 path64 = new Path64();
             Dictionary<Point64, double> zHeights = new Dictionary<Point64, double>();
@@ -318,7 +318,7 @@ namespace SORAPlugin
                 double zHeight = offset; //this is the height to be used for a flat polygon
 
 
-                if (draindown)
+                if (useTerrainHeights)
                 {
                     // Height above terrain is home altitude plus the waypoint's relative altitude
                     // minus the terrain height at that point, floored to whole metres. Example:
@@ -343,7 +343,7 @@ namespace SORAPlugin
             ClipperOffset offsetter = new ClipperOffset(2, 0, false, false);
             offsetter.AddPath(path64, JoinType.Round, EndType.Round);
 
-            if (draindown)
+            if (useTerrainHeights)
             {
                 offsetter.DeltaCallback = (path, path_norms, currPt, prevPt) => OffsetCallback64(zHeights, path[currPt]);
             }
