@@ -230,7 +230,7 @@ namespace torsaFen
         private readonly Px4ShellClient _px4Shell = new Px4ShellClient();
         private byte _gcsSystemId = 0xFF; // GCS is normally 255
         private byte _gcsComponentId = 0xBE; // MissionPlanner is 190
-        private List<string> uglyList = new List<string>{ "FW_AIRSPD_MIN", "RTL_RETURN_ALT", "FW_AIRSPD_TRIM",
+        private List<string> reportedParamNames = new List<string>{ "FW_AIRSPD_MIN", "RTL_RETURN_ALT", "FW_AIRSPD_TRIM",
             "BAT_CAPACITY", "BAT_N_CELLS", "LND_FLIGHT_COUNT", "SDLOG_CRYPTO"};
         #region PlexAoLib
 

@@ -125,7 +125,7 @@ namespace torsaFen
 
         private void onAllParamsRead(object sender, EventArgs e)
         {
-            foreach (string paramName in uglyList)
+            foreach (string paramName in reportedParamNames)
             {
                 MAVLinkParam param = MavConnection.ParamList.Find(p => p.Name.Equals(paramName));
                 if (param != null)
