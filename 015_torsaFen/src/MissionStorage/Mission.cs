@@ -2662,23 +2662,23 @@ namespace torsaFen.MissionStorage
                         prev--;
                     if (prev < 0)
                         continue;
-                    Locationwp temp = mlist[prev];
-                    Locationwp temp2 = mlist[ncnt];
-                    dist += (int)temp.toLatLonAlt().GetDistance(temp2.toLatLonAlt());
+                    Locationwp previous = mlist[prev];
+                    Locationwp current = mlist[ncnt];
+                    dist += (int)previous.toLatLonAlt().GetDistance(current.toLatLonAlt());
                     // negate the distance travled in a loiter
-                    if (temp2.id == (ushort)MAV_CMD.LOITER_TURNS || temp2.id == (ushort)MAV_CMD.LOITER_TIME || temp2.id == (ushort)MAV_CMD.LOITER_UNLIM)
+                    if (current.id == (ushort)MAV_CMD.LOITER_TURNS || current.id == (ushort)MAV_CMD.LOITER_TIME || current.id == (ushort)MAV_CMD.LOITER_UNLIM)
                     {
                         // For a loiter, p3 is taken as the radius. The leg gets the circumference
                         // minus the radius. For example, p3 = 50 adds -50 + 314 = 264 m.
-                        int loiter_time = (int)Math.Abs(Math.Floor(temp2.p3));
+                        int loiterRadius = (int)Math.Abs(Math.Floor(current.p3));
 
-                        dist -= (loiter_time); // subtract 1m/s for each second loitering..
-                        dist += (int)((2 * Math.PI) * loiter_time); // and add in the circumfrence
+                        dist -= (loiterRadius); // subtract 1m/s for each second loitering..
+                        dist += (int)((2 * Math.PI) * loiterRadius); // and add in the circumfrence
                     }
-                    if (temp2.id == (ushort)MAV_CMD.LOITER_TO_ALT)
+                    if (current.id == (ushort)MAV_CMD.LOITER_TO_ALT)
                     {
                         // For LOITER_TO_ALT the radius is in p2, with the same rule applied.
-                        int loiter_rad = (int)Math.Abs(Math.Floor(temp2.p2));
+                        int loiter_rad = (int)Math.Abs(Math.Floor(current.p2));
                         dist -= (loiter_rad); // subtract 1m/s for each second loitering..
                         dist += (int)((2 * Math.PI) * loiter_rad); // and add in the circumfrence
                     }
