@@ -334,12 +334,12 @@ namespace torsaFen.IxvaRex
             {
                 return;
             }
-            catch (SocketException sex)
+            catch (SocketException socketEx)
             {
-                if (IsSocketStopping(sex))
+                if (IsSocketStopping(socketEx))
                     return;
 
-                if (IsReceiveSocketPoisoned(sex))
+                if (IsReceiveSocketPoisoned(socketEx))
                 {
                     var clients = GetActiveClients();
 
@@ -384,13 +384,13 @@ namespace torsaFen.IxvaRex
                 catch (ObjectDisposedException)
                 {
                 }
-                catch (SocketException sex2)
+                catch (SocketException socketEx)
                 {
-                    if (IsSocketStopping(sex2))
+                    if (IsSocketStopping(socketEx))
                         return;
 
                     // a poisoned socket reported synchronously by BeginReceive: recreate it
-                    if (IsReceiveSocketPoisoned(sex2))
+                    if (IsReceiveSocketPoisoned(socketEx))
                         RestartListenerSocket();
                 }
                 catch (Exception ex)
@@ -561,15 +561,15 @@ namespace torsaFen.IxvaRex
             }
             catch (ObjectDisposedException)
             { }
-            catch (SocketException sex)
+            catch (SocketException socketEx)
             {
-                if (IsRemoteDeadOnSend(sex))
+                if (IsRemoteDeadOnSend(socketEx))
                 {
                     RemoveClient(
                         datagram.RemoteEndPoint,
-                        "send failed: " + sex.SocketErrorCode.ToString());
+                        "send failed: " + socketEx.SocketErrorCode.ToString());
                 }
-                else if (IsSocketStopping(sex))
+                else if (IsSocketStopping(socketEx))
                 {
                     return;
                 }
@@ -604,12 +604,12 @@ namespace torsaFen.IxvaRex
                     // of trying each.
                     break;
                 }
-                catch (SocketException sex)
+                catch (SocketException socketEx)
                 {
-                    if (IsRemoteDeadOnSend(sex))
+                    if (IsRemoteDeadOnSend(socketEx))
                     {
                         // This is a dead/unreachable client, so remove it from active client list
-                        RemoveClient(ep, "broadcast failed: " + sex.SocketErrorCode.ToString());
+                        RemoveClient(ep, "broadcast failed: " + socketEx.SocketErrorCode.ToString());
                     }
                 }
                 catch (Exception)
