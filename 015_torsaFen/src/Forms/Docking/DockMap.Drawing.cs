@@ -102,26 +102,26 @@ namespace torsaFen.Forms.Docking
                         switch (loc_command)
                         {
                             case 203:   //MAV_CMD_DO_DIGICAM_CONTROL
-                                string temp3 = "Trigger onboard camera once.";
+                                string markerToolTip = "Trigger onboard camera once.";
 
                                 // Camera Command: Record OFF/ON
                                 if (loc_param1 == 2)
                                 {
-                                    temp3 = (loc_param2 > 0) ?
+                                    markerToolTip = (loc_param2 > 0) ?
                                         "Record ON" :
                                         "Record OFF";
                                 }
                                 // Camera Command: Mode IR/DAY
                                 else if (loc_param1 == 3)
                                 {
-                                    temp3 = (loc_param2 > 0) ?
+                                    markerToolTip = (loc_param2 > 0) ?
                                         "Camera mode: IR" :
                                         "Camera mode: DAY";
                                 }
                                 // Camera Command: Mode PILOT/STOW
                                 else if (loc_param1 == 26)
                                 {
-                                    temp3 = (loc_param2 < 0) ?
+                                    markerToolTip = (loc_param2 < 0) ?
                                         "Camera mode: PILOT" :
                                         "Camera mode: STOW";
                                 }
@@ -133,7 +133,7 @@ namespace torsaFen.Forms.Docking
                                 if (lastposcounter == 0)
                                     lastposcounter++;
 
-                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), temp3, lastPos.Lng, lastPos.Lat, lastposcounter);
+                                MapHelper.addCommandMarker(loc_tag.ToString(), loc_tag.ToString(), markerToolTip, lastPos.Lng, lastPos.Lat, lastposcounter);
 
                                 break;
 
