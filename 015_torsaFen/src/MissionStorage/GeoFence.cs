@@ -100,8 +100,8 @@ namespace torsaFen.MissionStorage
                 if (i > 0)
                 {
                     // Each edge joins consecutive vertices, starting from index 1.
-                    var lenghborsVertices = new Tuple<GMap.NET.PointLatLng, GMap.NET.PointLatLng>(Bounds[i - 1], Bounds[i]);
-                    segments.Add(lenghborsVertices);
+                    var segment = new Tuple<GMap.NET.PointLatLng, GMap.NET.PointLatLng>(Bounds[i - 1], Bounds[i]);
+                    segments.Add(segment);
                 }
             }
 
