@@ -478,7 +478,7 @@ namespace torsaFen.MissionStorage
 
             var wp = new Utilities.Locationwp()
             {
-                id = 5002, // Exclusion polygon
+                id = (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION, // Exclusion polygon
                 lat = outline[0].Lat,
                 lng = outline[0].Lng,
                 p1 = outline.Count,
@@ -504,7 +504,7 @@ namespace torsaFen.MissionStorage
         {
             // Polygon types are built through the constructor that takes a centre and a size of
             // 100, and then keep the caller's Waypoint.
-            if (wp.id == 5002 || wp.id == 5001)
+            if (wp.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION || wp.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION)
             {
                 missionOriginator._geofences.Add(
                     new GeoFence(new PointLatLngAlt(wp), 100)
@@ -590,17 +590,17 @@ namespace torsaFen.MissionStorage
             bool inclusionCheck = false;
             // The fence keeps its shape family when only the inclusion or exclusion flag changes:
             // 5001/5002 are polygons, and anything else becomes circle 5003/5004.
-            if (nwp.id == 5002 || nwp.id == 5001)
+            if (nwp.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION || nwp.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION)
             {
                 inclusionCheck = true;
             }
             if (inclusionCheck)
             {
-                nwp.id = exclusion ? (ushort)5002 : (ushort)5001;
+                nwp.id = exclusion ? (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION : (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION;
             }
             else
             {
-                nwp.id = exclusion ? (ushort)5004 : (ushort)5003;
+                nwp.id = exclusion ? (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION : (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION;
             }
             missionOriginator._geofences[index].Waypoint = nwp;
             OnCollectionChanged(missionOriginator._geofences, 
@@ -1547,7 +1547,7 @@ namespace torsaFen.MissionStorage
                 // Inactive fences are never sent to the vehicle.
                 if (geofence.active)
                 {
-                    if (geofence.Waypoint.id == 5001 || geofence.Waypoint.id == 5002)
+                    if (geofence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION || geofence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION)
                     {
                         // A polygon expands to one item per vertex, each carrying the vertex count
                         // in p1. For example, 4 vertices give 4 items, each with p1 = 4.
@@ -1562,7 +1562,7 @@ namespace torsaFen.MissionStorage
                             plainFences.Add(temp);
                         }
                     }
-                    else if (geofence.Waypoint.id == 5003 || geofence.Waypoint.id == 5004)
+                    else if (geofence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION || geofence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION)
                     {
                         Locationwp temp = geofence.Waypoint;
                         plainFences.Add(temp);
@@ -1671,7 +1671,7 @@ namespace torsaFen.MissionStorage
             for (int i = 0; i < waypoints.Count(); i++)
             {
                 GeoFence fence = new GeoFence(waypoints[i]);
-                if (fence.Waypoint.id == 5001 || fence.Waypoint.id == 5002)
+                if (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION || fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION)
                 {
                     // The vertex count is carried in p1 of each polygon item
                     fence.Bounds.Add(new PointLatLngAlt(fence.Waypoint.lat, fence.Waypoint.lng, fence.Waypoint.alt));
@@ -1762,7 +1762,7 @@ namespace torsaFen.MissionStorage
             {
                 return false;
             }
-            if (a.Waypoint.id == 5003 || a.Waypoint.id == 5004)
+            if (a.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION || a.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION)
             {
                 PointLatLngAlt ca = new PointLatLngAlt(a.Waypoint.lat, a.Waypoint.lng, 0);
                 PointLatLngAlt cb = new PointLatLngAlt(b.Waypoint.lat, b.Waypoint.lng, 0);
@@ -2306,11 +2306,11 @@ namespace torsaFen.MissionStorage
                     var wp = new Locationwp();
                     if (gfp.exclusion)
                     {
-                        wp.id = ((ushort)5002);
+                        wp.id = ((ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION);
                     }
                     else
                     {
-                        wp.id = ((ushort)5001);
+                        wp.id = ((ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION);
                     }
                     fence.Waypoint = wp;
                     fence.Name = gfp.name;
@@ -2340,11 +2340,11 @@ namespace torsaFen.MissionStorage
                     var wp = new Locationwp();
                     if (gfc.exclusion)
                     {
-                        wp.id = ((ushort)5004);
+                        wp.id = ((ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION);
                     }
                     else
                     {
-                        wp.id = ((ushort)5003);
+                        wp.id = ((ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION);
                     }
                     wp.lat = lat;
                     wp.lng = lon;
@@ -2406,11 +2406,11 @@ namespace torsaFen.MissionStorage
                 // first whatever order they had.
                 foreach (var fence in missionOriginator._geofences)
                 {
-                    if (fence.Waypoint.id == 5002 || fence.Waypoint.id == 5001)
+                    if (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION || fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION)
                     {
                         QGGeofencePolygon gfp = new QGGeofencePolygon();
                         gfp.polygon = new List<List<String>>();
-                        gfp.exclusion = (fence.Waypoint.id == 5002) ? true : false;
+                        gfp.exclusion = (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION) ? true : false;
                         gfp.name = fence.Name;
                         gfp.alt_lower_bound_m = fence.alt_lower_bound_m;
                         gfp.alt_upper_bound_m = fence.alt_upper_bound_m;
@@ -2428,11 +2428,11 @@ namespace torsaFen.MissionStorage
 
                 foreach (var fence in missionOriginator._geofences)
                 {
-                    if (fence.Waypoint.id == 5004 || fence.Waypoint.id == 5003)
+                    if (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION || fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION)
                     {
                         QGGeofenceCircle gfc = new QGGeofenceCircle();
                         gfc._params = new List<String>();
-                        gfc.exclusion = (fence.Waypoint.id == 5004) ? true : false;
+                        gfc.exclusion = (fence.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION) ? true : false;
                         gfc.name = fence.Name;
                         gfc.alt_upper_bound_m = fence.alt_upper_bound_m;
                         gfc.alt_lower_bound_m = fence.alt_lower_bound_m;

@@ -390,20 +390,20 @@ namespace torsaFen.Forms.Docking
             {
                 bool selected = g == selectedGeofence;
 
-                if (item.Waypoint.id == 5001 || item.Waypoint.id == 5002)
+                if (item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION || item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_EXCLUSION)
                 {
                     // Packs the marker style into one value: bit 0 marks an exclusion fence
                     // (5002/5004) and bit 1 marks an active fence. For example, an active
                     // exclusion fence gives 3.
                     int inc_exc_op =
-                        (item.Waypoint.id == 5001 ? 0 : 1) + ((item.active) ? 2 : 0);
+                        (item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_POLYGON_VERTEX_INCLUSION ? 0 : 1) + ((item.active) ? 2 : 0);
 
                     MapHelper.addGeoFenceMarker(g.ToString(), item.Bounds, inc_exc_op, selected);
 
                 }
-                else if (item.Waypoint.id == 5003 || item.Waypoint.id == 5004)
+                else if (item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION || item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION)
                 {
-                    int inc_exc = (item.Waypoint.id == 5003 ? 0 : 1) + ((item.active) ? 2 : 0);
+                    int inc_exc = (item.Waypoint.id == (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_INCLUSION ? 0 : 1) + ((item.active) ? 2 : 0);
 
                     // For circular fences, param1 is the radius.
                     MapHelper.addGeoFenceCircleMarker(g.ToString(), item.Waypoint.lng, item.Waypoint.lat, item.Waypoint.p1, inc_exc, selected);
