@@ -2146,7 +2146,7 @@ namespace torsaFen.MissionStorage
                                     alt = cmd.grid.altitude,
                                     lat = HomePosition.lat,
                                     lng = HomePosition.lng,
-                                    frame = mission_obj.version == 1 ? (byte)3 : (byte)cmd.frame,
+                                    frame = mission_obj.version == 1 ? (byte)MavFrame.GlobalRelativeAlt : (byte)cmd.frame,
                                 };
 
                                 var CorridorMissionItem = new CorridorMissionItem()
@@ -2159,7 +2159,7 @@ namespace torsaFen.MissionStorage
                                     isGrid = cmd.grid.isGrid,
                                     DoTerrainFollowing = cmd.grid.doTerrainFollow,
                                     terrain_follow_alt_range_m = cmd.grid.terrainAccuracy,
-                                    frame = mission_obj.version == 1 ? (byte)3 : (byte)cmd.frame,
+                                    frame = mission_obj.version == 1 ? (byte)MavFrame.GlobalRelativeAlt : (byte)cmd.frame,
                                 };
 
                                 for (int k = 0; k < cmd.polygon.Count; k++)
@@ -2194,7 +2194,7 @@ namespace torsaFen.MissionStorage
                                     alt = cmd.grid.altitude,
                                     lat = HomePosition.lat,
                                     lng = HomePosition.lng,
-                                    frame = mission_obj.version == 1 ? (byte)3 : (byte)cmd.frame,
+                                    frame = mission_obj.version == 1 ? (byte)MavFrame.GlobalRelativeAlt : (byte)cmd.frame,
                                 };
 
                                 var temp = new SurveyMissionItem()
@@ -2209,7 +2209,7 @@ namespace torsaFen.MissionStorage
                                     LaneSeparation = cmd.grid.laneSeparation,
                                     DoTerrainFollowing = cmd.grid.doTerrainFollow,
                                     terrain_follow_alt_range_m = cmd.grid.terrainAccuracy,
-                                    frame = mission_obj.version == 1 ? (byte)3 : (byte)cmd.frame,
+                                    frame = mission_obj.version == 1 ? (byte)MavFrame.GlobalRelativeAlt : (byte)cmd.frame,
                                 };
 
                                 for (int k = 0; k < cmd.polygon.Count; k++)
@@ -2254,7 +2254,7 @@ namespace torsaFen.MissionStorage
                         float.TryParse(cmd._params[1], NumberStyles.Any, CultureInfo.InvariantCulture, out wp.p2);
                         float.TryParse(cmd._params[2], NumberStyles.Any, CultureInfo.InvariantCulture, out wp.p3);
                         float.TryParse(cmd._params[3], NumberStyles.Any, CultureInfo.InvariantCulture, out wp.p4);
-                        wp.frame = mission_obj.version == 1 ? (byte)3 : (byte)cmd.frame;
+                        wp.frame = mission_obj.version == 1 ? (byte)MavFrame.GlobalRelativeAlt : (byte)cmd.frame;
 
                         var SimpleMissionItem = new SimpleMissionItem(new PointLatLngAlt(wp.lat, wp.lng, wp.alt))
                         {

@@ -28,7 +28,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             // terrain following is on, and the same three-way choice is repeated in each frame
             // menu handler.
             var corridorAltitude = new SingleRowTextBox(
-                cGrid.frame == 3 ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):", 
+                cGrid.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL_RELATIVE_ALT ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):", 
                 (float)cGrid.Altitude, 
                 20, float.MaxValue, 10, false);
 
@@ -67,7 +67,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 cGrid.DoTerrainFollowing = false;
                 cGrid.frame = (byte)MavLinkNet.MavFrame.MAV_FRAME_GLOBAL;
                 MainView.Mission.ModifyWaypointFrame(WaypointID, MavLinkNet.MavFrame.MAV_FRAME_GLOBAL, false);
-                corridorAltitude.LabelText = cGrid.frame == 3 ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
+                corridorAltitude.LabelText = cGrid.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL_RELATIVE_ALT ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
                 surveyAltitudeRange.Height = cGrid.DoTerrainFollowing ? corridorAltitude.Height : 0;
             };
             menuItemChangeToRelFrame.Click += (s, e) =>
@@ -75,7 +75,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 cGrid.DoTerrainFollowing = false;
                 cGrid.frame = (byte)MavLinkNet.MavFrame.MAV_FRAME_GLOBAL_RELATIVE_ALT;
                 MainView.Mission.ModifyWaypointFrame(WaypointID, MavLinkNet.MavFrame.MAV_FRAME_GLOBAL_RELATIVE_ALT, false);
-                corridorAltitude.LabelText = cGrid.frame == 3 ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
+                corridorAltitude.LabelText = cGrid.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL_RELATIVE_ALT ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
                 surveyAltitudeRange.Height = cGrid.DoTerrainFollowing ? corridorAltitude.Height : 0;
             };
             // Terrain following still uses the global frame; it differs from Absolute only by the
@@ -85,7 +85,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 cGrid.DoTerrainFollowing = true;
                 cGrid.frame = (byte)MavLinkNet.MavFrame.MAV_FRAME_GLOBAL;
                 MainView.Mission.ModifyWaypointFrame(WaypointID, MavLinkNet.MavFrame.MAV_FRAME_GLOBAL, false);
-                corridorAltitude.LabelText = cGrid.frame == 3 ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
+                corridorAltitude.LabelText = cGrid.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL_RELATIVE_ALT ? "Altitude Relative (m):" : cGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
                 surveyAltitudeRange.Height = cGrid.DoTerrainFollowing ? corridorAltitude.Height : 0;
             };
             contextMenu.MenuItems.AddRange(new MenuItem[] { menuItemChangeToAbsFrame, menuItemChangeToRelFrame, menuItemChangeToTerrainFrame });

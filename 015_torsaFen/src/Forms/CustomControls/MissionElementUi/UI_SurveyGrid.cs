@@ -25,7 +25,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             var applyActionButton = new SingleRowButtonApplyCancel("Apply", "Cancel", true, true) { Name = "ApplyButton", Visible = false };
             // Frame 3 is the relative-altitude frame; otherwise the label depends on whether
             // terrain following is on.
-            Func<string> altitudeLabel = () => sGrid.frame == 3 ? "Altitude Relative (m):" : sGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
+            Func<string> altitudeLabel = () => sGrid.frame == (byte)MavLinkNet.MavFrame.FRAME_GLOBAL_RELATIVE_ALT ? "Altitude Relative (m):" : sGrid.DoTerrainFollowing ? "Over Terrain (m):" : "Altitude Absolute (m):";
             var surveyAltitude = new SingleRowTextBox(altitudeLabel(), (float)sGrid.Altitude, 20, float.MaxValue, 10, false);
 
             // The terrain range row is collapsed to zero height while terrain following is off.
