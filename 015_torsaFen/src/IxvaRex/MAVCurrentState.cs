@@ -771,7 +771,7 @@ namespace torsaFen.IxvaRex
 
             // GPS COG and velocity, speed only while still moving (GPS course is noisy and meaningless around 0 m/s)
             if ((now - LastGpsUpdate).TotalSeconds < 2.0
-                && (int)GpsRawInt.FixType >= 3 // 3D fix
+                && GpsRawInt.FixType >= GpsFixType.GPS_FIX_TYPE_3D_FIX
                 && GpsRawInt.Vel != UInt16.MaxValue
                 && GpsRawInt.Cog != UInt16.MaxValue)
             {
