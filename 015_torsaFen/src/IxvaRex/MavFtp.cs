@@ -161,7 +161,7 @@ namespace torsaFen.IxvaRex
             BitConverter.GetBytes(offset).CopyTo(payload, 8);
             // The path is copied at DataOffset (12); a path longer than DataMax would not fit the
             // payload.
-            data?.CopyTo(payload, 12);
+            data?.CopyTo(payload, DataOffset);
 
             for (int attempt = 1; attempt <= Tries; attempt++)
             {
