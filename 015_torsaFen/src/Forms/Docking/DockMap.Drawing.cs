@@ -516,7 +516,7 @@ namespace torsaFen.Forms.Docking
 
                 // Records the first command 17 in the mission, whatever its drawability. Its index
                 // is passed to RegeneratePolygon as RTHindex, and it stays -1 when there is none.
-                if (loc_command == 17 && RTHindex < 0) RTHindex = i;
+                if (loc_command == (ushort)MavCmd.LOITER_UNLIM && RTHindex < 0) RTHindex = i;
             }
 
             try
