@@ -40,6 +40,8 @@ namespace torsaFen.IxvaRex
         /// <summary>How long ahead to look for terrain while the vehicle
         /// is flying.</summary>
         const double TerrainLookAheadSec = 3.0;
+        /// <summary>Seconds without a CaldeLia message after which the NV link counts as lost.</summary>
+        const double NvLinkTimeoutS = 10.0;
 
         private float _targetairspeed = 0;
         /// <summary>
@@ -1233,9 +1235,8 @@ namespace torsaFen.IxvaRex
         {
             get
             {
-                // The CaldeLia link is considered gone 10 s after its last message; the timeout
-                // reuses the GroundCorrectionMaxAboveTakeOffM value of 10.
-                if (System.DateTime.Now > caldeliaMessageSeen.AddSeconds(GroundCorrectionMaxAboveTakeOffM))
+                // The CaldeLia link is considered gone NvLinkTimeoutS (10 s) after its last message.
+                if (System.DateTime.Now > caldeliaMessageSeen.AddSeconds(NvLinkTimeoutS))
                     return false;
                 return true;
             }
