@@ -314,8 +314,8 @@ namespace torsaFen.IxvaRex
                 this.missionItems[seq] = item;
                 // Progress comes from seq, not from items received. With 10 items the last one
                 // (seq 9) reports 90, and the clamp only guards the upper bound.
-                var progress = (int)(seq * 100 / missionItemCountToRead);
-                OnProgressReport?.Invoke(this, (progress > 100) ? 100 : (int)progress);
+                var progress = seq * 100 / missionItemCountToRead;
+                OnProgressReport?.Invoke(this, (progress > 100) ? 100 : progress);
                 double missionItemTransferTime_mS = (DateTime.Now - missionItemTransferedLast).TotalMilliseconds;
 
                 // Smooths the read timeout toward 1.5× the time the last item took, then clamps it
@@ -401,9 +401,9 @@ namespace torsaFen.IxvaRex
                 maxMissionItemSendInterval_mS = Math.Max(maxMissionItemSendIntervalMin_mS, maxMissionItemSendInterval_mS);
                 maxMissionItemSendInterval_mS = Math.Min(maxMissionItemSendIntervalMax_mS, maxMissionItemSendInterval_mS);
                 missionItemRequestRetryCount = 0;
-                var progress = (int)(seq * 100 / writeMissionItems.Count());
+                var progress = seq * 100 / writeMissionItems.Count();
 
-                OnProgressReport?.Invoke(this, (progress > 100) ? 100 : (int)progress);
+                OnProgressReport?.Invoke(this, (progress > 100) ? 100 : progress);
                 missionItemUploadedLast = DateTime.Now;
             }
             else

@@ -627,7 +627,7 @@ namespace torsaFen.MissionStorage
             {
                 // Every item becomes a SimpleMissionItem, so grid or corridor ids added this way
                 // have no grid behind them.
-                tmp.Add((GenericMissionItem)new SimpleMissionItem
+                tmp.Add(new SimpleMissionItem
                 {
                     Waypoint = wp
                 });

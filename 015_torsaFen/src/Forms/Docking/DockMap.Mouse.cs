@@ -720,7 +720,7 @@ namespace torsaFen.Forms.Docking
                     loc.id = (ushort)MAVLink.MAV_CMD.FENCE_CIRCLE_EXCLUSION;
                     loc.alt = 35;
                     //p1 = radius
-                    loc.p1 = (float)(100);
+                    loc.p1 = 100;
                     // A fence created while locked is tagged inactive with altitude 0. onMouseDown
                     // keeps such fences editable.
                     if (MainView.MissionLocked)

@@ -14,11 +14,11 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
         {
             var generatedCotrols = new List<Control>();
             var applyActionButton = new SingleRowButtonApplyCancel("Apply", "Cancel", true, true) { Name = "ApplyButton", Visible = false };
-            var holdParam1Row = new SingleRowTextBox("Hold (sec):", (float)wp.p1, 0, 3600, 5, true);
+            var holdParam1Row = new SingleRowTextBox("Hold (sec):", wp.p1, 0, 3600, 5, true);
             // Ranges keep each time field valid: hour 0–23, minute and second 0–59.
-            var holdParam2Row = new SingleRowTextBox("Hour (UTC):", (float)wp.p2, 0, 23, 1, true);
-            var holdParam3Row = new SingleRowTextBox("Minute (UTC):", (float)wp.p3, 0, 59, 5, true);
-            var holdParam4Row = new SingleRowTextBox("Second (UTC):", (float)wp.p4, 0, 59, 30, true);
+            var holdParam2Row = new SingleRowTextBox("Hour (UTC):", wp.p2, 0, 23, 1, true);
+            var holdParam3Row = new SingleRowTextBox("Minute (UTC):", wp.p3, 0, 59, 5, true);
+            var holdParam4Row = new SingleRowTextBox("Second (UTC):", wp.p4, 0, 59, 30, true);
 
             // Events
             holdParam1Row.OnValueChanged += (object sender, EventArgs e) =>

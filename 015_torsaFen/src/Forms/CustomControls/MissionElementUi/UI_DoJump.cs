@@ -17,7 +17,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             // The stored target is zero-based but shown one-based; for example stored 4 shows as
             // waypoint 5, and the maximum is the waypoint count minus one.
             var waypointIdRow = new SingleRowTextBox("Jump to waypoint #:", wp.p1 + 1, 1, MainView.Mission.WaypointCount - 1, 1, true);
-            var repeatRow = new SingleRowTextBox("Repeat times:", (float)wp.p2, 1, 100, 1, true);
+            var repeatRow = new SingleRowTextBox("Repeat times:", wp.p2, 1, 100, 1, true);
 
             // Events
             waypointIdRow.OnValueChanged += (object sender, EventArgs e) =>

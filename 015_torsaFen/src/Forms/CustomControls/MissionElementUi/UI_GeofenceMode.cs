@@ -95,7 +95,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                             // The fence centre is passed with its radius in p1. The flag passed is
                             // true when the absolute radius is under 100.
                             if (!gf.active)
-                                MainView._dockMap.GoToLocationAction(new GMap.NET.PointLatLng((double)gf.Waypoint.lat, (double)gf.Waypoint.lng), Math.Abs(gf.Waypoint.p1) < 100, float.NaN, float.NaN, gf.Waypoint.p1);
+                                MainView._dockMap.GoToLocationAction(new GMap.NET.PointLatLng(gf.Waypoint.lat, gf.Waypoint.lng), Math.Abs(gf.Waypoint.p1) < 100, float.NaN, float.NaN, gf.Waypoint.p1);
                         }
                     };
                     if (!gf.active)

@@ -22,8 +22,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                 Visible = false,
             };
 
-            SingleRowCheckBox landModeRow = new SingleRowCheckBox("Continue mission?", "", (float)wp.p1 == 1);
-            SingleRowCheckBox landAtTakeoff = new SingleRowCheckBox("Land at Takeoff", "", (float)wp.p2 == 1);
+            SingleRowCheckBox landModeRow = new SingleRowCheckBox("Continue mission?", "", wp.p1 == 1);
+            SingleRowCheckBox landAtTakeoff = new SingleRowCheckBox("Land at Takeoff", "", wp.p2 == 1);
             SingleRowButton setUavPosition = new SingleRowButton("Set at UAV position", true);
 
             Control[] altitudeControls = SingleRowAltitudeControl.GenerateControls(
@@ -77,8 +77,8 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             {
                 // Cancel restores the altitude and the checkboxes.
                 altitudeRow.Value = wp.alt;
-                landModeRow.IsChecked = (float)wp.p1 == 1;
-                landAtTakeoff.IsChecked = (float)wp.p2 == 1;
+                landModeRow.IsChecked = wp.p1 == 1;
+                landAtTakeoff.IsChecked = wp.p2 == 1;
                 applyActionButton.Visible = false;
             };
 

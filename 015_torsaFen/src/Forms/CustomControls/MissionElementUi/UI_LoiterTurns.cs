@@ -35,7 +35,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(1000),                            // absolute max
                                                           (float)MainView.UnitsConverter.DistanceToDisplayUnits(10), false);                          // 10 m resolution
 
-            SingleRowTextBox loiterTurnsRow = new SingleRowTextBox("Turns:", (float)wp.p1, 1, 1000, 1, true);
+            SingleRowTextBox loiterTurnsRow = new SingleRowTextBox("Turns:", wp.p1, 1, 1000, 1, true);
 
             Control[] altitudeControls = SingleRowAltitudeControl.GenerateControls(
                     new int[] { WaypointID },

@@ -24,7 +24,7 @@ namespace torsaFen.Forms.CustomControls.MissionElementUi
             };
 
             bool isWaypoint = wp.id == (ushort)MavLinkNet.MavCmd.WAYPOINT;
-            SingleRowTextBox holdTimeRow = new SingleRowTextBox("Hold (sec):", (float)wp.p1, 0, 3600, 5, true) { Visible = isWaypoint };
+            SingleRowTextBox holdTimeRow = new SingleRowTextBox("Hold (sec):", wp.p1, 0, 3600, 5, true) { Visible = isWaypoint };
 
             Control[] altitudeControls = SingleRowAltitudeControl.GenerateControls(
                     WaypointIDs,
