@@ -67,11 +67,11 @@ namespace RadioLinkCoveragePlugin
 
             // Add RF Overlay to Top Menu
             int wIndex = -1;
-            for (int i = 0; i < ((ToolStrip)mainView.TopMenuToolStrip).Items.Count; i++)
+            for (int i = 0; i < mainView.TopMenuToolStrip.Items.Count; i++)
             {
                 // The button goes just before the item named "MissionWarning", or at the end of
                 // the strip if no such item exists.
-                if (((ToolStrip)mainView.TopMenuToolStrip).Items[i].Name == "MissionWarning")
+                if (mainView.TopMenuToolStrip.Items[i].Name == "MissionWarning")
                 {
                     wIndex = i;
                     break;
@@ -80,11 +80,11 @@ namespace RadioLinkCoveragePlugin
 
             if (wIndex >= 0)
             {
-                ((ToolStrip)mainView.TopMenuToolStrip).Items.Insert(wIndex, tsButton);
+                mainView.TopMenuToolStrip.Items.Insert(wIndex, tsButton);
             }
             else
             {
-                ((ToolStrip)mainView.TopMenuToolStrip).Items.Add(tsButton);
+                mainView.TopMenuToolStrip.Items.Add(tsButton);
             }
 
             // Set RFoverlay TopMenuToolStrip button visibility

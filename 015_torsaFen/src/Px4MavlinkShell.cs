@@ -24,12 +24,12 @@ namespace torsaFen
         /// Flag values are bit masks and are combined with |. DEV_SHELL selects the shell device
         /// rather than a serial port.
         /// </summary>
-        public const byte SERIAL_CONTROL_DEV_SHELL = (byte)10;
-        public const ushort SERIAL_CONTROL_FLAG_REPLY = (ushort)1;
-        public const ushort SERIAL_CONTROL_FLAG_RESPOND = (ushort)2;
-        public const ushort SERIAL_CONTROL_FLAG_EXCLUSIVE = (ushort)4;
-        public const ushort SERIAL_CONTROL_FLAG_BLOCKING = (ushort)8;
-        public const ushort SERIAL_CONTROL_FLAG_MULTI = (ushort)16;
+        public const byte SERIAL_CONTROL_DEV_SHELL = 10;
+        public const ushort SERIAL_CONTROL_FLAG_REPLY = 1;
+        public const ushort SERIAL_CONTROL_FLAG_RESPOND = 2;
+        public const ushort SERIAL_CONTROL_FLAG_EXCLUSIVE = 4;
+        public const ushort SERIAL_CONTROL_FLAG_BLOCKING = 8;
+        public const ushort SERIAL_CONTROL_FLAG_MULTI = 16;
 
         /// <summary>
         /// Size of the SERIAL_CONTROL data field. Every outgoing packet carries exactly this many

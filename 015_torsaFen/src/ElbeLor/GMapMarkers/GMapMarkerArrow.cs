@@ -13,7 +13,7 @@ namespace torsaFen.ElbeLor.GMapMarkers
     [Serializable]
     public class GMapMarkerArrow : GMapMarker
     {
-        readonly Bitmap m_icon = (Bitmap)Resources.planetrackerArrow;
+        readonly Bitmap m_icon = Resources.planetrackerArrow;
 
         readonly float m_heading;
         readonly float m_takeoffMinDistance;
