@@ -8,6 +8,7 @@ using System.Windows;
 using DarkUI.Docking;
 using FenvaRa;
 using torsaFen;
+using torsaFen.SeldaTra;
 using MavLinkNet;
 using GMap.NET.WindowsForms;
 using GMap.NET;
@@ -137,16 +138,13 @@ namespace PhotoCameraPlugin
             // Footprints are cleared whenever the arming state changes.
             MainView.MavConnection.OnArmingStateChanged += (s, e) =>
             {
-                MethodInvoker clearFootprints = () =>
+                MainView._dockMap.MapHelper.MapControl.BeginInvokeIfRequired(() =>
                 {
                     if (photoFootprintOverlay != null)
                     {
                         photoFootprintOverlay.Markers.Clear();
                     }
-                };
-                var footprintMap = MainView._dockMap.MapHelper.MapControl;
-                if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(clearFootprints);
-                else clearFootprints();
+                });
             };
         }
         private void OnDisconnectEventHandle()
@@ -201,12 +199,11 @@ namespace PhotoCameraPlugin
                     UpdateValue(8, im.ImageIndex);
                     UpdateValue(9, (int)im.CaptureResult);
 
-                    var footprintPoint = new PointLatLng(im.Lat * 1e-7, im.Lon * 1e-7);
-                    MethodInvoker addFootprint = () =>
+                    MainView._dockMap.MapHelper.MapControl.BeginInvokeIfRequired(() =>
                     {
                         if (photoFootprintOverlay != null)
                         {
-                            photoFootprintOverlay.Markers.Add(new GMapMarkerFootprint(footprintPoint));
+                            photoFootprintOverlay.Markers.Add(new GMapMarkerFootprint(new PointLatLng(im.Lat * 1e-7, im.Lon * 1e-7)));
 
                             // Keeps at most 50 footprints. The oldest markers sit at index 0 and are
                             // dropped first: adding a 51st removes one.
@@ -215,10 +212,7 @@ namespace PhotoCameraPlugin
                                 photoFootprintOverlay.Markers.RemoveAt(0);
                             }
                         }
-                    };
-                    var footprintMap = MainView._dockMap.MapHelper.MapControl;
-                    if (footprintMap.IsHandleCreated) footprintMap.BeginInvoke(addFootprint);
-                    else addFootprint();
+                    });
                     break;
                 default:
                     break;
