@@ -65,7 +65,7 @@ namespace torsaFen.Forms
         }
 
         readonly List<FieldRow> rows = new List<FieldRow>();
-        readonly List<Font> sectionFonts = new List<Font>();
+        Font boldFont;
 
         public SafetyProfilePage()
         {
@@ -504,8 +504,6 @@ namespace torsaFen.Forms
             List<Control> oldControls = content.Controls.Cast<Control>().ToList();
             content.Controls.Clear();
             foreach (Control control in oldControls) control.Dispose();
-            foreach (Font font in sectionFonts) font.Dispose();
-            sectionFonts.Clear();
 
             if (sectionId == "overview")
                 BuildOverview();
@@ -539,12 +537,10 @@ namespace torsaFen.Forms
             return table;
         }
 
-        // bold font for the section content; disposed when the section is rebuilt
+        // one bold font for all section content, made once and disposed with the page
         Font BoldFont()
         {
-            Font bold = new Font(Font, FontStyle.Bold);
-            sectionFonts.Add(bold);
-            return bold;
+            return boldFont ?? (boldFont = new Font(Font, FontStyle.Bold));
         }
 
         static Label WrappingLabel(string text, int width)
@@ -994,6 +990,7 @@ namespace torsaFen.Forms
                 refreshTimer.Stop();
                 refreshTimer.Dispose();
                 toolTip.Dispose();
+                boldFont?.Dispose();
             }
             base.Dispose(disposing);
         }
