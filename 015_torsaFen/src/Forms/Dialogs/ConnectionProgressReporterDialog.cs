@@ -80,7 +80,7 @@ namespace torsaFen.Forms.Dialogs
             InitializeComponent();
 
             Load += (s, e) => { this.Focus(); };
-            Shown += (s, e) => { if (workDone) { if (failedCases) BTN_Cancel.Enabled = true; else { StatusUpdateTimer.Stop(); this.Close(); } } };
+            Shown += (s, e) => { if (workDone) { if (failedCases) BTN_Cancel.Enabled = true; else CloseDialog(); } };
             BTN_Cancel.Enabled = cancelable;
             this.BTN_Cancel.Click += new System.EventHandler(this.BTN_Cancel_Click);
             //set up our thread worker event
