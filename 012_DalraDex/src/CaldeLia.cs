@@ -223,14 +223,14 @@ namespace DalraDex
 			else if (iInput < -512)
 				iInput = -512;
 
-			// Shifts the clamped range of -512 to 511 into 0 to 1023, so that 512 means no
-			// movement.
-			iInput += 512;
-
 			if (Math.Abs(iInput) < dead_zone)
 			{
 				iInput = 0;
 			}
+
+			// Shifts the clamped range of -512 to 511 into 0 to 1023, so that 512 means no
+			// movement.
+			iInput += 512;
 
 			return (ushort)iInput;
 		}

@@ -90,6 +90,8 @@ namespace Program.Tests
                 // waypoint made a takeoff (first), loiter time, survey, corridor, ROI, VTOL land, takeoff made a waypoint
                 Assert.Equal(new ushort[] { 84, 19, 50000, 50001, 195, 85, 16 }, items.Select(w => w.id).ToArray());
                 Assert.Equal(35, items[0].alt);
+                // the ROI's altitude is the ground's above sea level
+                Assert.Equal((byte)MAVLink.MAV_FRAME.GLOBAL, items[4].frame);
                 Assert.Equal(60, items[1].p1);
                 Assert.Equal(100, items[1].p3);
                 PointLatLng loiterAt = map.MainMap.FromLocalToLatLng(340, 300);

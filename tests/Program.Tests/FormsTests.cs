@@ -518,12 +518,18 @@ namespace Program.Tests
                     Assert.Contains("battery type \"6S Li-ion\"", status.Text);
                     Assert.Contains("differs in 3 setting(s)", status.Text);
 
+                    var confirmed = new List<string>();
+                    EventHandler<MAVLinkParam> echoed = (s, p) => { lock (confirmed) confirmed.Add(p.Name); };
+                    sim.Connection.OnParameterSet += echoed;
                     Button(page, "Apply to UAV").PerformClick();
 
                     Until(() => VehicleValue(sim.Connection, "GF_ACTION") == 3
                                 && Math.Abs(VehicleValue(sim.Connection, "BAT_LOW_THR").Value - 0.2) < 1e-6
                                 && Math.Abs(VehicleValue(sim.Connection, "BAT_CRIT_THR").Value - 0.1) < 1e-6, "the differing values on the vehicle");
                     Until(() => status.Text.Contains("matches the profile"), "the page showing the vehicle matching", 5000);
+                    // each write is confirmed by the vehicle's echo, 0.2 and 0.1 as the floats they travel as
+                    Until(() => { lock (confirmed) return new[] { "GF_ACTION", "BAT_LOW_THR", "BAT_CRIT_THR" }.All(confirmed.Contains); }, "the writes confirmed", 2000);
+                    sim.Connection.OnParameterSet -= echoed;
                     lock (messages)
                     {
                         string written = Assert.Single(messages, m => m.Contains("setting(s) written"));
@@ -620,6 +626,50 @@ namespace Program.Tests
             {
                 timer.Stop();
                 timer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void CheckForUpdatesWithNoVersionPublishedSaysTheServiceIsNotAvailable()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string saved = Settings.Instance["UpdateServer"];
+            using (new TestFolders())
+            using (var server = new HttpListener())
+            {
+                // the update server answers every request with 404 Not Found
+                server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                server.Start();
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (server.IsListening)
+                        try
+                        {
+                            HttpListenerContext request = server.GetContext();
+                            request.Response.StatusCode = 404;
+                            request.Response.Close();
+                        }
+                        catch (Exception) { }
+                });
+                TheMainWindow.Get();
+                Settings.Instance["UpdateServer"] = "http://127.0.0.1:" + port;
+                try
+                {
+                    using (var answers = new MessageBoxAnswers(text => "No"))
+                    {
+                        var menu = (ToolStripMenuItem)typeof(MainView).GetField("checkForUpdatesToolStripMenuItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MainView.GetInstance());
+                        menu.PerformClick();
+                        Assert.Equal("Update service not available. Please retry later.", Assert.Single(answers.Texts));
+                    }
+                }
+                finally
+                {
+                    Settings.Instance["UpdateServer"] = saved;
+                    server.Stop();
+                }
             }
         }
 

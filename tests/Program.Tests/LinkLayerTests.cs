@@ -354,6 +354,108 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void APlainDisarmIsSentWithoutTheCodeThatForcesIt()
+        {
+            using (new TestFolders())
+            using (var link = new Link())
+            {
+                Func<UasCommandLong, bool> disarm = c => c.Command == MavCmd.COMPONENT_ARM_DISARM && c.Param1 == 0;
+                Assert.True(link.Connection.DoARM(false));
+                FormsTests.Until(() => link.Vehicle.Received(disarm) != null, "the disarm");
+                Assert.Equal(0, link.Vehicle.Received(disarm).Param2);
+            }
+        }
+
+        [Fact]
+        public void AVtolStateChangeIsPassedOnWithTheNewState()
+        {
+            using (new TestFolders())
+            using (var link = new Link())
+            {
+                var states = new List<MavVtolState>();
+                EventHandler<MavVtolState> changed = (s, state) => { lock (states) states.Add(state); };
+                link.Connection.OnVtolStatusChanged += changed;
+                try
+                {
+                    link.Vehicle.Send(new UasExtendedSysState { VtolState = MavVtolState.MC });
+                    FormsTests.Until(() => { lock (states) return states.Count == 1; }, "the change to multicopter");
+                    link.Vehicle.Send(new UasExtendedSysState { VtolState = MavVtolState.FW });
+                    FormsTests.Until(() => { lock (states) return states.Count == 2; }, "the change to fixed wing");
+                    lock (states) Assert.Equal(new[] { MavVtolState.MC, MavVtolState.FW }, states.ToArray());
+                }
+                finally
+                {
+                    link.Connection.OnVtolStatusChanged -= changed;
+                }
+            }
+        }
+
+        [Fact]
+        public void ALinkOfSeveralEndpointsAsksTheVehicleForItsAutopilotVersion()
+        {
+            using (new TestFolders())
+            {
+                TheMainWindow.Get();
+                int gcsPort = Ports.FreeUdpPort(), vehiclePort = Ports.FreeUdpPort();
+                using (var vehicle = new Vehicle(vehiclePort, gcsPort))
+                {
+                    var connection = new MAVConnection(null, new[]
+                    {
+                        new ConnectionEndpoint { Address = "127.0.0.1", Port = vehiclePort.ToString(), ListeningPort = gcsPort.ToString(), Key = "" },
+                        new ConnectionEndpoint { Address = "127.0.0.1", Port = Ports.FreeUdpPort().ToString(), ListeningPort = Ports.FreeUdpPort().ToString(), Key = "" },
+                    }, "ENDPOINTS");
+                    Assert.NotNull(connection.CurrentState);
+                    connection.StartConnectionThread();
+                    try
+                    {
+                        // asked once the link has been up for 3 s
+                        FormsTests.Until(() =>
+                        {
+                            vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+                            return vehicle.Received<UasCommandLong>(c => c.Command == MavCmd.REQUEST_MESSAGE && c.Param1 == 148) != null;
+                        }, "the autopilot version asked for");
+                    }
+                    finally
+                    {
+                        connection.StopConnectionThread();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ALogOfUnknownSizeIsDownloadedWholeWithTheChunkLostOnTheWayAskedForAgain()
+        {
+            using (var folders = new TestFolders())
+            using (var link = new Link())
+            {
+                var log = new byte[290];
+                new Random(3).NextBytes(log);
+                Func<uint, UasLogData> chunk = ofs =>
+                {
+                    var data = new byte[90];
+                    int count = Math.Min(90, log.Length - (int)ofs);
+                    Array.Copy(log, ofs, data, 0, count);
+                    return new UasLogData { Id = 4, Ofs = ofs, Count = (byte)count, Data = data };
+                };
+                string file = Path.Combine(folders.UserData, "4.ulg");
+                bool? downloaded = null;
+                new LogDownloadController(link.Connection).DownloadLogFromVehicle(ok => downloaded = ok, 4, file);
+
+                FormsTests.Until(() => link.Vehicle.Received<UasLogRequestData>(r => r.Ofs == 0) != null, "the log asked for");
+                link.Vehicle.Send(chunk(0));
+                link.Vehicle.Send(chunk(180));      // the chunk at 90 is lost
+                link.Vehicle.Send(chunk(270));      // the last, short one
+                FormsTests.Until(() => link.Vehicle.Received<UasLogRequestData>(r => r.Ofs == 90) != null, "the lost chunk asked for again");
+                link.Vehicle.Send(chunk(90));
+                FormsTests.Until(() => downloaded != null, "the download ended");
+
+                Assert.True(downloaded);
+                Assert.Equal(log, File.ReadAllBytes(file));
+            }
+        }
+
         // ------------------------------------------------------------------ connecting from the connection drop-down
 
         /// <summary>

@@ -564,8 +564,8 @@ namespace torsaFen.IxvaRex
             int misses_old = 0;
 
             // Scans chunk indices 0 through logSize/90. For example, logSize 900 gives indices
-            // 0..10, 11 in all. With logSize 0, only chunk 0 is checked.
-            for (int i = 0; i < logSize / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN + 1; i++)
+            // 0..10, 11 in all. With logSize 0, the length written so far stands for the size.
+            for (int i = 0; i < (logSize > 0 ? logSize : ms.Length) / MAVLINK_MSG_LOG_DATA_FIELD_DATA_LEN + 1; i++)
             {
                 if (!chunk_table.ContainsKey(i.ToString()))
                 {

@@ -317,8 +317,8 @@ namespace torsaFen.IxvaRex
 				if (dir.Length != 0)
 				{
 					int baudrateread;
-					baudrateread = -1; // Ability to open a port w/o baud rate
-					int.TryParse(id.SerialBaud, out baudrateread);
+					if (!int.TryParse(id.SerialBaud, out baudrateread))
+						baudrateread = -1; // Ability to open a port w/o baud rate
 					if (reporter != null)
 					{
 						reporter.UpdateStatusList($"Opening serial port {id.SerialPort}:{baudrateread}", ConnectionProgressReporterDialog.ProgressStatus.PENDING);
@@ -536,6 +536,8 @@ namespace torsaFen.IxvaRex
 			foreach (var t in transports)
 			{
 				t.BeginHeartBeatLoop();
+				// The transport constructor has subscribed already: each packet is handled once.
+				t.OnPacketReceived -= Connection_OnPacketReceived;
 				t.OnPacketReceived += Connection_OnPacketReceived;
 				t.OnReceptionEnded += Connection_OnReceptionEnded;
 			}
@@ -1435,9 +1437,9 @@ namespace torsaFen.IxvaRex
 					{
 						if (currentState.VehicleVTOL_Status != extendedSysState.VtolState)
 						{
-							// The event passes the old VTOL state, because currentState is updated
-							// only on the next line.
-							OnVtolStatusChanged?.Invoke(this, currentState.VehicleVTOL_Status);
+							// The event passes the new VTOL state, which currentState takes on the
+							// next line.
+							OnVtolStatusChanged?.Invoke(this, extendedSysState.VtolState);
 						}
 						currentState.ExtendedSysState = extendedSysState;
 					}
@@ -2364,9 +2366,10 @@ namespace torsaFen.IxvaRex
 				if (index != -1)
 				{
 					MavParamListEntry entry = mavParamWriterList[index];
-					// A write counts as done only when the echoed value equals the value sent; any
-					// other value keeps it pending, so it is resent.
-					if (entry.ParamValue == paramValue)
+					// A write counts as done only when the echoed value equals the value sent, or
+					// the float it travels as (0.1 comes back as 0.1f); any other value keeps it
+					// pending, so it is resent.
+					if (entry.ParamValue == paramValue || (float)entry.ParamValue == paramValue)
 					{
 						mavParamWriterList.RemoveAt(index);
                         if (OnParameterSet != null)
@@ -2869,7 +2872,7 @@ namespace torsaFen.IxvaRex
 				if (armit)
 				return DoCommand(sysid, compid, MavCmd.COMPONENT_ARM_DISARM, 1, 0, 0, 0, 0, 0, 0);
 				else
-				return DoCommand(sysid, compid, MavCmd.COMPONENT_ARM_DISARM, 0, 21196, 0, 0, 0, 0, 0);
+				return DoCommand(sysid, compid, MavCmd.COMPONENT_ARM_DISARM, 0, 0, 0, 0, 0, 0, 0);
 			}
 		}
 
@@ -2940,6 +2943,9 @@ namespace torsaFen.IxvaRex
 			{
 				currentState.telemetryLostSeconds = (float)currentState.HeartBeat.GetAgeSeconds;
 				ReportTelemetryLostOrBack();
+				// A link of endpoints or channels has no single connection: its connected time is
+				// that of its longest-connected transport.
+				double connectedTimeS = Transports.Max(t => t.connectedTimeS);
 
 				if (!currentState.GpsRawInt.IsValid && currentState.telemetryLostSeconds <= 3 && currentState.HeartBeat.IsValid) {
 					// A second counter divisible by 20 limits the warning to about once per 20 s,
@@ -2950,7 +2956,7 @@ namespace torsaFen.IxvaRex
 				}
 
 				// Telemetry Up
-				if (currentState.telemetryLostSeconds < 2 && (connection.connectedTimeS > 15))
+				if (currentState.telemetryLostSeconds < 2 && (connectedTimeS > 15))
 				{
 					if (currentState.requestHiresImu) {
 						DoCommandFast(sysid, 0, MavCmd.REQUEST_MESSAGE, 105, 0, 0, 0, 0, 0, 0);  // request sensor data
@@ -2960,7 +2966,7 @@ namespace torsaFen.IxvaRex
 					if (currentState._storageInformation.LastUpdate == DateTime.MinValue)
 						DoCommandFast(sysid, 0, MavCmd.REQUEST_MESSAGE, currentState._storageInformation.MessageId, 0, 0, 0, 0, 0, 0); // request sd storage
 
-					if (!currentState.IsVehicleArmed && currentState.BatteryStatusPayload.IsValid && !currentState.BatteryStatusVehicle.IsValid && ((int)(connection.connectedTimeS) % 30 == 0)) {
+					if (!currentState.IsVehicleArmed && currentState.BatteryStatusPayload.IsValid && !currentState.BatteryStatusVehicle.IsValid && ((int)(connectedTimeS) % 30 == 0)) {
 						Translate.MessageColorManager.AddMessage("PDB communication error", "GCS", "", "DockMessages", false);
 					}
 
@@ -2971,14 +2977,14 @@ namespace torsaFen.IxvaRex
 					{
 						if (currentState.VfrHud.IsValid && double.IsNaN((double)currentState.VfrHud.Airspeed) || currentState.SysStatus.IsValid && (airspeed_health && !airspeed_use))
 						{
-							if (((int)connection.connectedTimeS % 30) == 5)
+							if (((int)connectedTimeS % 30) == 5)
 								Translate.MessageColorManager.AddMessage("Airspeed Sensor communication error", "GCS", "", "DockMessages", false);
 						}
 					}
 				}
 
 				// Telemetry Up
-				if (currentState.telemetryLostSeconds < 3 && (connection.connectedTimeS > 3))
+				if (currentState.telemetryLostSeconds < 3 && (connectedTimeS > 3))
 				{
 					try
 					{

@@ -53,14 +53,6 @@ namespace torsaFen.SeldaTra
         {
             endpoint = (Settings.Instance["UpdateServer"] ?? "https://updates.example") + "/pub/gcs/gcs_version.txt";
 
-                        SoftwareVersion bb = new SoftwareVersion
-                        {
-                            Id = 71,
-                            UploadDate = DateTime.Parse("2025-07-22T14:27:08.2138741"),
-                            Version = "1.9.7.4",
-                            Url = "/data/pub/www/gcs/1.9.7.4.msi"
-                        };
-
             using (var clientHandler = new HttpClientHandler())
             {
                 using (var client = new HttpClient(clientHandler))
@@ -80,10 +72,6 @@ namespace torsaFen.SeldaTra
                         {
                             return results.First();
                         }
-                    }
-                    else
-                    {
-                        return bb;
                     }
                 }
             }

@@ -734,8 +734,10 @@ namespace torsaFen.Forms.Docking
                     loc.id = (ushort)MAVLink.MAV_CMD.DO_SET_ROI_LOCATION;
 
                     TerrainHeight poiTerrainHeight = Terrain.At(loc.lat, loc.lng);
-                    // Without terrain data, the ROI altitude falls back to 0.
+                    // The ground height is above sea level, so the frame is GLOBAL. Without terrain
+                    // data, the ROI altitude falls back to 0.
                     loc.alt = poiTerrainHeight.IsKnown ? (float)poiTerrainHeight.Amsl : 0;
+                    loc.frame = (byte)MAVLink.MAV_FRAME.GLOBAL;
                     if (loc.wpType == WPType.normal)
                         loc.wpType = WPType.poiGeneric;
                     if (string.IsNullOrEmpty(loc.name))
