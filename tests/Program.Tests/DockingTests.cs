@@ -330,10 +330,7 @@ namespace Program.Tests
                 map.MainMap.Position = new PointLatLng(48.5, 9.5);
                 string data = Path.Combine(folders.UserData, "weather.txt");
                 File.WriteAllText(data, "temperature=21.5\nwind_speed=6.5\nwind_direction=90\nclouds_name=rain\n");
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                int port = Ports.FreeTcpPort();
                 string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WeatherServer.exe");
                 string saved = Settings.Instance["WeatherServer"];
                 bool network = MainView.isNetworkAvailable;

@@ -632,10 +632,7 @@ namespace Program.Tests
         [Fact]
         public void CheckForUpdatesWithNoVersionPublishedSaysTheServiceIsNotAvailable()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = Ports.FreeTcpPort();
             string saved = Settings.Instance["UpdateServer"];
             using (new TestFolders())
             using (var server = new HttpListener())

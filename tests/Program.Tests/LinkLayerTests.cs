@@ -207,6 +207,8 @@ namespace Program.Tests
 
             public void Send(UasMessage message) => transport.SendMessage(message);
 
+            public void Heartbeat() => Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+
             public T Received<T>(Func<T, bool> match) where T : UasMessage
             {
                 lock (received) return received.OfType<T>().FirstOrDefault(match);
@@ -242,7 +244,7 @@ namespace Program.Tests
                 Heartbeat();
             }
 
-            public void Heartbeat() => Vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+            public void Heartbeat() => Vehicle.Heartbeat();
 
             public void Home(double lat, double lng, double altM)
             {
@@ -412,7 +414,7 @@ namespace Program.Tests
                         // asked once the link has been up for 3 s
                         FormsTests.Until(() =>
                         {
-                            vehicle.Send(new UasHeartbeat { Type = MavType.MAV_TYPE_VTOL_TILTROTOR, Autopilot = MavAutopilot.MAV_AUTOPILOT_PX4, BaseMode = MavModeFlag.MAV_MODE_FLAG_CUSTOM_MODE_ENABLED, SystemStatus = 3 });
+                            vehicle.Heartbeat();
                             return vehicle.Received<UasCommandLong>(c => c.Command == MavCmd.REQUEST_MESSAGE && c.Param1 == 148) != null;
                         }, "the autopilot version asked for");
                     }

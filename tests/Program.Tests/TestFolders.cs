@@ -37,5 +37,15 @@ namespace Program.Tests
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
+
+        /// <summary>A TCP port on 127.0.0.1 that nothing listens on now.</summary>
+        public static int FreeTcpPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
     }
 }
